@@ -1,0 +1,20 @@
+namespace Odf2Xaml
+{
+    using System.Windows;
+    using AspenTech.Visualisation.Wpf;
+    /// <summary>
+    /// PlotWidget.DisplayEvent Event Mananger
+    /// </summary>
+    public class PlotWidgetDisplayEventArgs : RoutedEventArgs
+    {
+        public PlotWidgetDisplayEventArgs(RoutedEvent routedEvent, object source):base(routedEvent,source)
+        {
+        }
+        #region public property
+        /// <summary>
+        /// Parent Plot
+        /// </summary>
+        public object plot { get; set; }
+        #endregion
+    }
+}
