@@ -8,7 +8,8 @@ using System.Windows.Controls;
 using System.Globalization;
 using System.Collections.ObjectModel;
 
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 

@@ -2,7 +2,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Odf2Xaml;
-using OdfParser;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Controls;

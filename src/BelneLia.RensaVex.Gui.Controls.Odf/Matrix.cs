@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Xml;
-using BelneLia.RensaVex.Infrastructure;
+using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {

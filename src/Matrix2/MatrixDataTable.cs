@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using AspenTech.Engineering.GridControls;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.CommonControls;
 using System.Collections;
 using System.Windows.Controls;
 namespace Odf2Xaml.Matrix2

@@ -1,7 +1,6 @@
 using AspenTech.ColumnAnalysis.UserInterfaces.Controls;
 using AspenTech.ColumnAnalysis.UserInterfaces.Controls.Trays;
 using AspenTech.ColumnAnalysis.ViewModels;
-using OdfParser;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Windows.Markup;
 using AspenTech.AspenHysys.Infrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Odf2Xaml
 {

@@ -1,4 +1,3 @@
-using Odf;
 using AspenTech.AspenHysys.Localization;
 using System;
 using System.Collections;

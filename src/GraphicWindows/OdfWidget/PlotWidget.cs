@@ -12,7 +12,6 @@ using AspenTech.Visualisation.Controls.Support;
 using System.Windows.Markup;
 using System.Diagnostics;
 using Controls = AspenTech.Visualisation.Controls;
-using PlotXaml;
 using Button = System.Windows.Controls.Button;
 
 namespace Odf2Xaml

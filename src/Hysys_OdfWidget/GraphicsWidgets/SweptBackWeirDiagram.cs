@@ -6,7 +6,6 @@ using System.Globalization;
 
 using System.Windows;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.AspenHysys.Diagrams;
 
 namespace Odf2Xaml
 {

@@ -11,10 +11,7 @@ using System.Windows.Forms.Integration;
 
 using System.Windows.Forms;
 
-using ODFParser;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.AspenHysys.Diagrams;
-using AspenTech.AspenHysys.Unsupported;
 using AspenTech.ColumnAnalysis.UserInterfaces.Controls;
 
 namespace Odf2Xaml

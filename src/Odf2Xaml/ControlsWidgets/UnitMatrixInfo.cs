@@ -1,4 +1,4 @@
-using BelneLia.AspenHysys.Infrastructure;
+using AspenTech.AspenHysys.Infrastructure;
 using System;
 using System.Xml;
 

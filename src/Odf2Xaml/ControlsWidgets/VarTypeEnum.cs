@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Xml;
-using BelneLia.AspenHysys.Infrastructure;
+using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {

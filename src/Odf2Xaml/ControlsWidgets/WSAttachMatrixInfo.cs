@@ -1,6 +1,6 @@
 using System;
 using System.Xml;
-using BelneLia.AspenHysys.Infrastructure;
+using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {

@@ -1,4 +1,4 @@
-using BelneLia.AspenHysys.Infrastructure;
+using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {

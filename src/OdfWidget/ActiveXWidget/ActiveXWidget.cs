@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Controls;
 using AspenTech.AspenHysys.Infrastructure;
 using System.Windows.Forms;
-using Aspentech.ExchangerDesign.Infrastructure;
 
 namespace Odf2Xaml
 {

@@ -2,7 +2,6 @@ using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.AspenHysys.UnmanagedWrapper;
 using AspenTech.Engineering.GridControls;
 using Odf2Xaml.Matrix2;
-using OdfParser;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,7 +1,4 @@
-using AspenTech.Visualisation.CommonShell.Base;
 using System;
-using AspenTech.Visualisation.CommonShell.Extensions;
-using Microsoft.Practices.Unity;
 namespace Odf2Xaml
 {
     class SCContextMenu : System.Windows.Controls.ContextMenu

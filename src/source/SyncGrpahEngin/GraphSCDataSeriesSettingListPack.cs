@@ -1,4 +1,3 @@
-using AspenTech.CxsViewModel;
 using AspenTech.Visualisation.Controls.Plot;
 using AspenTech.Visualisation.Controls.Plot.Wpf;
 using System;

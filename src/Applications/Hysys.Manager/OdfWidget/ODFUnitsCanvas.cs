@@ -1,4 +1,3 @@
-using RensaVexFramework.CustomControls;
 using System;
 using System.Windows.Controls;
 using System.Windows;

@@ -1,8 +1,8 @@
-using RensaVexUnmanagedWrapper;
+using AspenHysysUnmanagedWrapper;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Infra = BelneLia.RensaVex.Infrastructure;
+using Infra = AspenTech.AspenHysys.Infrastructure;
 using System.Xml;
 using System.Windows.Input;
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
-using Infrastructure = BelneLia.RensaVex.Infrastructure;
+using Infrastructure = AspenTech.AspenHysys.Infrastructure;
 
 
 namespace Odf2Xaml

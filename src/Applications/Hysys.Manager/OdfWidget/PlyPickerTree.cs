@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Odf2Xaml;
-using Infrastructure = BelneLia.RensaVex.Infrastructure;
+using Infrastructure = AspenTech.AspenHysys.Infrastructure;
 
 
 namespace Odf2Xaml

@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Infra = BelneLia.RensaVex.Infrastructure;
-using RensaVexUnmanagedWrapper;
+using Infra = AspenTech.AspenHysys.Infrastructure;
+using AspenHysysUnmanagedWrapper;
 
 namespace Odf2Xaml
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Infra = BelneLia.RensaVex.Infrastructure;
+using Infra = AspenTech.AspenHysys.Infrastructure;
 using System.Xml;
 
 

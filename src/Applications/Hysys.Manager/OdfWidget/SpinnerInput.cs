@@ -5,7 +5,7 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Infrastructure = BelneLia.RensaVex.Infrastructure;
+using Infrastructure = AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {

@@ -1,6 +1,5 @@
 namespace Odf2Xaml
 {
-    using Microsoft.Practices.Unity;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -14,7 +13,6 @@ namespace Odf2Xaml
     using System.Windows.Media.Animation;
     using System.Xml;
     using AspenTech.AspenHysys.Infrastructure;
-    using Aspentech.ExchangerDesign.Infrastructure;
     using AspenTech.AspenHysys.Localization;
 
     public partial class MatrixBase : OdfWidget

@@ -1,4 +1,4 @@
-using BelneLia.AspenHysys.Infrastructure;
+using AspenTech.AspenHysys.Infrastructure;
 using Microsoft.Practices.Composite.Events;
 using System;
 using System.Collections.Generic;

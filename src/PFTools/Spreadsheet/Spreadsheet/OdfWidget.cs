@@ -16,7 +16,6 @@ using System.Text.RegularExpressions;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenHysysUnmanagedWrapper;
 using AspenTech.AspenHysys.Localization;
-using OdfParser;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using System.Globalization;
 

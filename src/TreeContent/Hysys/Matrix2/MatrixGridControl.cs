@@ -8,7 +8,6 @@ namespace Odf2Xaml.Matrix2
     using System.Windows.Input;
     using AspenTech.Engineering.GridControls;
     using AspenTech.Engineering.GridControls.EventArgs;
-    using AspenTech.Engineering.GridControls.Excel;
     using AspenTech.Engineering.GridControls.Internal;
 
     public class MatrixGridControl : GridControl

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Xml.Linq;
 using AspenTech.Engineering.GridControls;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.CommonControls;
 
 namespace Odf2Xaml.Matrix2
 {

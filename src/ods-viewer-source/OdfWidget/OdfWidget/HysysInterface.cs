@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 
 using AspenTech.AspenHysys.Infrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Odf2Xaml
 {

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using AspenTech.AspenHysys.Localization;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.Engineering.GridControls;
 using AspenTech.Engineering.GridControls.EventArgs;

@@ -7,8 +7,6 @@ using System.Windows.Documents;
 using System.Xml.Linq;
 using System.Xml.XPath;
 
-using AspenHysys.Presentation;
-using AspenHysys.Presentation.BaseClasses;
 using AspenTech.ColumnAnalysis.UserInterfaces;
 using AspenTech.Engineering.GridControls;
 using AspenTech.AspenHysys.Infrastructure;

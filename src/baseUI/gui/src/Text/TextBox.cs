@@ -6,7 +6,6 @@ using System.Xml;
 using System.Windows.Input;
 using AspenHysysUnmanagedWrapper;
 using AspenTech.AspenHysys.Infrastructure;
-using Aspentech.ExchangerDesign.Infrastructure;
 
 namespace Odf2Xaml
 {

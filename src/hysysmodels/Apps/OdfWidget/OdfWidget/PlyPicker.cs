@@ -9,7 +9,7 @@ using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Odf2Xaml
 {

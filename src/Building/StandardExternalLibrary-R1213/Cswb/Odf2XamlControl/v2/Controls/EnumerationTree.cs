@@ -3,7 +3,6 @@ using AspenTech.AspenHysys.Infrastructure;
 using System.Windows.Controls;
 using System.Xml;
 using System.Windows;
-using CONSTDef;
 using System.Xml.XPath;
 using System.Xml.Linq;
 

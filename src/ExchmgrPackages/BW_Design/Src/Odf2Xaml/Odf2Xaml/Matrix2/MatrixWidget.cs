@@ -7,16 +7,9 @@ using System.ComponentModel;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.AspenHysys.Localization;
 using AspenTech.Engineering.GridControls;
-using AspenTech.Engineering.GridControls.Clipboard;
 using AspenTech.Engineering.GridControls.EventArgs;
-using AspenTech.Engineering.GridControls.Helpers;
 using System.Xml.Linq;
 using System.Windows.Markup;
-using OdfParser;
-using OdfParser.ExtendedData;
-using OdfParser.ExtendedData.Attribute;
-using OdfParser.ExtendedData.Element;
-using OdfParser.ExtendedData.Enum;
 using AspenHysysUnmanagedWrapper;
 using System.Windows.Controls;
 

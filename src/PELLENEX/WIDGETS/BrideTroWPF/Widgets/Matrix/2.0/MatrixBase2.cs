@@ -1,6 +1,4 @@
-using Aspentech.ExchangerDesign.Infrastructure;
 using AspenHysysUnmanagedWrapper;
-using AspenTech.AspenEDR.GlobalToolKit;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.AspenHysys.Localization;
 using AspenTech.ColumnAnalysis.UserInterfaces;
@@ -9,16 +7,12 @@ using Infragistics.Controls.Editors;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors.Events;
 using Infragistics.Windows.Helpers;
-using Microsoft.Practices.Unity;
-using PELLENEX.WIDGETS.BrideTro.Store.Widgets.Matrix.Commands;
 using Odf2Xaml.Matrix2;
 using Odf2Xaml.Matrix2.Commands;
 using Odf2Xaml.Matrix2.Editors;
 using Odf2Xaml.Matrix2.Editors.IntelliOsm;
 using Odf2Xaml.Matrix2.MyInfo;
 using Odf2Xaml.Matrix2.ValueConvertor;
-using OdfWidget.OdfApi.DrasaVio;
-using OdfWidget.OdfApi.GlobalClass;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,9 +24,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Xml;
-using Xceed.Wpf.DataGrid;
-using Xceed.Wpf.DataGrid.Converters;
-using Xceed.Wpf.DataGrid.Views;
 
 namespace Odf2Xaml
 {
