@@ -11,8 +11,8 @@ namespace Odf2Xaml
     /// </summary>
     public class FormatEntry : OdfWidget
     {
-        private Button _button;
-        private TextBox _text;
+        private System.Windows.Controls.Button _button;
+        private System.Windows.Controls.TextBox _text;
         private StackPanel _panel;
         private string _lasttext;
 
@@ -22,8 +22,8 @@ namespace Odf2Xaml
         public FormatEntry()
         {
             this._control = new Canvas();
-            this._text = new TextBox();
-            this._button = new Button();
+            this._text = new System.Windows.Controls.TextBox();
+            this._button = new System.Windows.Controls.Button();
             this.Loaded += FormatEntry_Loaded;
             _lasttext = null;
         }

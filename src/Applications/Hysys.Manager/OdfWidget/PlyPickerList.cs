@@ -33,7 +33,7 @@ namespace Odf2Xaml
         {
             if (_control != null)
             {
-                (_control as ListBox).Name = "plypickerlist_listbox";
+                (_control as System.Windows.Controls.ListBox).Name = "plypickerlist_listbox";
             }
         }
 
@@ -50,7 +50,7 @@ namespace Odf2Xaml
 
         override protected void SelectionChanged()
         {
-            XmlElement elem = (XmlElement)(_control as ListBox).SelectedItem; // It might not work for Entry Cell.
+            XmlElement elem = (XmlElement)(_control as System.Windows.Controls.ListBox).SelectedItem; // It might not work for Entry Cell.
             int nRet = 0;
             Int32.TryParse(elem.Attributes["value"].Value, out nRet);
             if (TargetMoniker != null && TargetMoniker != m_SubViewMgrSelector)
@@ -76,7 +76,7 @@ namespace Odf2Xaml
 
         override protected void UpdateSelection() // select the ListBoxItem that sends the TargetWidget a TargetMoniker or TargetViewable
         {
-            ListBox lb = _control as ListBox;
+            System.Windows.Controls.ListBox lb = _control as System.Windows.Controls.ListBox;
             if (lb == null) return;
 
             bool bFound = false;

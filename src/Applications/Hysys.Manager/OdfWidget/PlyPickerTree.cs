@@ -17,7 +17,7 @@ namespace Odf2Xaml
         {
             set
             {
-                TreeView tv = _control as TreeView;
+                System.Windows.Controls.TreeView tv = _control as System.Windows.Controls.TreeView;
                 SelectItem(tv.Items, value);
             }
         }

@@ -28,7 +28,7 @@ namespace Odf2Xaml
         public object Child { set { _control = (Grid)value; } }
 
         public Collection<PlyPickerHelpPanel> HelpPanels { get; set; }
-        private ListBox listbox = null;
+        private System.Windows.Controls.ListBox listbox = null;
         private PlyPickerTree tree = null;
         private string _curselection = "";
         private bool _loaddefault = false;
@@ -77,8 +77,8 @@ namespace Odf2Xaml
             }
 
             foreach (UIElement element in _panel.Children) {
-                if (element is ListBox) {
-                    listbox = (ListBox)element;
+                if (element is System.Windows.Controls.ListBox) {
+                    listbox = (System.Windows.Controls.ListBox)element;
                     listbox.SelectionChanged += PlyPicker_SelectionChanged;
                     if (Global.resourcedictionary != null) {
                         if (Global.resourcedictionary["ListBox"] is Style _style) {
@@ -240,7 +240,7 @@ namespace Odf2Xaml
 
         void PlyPicker_SelectionChanged(object sender, RoutedEventArgs e)
         {
-            TextBlock item = (TextBlock)((ListBox)sender).SelectedItem;
+            TextBlock item = (TextBlock)((System.Windows.Controls.ListBox)sender).SelectedItem;
             string plyindex = (string)item.Tag;
             if (plyindex == _curselection)
                 return;
