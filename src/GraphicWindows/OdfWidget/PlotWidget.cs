@@ -8,10 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
 using AspenTech.Visualisation.Controls.Plot;
-using AspenTech.Visualisation.Controls.Support;
 using System.Windows.Markup;
 using System.Diagnostics;
-using Controls = AspenTech.Visualisation.Controls;
 using Button = System.Windows.Controls.Button;
 
 namespace Odf2Xaml

@@ -7,7 +7,6 @@ using AspenTech.AspenHysys.EOGridForms;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.Engineering.GridControls;
 using AspenTech.Engineering.GridControls.EventArgs;
-using AspenTech.Visualisation.Controls.Support.Wpf;
 using System.Windows.Controls;
 using System.Collections;
 using Odf2Xaml.Matrix2;

@@ -12,7 +12,6 @@ namespace Odf2Xaml
   using AspenTech.AspenHysys.Localization.Properties;
   using AspenTech.ColumnAnalysis.UserInterfaces;
   using System.Windows.Input;
-  using AspenTech.Visualisation.CommonShell.Infrastructure.Wpf;
 
   public class HMatrix : MatrixBase
   {

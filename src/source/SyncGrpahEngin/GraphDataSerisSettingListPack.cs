@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
 using System.Windows.Media;
-using AspenTech.Visualisation.Controls.Plot.Wpf;
 namespace Odf2Xaml
 {
     public class GraphDataSeriesSettingListPack : PlotPropPack

@@ -1,5 +1,4 @@
 using AspenTech.Visualisation.Controls.Plot;
-using AspenTech.Visualisation.Controls.Plot.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using AspenTech.Visualisation.Controls.Plot;
-using AspenTech.Visualisation.Controls.Plot.Wpf;
-using AspenTech.Visualisation.Controls.Support.Wpf;
 using AspenTech.AspenHysys.Infrastructure;
 using Odf2Xaml.StripChartPropDlg;
 

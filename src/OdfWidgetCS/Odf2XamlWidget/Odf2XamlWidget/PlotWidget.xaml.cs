@@ -5,12 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using AspenTech.Visualisation.Controls.Support.Wpf;
-using AspenTech.Visualisation.Builder;
-using AspenTech.Visualisation.Controls.Plot.Wpf;
-using AspenTech.Visualisation.Controls.Logging;
 using AspenTech.Visualisation.Controls.Plot;
-using AspenTech.Visualisation.CommonShell.Common;
 using System.Windows.Controls.Primitives;
 using WinForms = System.Windows.Forms;
 

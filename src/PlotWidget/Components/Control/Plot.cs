@@ -11,11 +11,9 @@ namespace Odf2Xaml
     using System.Xml;
     using System.IO;
 
-    using AspenTech.Visualisation.Wpf;
     using AspenTech.AspenHysys.Infrastructure;
     using AspenTech.ColumnAnalysis.UserInterfaces;
     using Infragistics.Windows.Controls;
-    using AspenTech.Visualisation.Controls.Plot.Wpf;
     
 
     public class Plot : OdfWidget

@@ -1,7 +1,6 @@
 namespace Odf2Xaml
 {
     using System.Windows;
-    using AspenTech.Visualisation.Wpf;
     /// <summary>
     /// PlotWidget.DisplayEvent Event Mananger
     /// </summary>

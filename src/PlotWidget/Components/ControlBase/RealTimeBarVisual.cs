@@ -9,8 +9,6 @@ namespace Odf2Xaml
     using System.Windows.Media;
 
     using AspenTech.Visualisation.Controls.Plot;
-    using AspenTech.Visualisation.Controls.Support;
-    using AspenTech.Visualisation.Wpf;
 
     public class RealTimeBarVisual : PlotCanvasBase
     {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using AspenTech.Visualisation.CommonShell;
 using AspenTech.Visualisation.CommonShell.Unity;
 
 

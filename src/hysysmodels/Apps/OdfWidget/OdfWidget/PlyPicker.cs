@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Xml;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Unity;

@@ -2,7 +2,6 @@ using AspenHysysUnmanagedWrapper;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.AspenHysys.Localization;
 using AspenTech.ColumnAnalysis.UserInterfaces;
-using AspenTech.Visualisation.Controls.Plot.Wpf.Annotation;
 using Infragistics.Controls.Editors;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors.Events;

@@ -1,0 +1,158 @@
+// Stand-in for the plotting control library AspenTech.Visualisation (namespace AspenTech.Visualisation.Controls.Plot):
+// a plain stand-in, not the real library. A graph with its axes, series, title and legend settings, and its scooters.
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+
+namespace AspenTech.Visualisation.Controls.Plot
+{
+    public interface IGraph
+    {
+        GraphAxes Axes { get; }
+
+        IDataSeriesCollection DataSeriesCollection { get; }
+    }
+
+    /// <summary>A scooter: a cursor line across the graph, linked to an axis.</summary>
+    public interface IGraphScooter
+    {
+        FontFamily LabelFontFamily { get; }
+
+        Color LineColour { get; set; }
+
+        double LineWidth { get; set; }
+
+        IGraphAxis LinkedAxis { get; }
+
+        PlotRenderer Renderer { get; }
+
+        /// <summary>Position along the linked axis, as a fraction of its visible range.</summary>
+        object ScooterPosition { get; set; }
+
+        ScooterType ScooterType { get; }
+
+        bool ShowIntersectTicks { get; set; }
+
+        bool ShowIntersectValues { get; set; }
+
+        object Tag { get; set; }
+    }
+
+    /// <summary>How the elements of a graph are laid out in its frame.</summary>
+    public class GraphLayout
+    {
+        internal GraphLayout(Graph graph)
+        {
+            Graph = graph;
+        }
+
+        internal Graph Graph { get; private set; }
+
+        public bool AutoElementVisibility { get; set; }
+    }
+
+    /// <summary>The annotations drawn on a graph.</summary>
+    public class AnnotationCollection
+    {
+        private readonly List<object> _items = new List<object>();
+
+        public void Clear()
+        {
+            _items.Clear();
+        }
+    }
+
+    public class Graph : IGraph
+    {
+        // The title's canvas; its first child is the title's TextBlock.
+        private PlotCanvasBase _titleVisual;
+        private readonly TextBlock _titleText = new TextBlock();
+        private readonly DataSeriesCollection _dataSeries = new DataSeriesCollection();
+        private readonly List<IGraphScooter> _scooters = new List<IGraphScooter>();
+
+        public Graph()
+        {
+            _titleVisual = new PlotCanvasBase();
+            _titleVisual.AddChild(_titleText, new Point(0, 0));
+            PlotCanvasBase visual = new PlotCanvasBase();
+            visual.Children.Add(_titleVisual);
+            Renderer = new PlotRenderer(visual);
+            Axes = new GraphAxes();
+            GraphLayout = new GraphLayout(this);
+            AnnotationCollection = new AnnotationCollection();
+            SceneRotation = new AxisAngleRotation3D();
+        }
+
+        public AnnotationCollection AnnotationCollection { get; private set; }
+
+        public GraphAxes Axes { get; private set; }
+
+        public PlotAxesStyle AxesStyle { get; set; }
+
+        public IDataSeriesCollection DataSeriesCollection
+        {
+            get { return _dataSeries; }
+        }
+
+        public Point FloatingLegendPosition { get; set; }
+
+        public GraphLayout GraphLayout { get; private set; }
+
+        public Color LegendColour { get; set; }
+
+        public FontFamily LegendFontFamily { get; set; }
+
+        public double LegendPointSize { get; set; }
+
+        public GraphElementPosition LegendPosition { get; set; }
+
+        /// <summary>Asks the graph to be drawn again at the next refresh.</summary>
+        public bool RefreshRequired { get; set; }
+
+        public PlotRenderer Renderer { get; private set; }
+
+        /// <summary>The rotation of a 3-D graph.</summary>
+        public AxisAngleRotation3D SceneRotation { get; private set; }
+
+        public IEnumerable<IGraphScooter> ScooterCollection
+        {
+            get { return _scooters; }
+        }
+
+        public string Title
+        {
+            get { return _titleText.Text; }
+            set { _titleText.Text = value; }
+        }
+
+        public Color TitleColour
+        {
+            set { _titleText.Foreground = new SolidColorBrush(value); }
+        }
+
+        public FontFamily TitleFontFamily
+        {
+            set { _titleText.FontFamily = value; }
+        }
+
+        public double TitlePointSize
+        {
+            set { _titleText.FontSize = value; }
+        }
+
+        public GraphTitlePosition TitlePosition
+        {
+            set { _titleVisual.Visibility = value == GraphTitlePosition.None ? Visibility.Collapsed : Visibility.Visible; }
+        }
+
+        /// <summary>Adds a new series to the graph.</summary>
+        public IDataSeries NewDataSeries()
+        {
+            DataSeries series = new DataSeries();
+            _dataSeries.Add(series);
+            return series;
+        }
+    }
+}
