@@ -43,24 +43,14 @@ namespace AspenTech.Visualisation.Controls.Plot
     /// <summary>How the elements of a graph are laid out in its frame.</summary>
     public class GraphLayout
     {
-        internal GraphLayout(Graph graph)
-        {
-            Graph = graph;
-        }
-
-        internal Graph Graph { get; private set; }
-
         public bool AutoElementVisibility { get; set; }
     }
 
-    /// <summary>The annotations drawn on a graph.</summary>
+    /// <summary>The annotations drawn on a graph; the stand-in draws none.</summary>
     public class AnnotationCollection
     {
-        private readonly List<object> _items = new List<object>();
-
         public void Clear()
         {
-            _items.Clear();
         }
     }
 
@@ -70,7 +60,6 @@ namespace AspenTech.Visualisation.Controls.Plot
         private PlotCanvasBase _titleVisual;
         private readonly TextBlock _titleText = new TextBlock();
         private readonly DataSeriesCollection _dataSeries = new DataSeriesCollection();
-        private readonly List<IGraphScooter> _scooters = new List<IGraphScooter>();
 
         public Graph()
         {
@@ -80,7 +69,7 @@ namespace AspenTech.Visualisation.Controls.Plot
             visual.Children.Add(_titleVisual);
             Renderer = new PlotRenderer(visual);
             Axes = new GraphAxes();
-            GraphLayout = new GraphLayout(this);
+            GraphLayout = new GraphLayout();
             AnnotationCollection = new AnnotationCollection();
             SceneRotation = new AxisAngleRotation3D();
         }
@@ -116,9 +105,10 @@ namespace AspenTech.Visualisation.Controls.Plot
         /// <summary>The rotation of a 3-D graph.</summary>
         public AxisAngleRotation3D SceneRotation { get; private set; }
 
+        /// <summary>The scooters of the graph; the stand-in makes none.</summary>
         public IEnumerable<IGraphScooter> ScooterCollection
         {
-            get { return _scooters; }
+            get { return new IGraphScooter[0]; }
         }
 
         public string Title

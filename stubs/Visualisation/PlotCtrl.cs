@@ -14,14 +14,14 @@ namespace AspenTech.Visualisation.Controls.Plot
     {
     }
 
-    /// <summary>Where the user clicked on the plot; the type argument of the context-menu actions.</summary>
+    /// <summary>Arguments of a click on the plot; the type argument of the context-menu actions.</summary>
     public class PlotClickEventArgs : EventArgs
     {
     }
 
     public static class PlotSupport
     {
-        /// <summary>The smallest size, in pixels, a plot is drawn at.</summary>
+        /// <summary>The smallest size a plot is drawn at.</summary>
         public static double MinPlotSize { get; set; }
     }
 
