@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using AspenTech.Engineering.GridControls;
-using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml.Matrix2
 {

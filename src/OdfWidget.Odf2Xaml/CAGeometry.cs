@@ -9,7 +9,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.AspenHysys.Localization;
 
 namespace Odf2Xaml
 {

@@ -1,5 +1,4 @@
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.AspenHysys.Localization;
 using AspenTech.ColumnAnalysis.UserInterfaces.Controls;
 using System;
 using System.Collections.Generic;

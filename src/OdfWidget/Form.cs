@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Automation;
 using System.Windows.Input;
-using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {

@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Xml;
 
-using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {

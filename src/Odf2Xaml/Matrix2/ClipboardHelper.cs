@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Linq;
 using AspenHysysUnmanagedWrapper;
-using AspenTech.AspenHysys.EOGridForms;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.Engineering.GridControls;
 using AspenTech.Engineering.GridControls.EventArgs;

@@ -9,8 +9,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Infragistics.Controls.Grids.Primitives;
 using AspenTech.AspenHysys.Localization;
-using AspenTech.AspenHysys.UnmanagedWrapper;
-using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {

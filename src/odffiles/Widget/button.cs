@@ -1,5 +1,4 @@
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.AspenHysys.UnmanagedWrapper;
 using AspenTech.Engineering.GridControls;
 using Odf2Xaml.Matrix2;
 using System;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
-using AspenHysysUnmanagedWrapper;
-using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.Engineering.GridControls;
 using System.Xml.XPath;
 

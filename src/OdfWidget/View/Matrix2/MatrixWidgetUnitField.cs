@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using AspenHysysUnmanagedWrapper;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.Engineering.GridControls;
 

@@ -9,8 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Media3D;
-using AspenTech.AspenHysys.Localization;
-using AspenTech.AspenHysys.UnmanagedWrapper;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Odf2Xaml.Matrix2

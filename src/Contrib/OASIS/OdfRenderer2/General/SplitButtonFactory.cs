@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using AspenTech.AspenHysys.Infrastructure;
 using System.Windows.Automation;
 using Microsoft.Practices.Composite.Events;
 using System.CodeDom;

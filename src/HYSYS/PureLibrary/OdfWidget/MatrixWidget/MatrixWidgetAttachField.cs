@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Linq;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenHysysUnmanagedWrapper;
 using System.Text;
 using System.Windows;
 

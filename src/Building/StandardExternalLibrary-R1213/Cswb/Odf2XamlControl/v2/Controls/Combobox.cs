@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Xml;
-using AspenTech.AspenHysys.Infrastructure;
 using AspenHysysUnmanagedWrapper;
 using System.Windows.Media;
 using System.Windows.Input;

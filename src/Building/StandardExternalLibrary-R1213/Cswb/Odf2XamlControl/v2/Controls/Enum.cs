@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using AspenTech.AspenHysys.Infrastructure;
 using AspenHysysUnmanagedWrapper;
 using System.Windows.Controls;
 using System.Windows;

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.AspenHysys.Localization;
 using AspenTech.Engineering.GridControls;
 using AspenTech.Engineering.GridControls.EventArgs;
 using System.Xml.Linq;
