@@ -9,7 +9,7 @@ namespace AspenTech.AspenHysys.Infrastructure.Utilities
     {
         public static bool DoubleTryParseInvariant(string s, out double result)
         {
-            return double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
         }
 
         public static bool Int32TryParseInvariant(string s, out int result)
