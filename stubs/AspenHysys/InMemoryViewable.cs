@@ -157,7 +157,7 @@ namespace AspenTech.AspenHysys.Infrastructure
             return null;
         }
 
-        public string GetUnitListByMoniker(string moniker, string varTypeMon, string unitsysMon, ViewableReqType type)
+        public string GetUnitListByMoniker(string moniker, string varTypeMon, string indices, ViewableReqType type)
         {
             return null;
         }

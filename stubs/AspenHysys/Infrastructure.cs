@@ -207,7 +207,7 @@ namespace AspenTech.AspenHysys.Infrastructure
         string GetLabelMonikerKnownDimValues(string labelmoniker, string dimsize);
         string GetLabelMonikerTextValues(string labelmoniker, string datamoniker);
         string GetOptListByMoniker(string moniker, string indices, ViewableReqType type);
-        string GetUnitListByMoniker(string moniker, string varTypeMon, string unitsysMon, ViewableReqType type);
+        string GetUnitListByMoniker(string moniker, string varTypeMon, string indices, ViewableReqType type);
         void SendMessage(string field, string message);
         void SendPlotMessage(string moniker, string message);
         void DisplayErrorMsg(string err, string[] data);
