@@ -1,42 +1,11 @@
-// Stand-in for the Aspen HYSYS host program (AspenTech.AspenHysys.Infrastructure): the WPF controls of the host
+// Stand-in for the Aspen HYSYS host program (AspenTech.AspenHysys.Infrastructure): the WPF control of the host
 // that the widget library uses; a plain stand-in.
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace AspenTech.AspenHysys.Infrastructure
 {
     /// <summary>The host's screen that a form sits in.</summary>
     public class HysysScreenControl : UserControl
     {
-    }
-
-    /// <summary>A check box drawn with one image per state; its template shows them.</summary>
-    public class ImageCheckBox : CheckBox
-    {
-        public static readonly DependencyProperty TrueIconProperty =
-            DependencyProperty.Register("TrueIcon", typeof(ImageSource), typeof(ImageCheckBox));
-        public static readonly DependencyProperty FalseIconProperty =
-            DependencyProperty.Register("FalseIcon", typeof(ImageSource), typeof(ImageCheckBox));
-        public static readonly DependencyProperty ThirdStateIconProperty =
-            DependencyProperty.Register("ThirdStateIcon", typeof(ImageSource), typeof(ImageCheckBox));
-
-        public ImageSource TrueIcon
-        {
-            get { return (ImageSource)GetValue(TrueIconProperty); }
-            set { SetValue(TrueIconProperty, value); }
-        }
-
-        public ImageSource FalseIcon
-        {
-            get { return (ImageSource)GetValue(FalseIconProperty); }
-            set { SetValue(FalseIconProperty, value); }
-        }
-
-        public ImageSource ThirdStateIcon
-        {
-            get { return (ImageSource)GetValue(ThirdStateIconProperty); }
-            set { SetValue(ThirdStateIconProperty, value); }
-        }
     }
 }
