@@ -426,7 +426,7 @@ namespace Odf2Xaml
                     else
                     {
                         //then look for a number with a matching displayBase
-                        retVal = AspenHysysUnmanagedWrapper.CHysysClipboardMgrHelper.CBFindDisplayNumber(ref readval, this.Unitless, ref UnitsFromClipboard, x, y);
+                        retVal = AspenHysysUnmanagedWrapper.CHysysClipboardMgrHelper.CBFindDisplayNumber(ref readval, Unitless, ref UnitsFromClipboard, x, y);
                         if (retVal == AspenTech.AspenHysys.Infrastructure.CPCBRetVal.CPCB_NoError)
                         {
                             if (DisableVariableBoundChecking != null)
