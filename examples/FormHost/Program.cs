@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using AspenTech.AspenHysys.Infrastructure;
+using Microsoft.Practices.Composite.Events;
+using Odf2Xaml;
+using Unity;
+
+namespace FormHost
+{
+    /// <summary>
+    /// The host's part: an object holding a few values, the HysysInterface over it, a FormBuilder that builds the
+    /// sample form into a Window.
+    /// </summary>
+    public static class Program
+    {
+        [STAThread]
+        public static void Main()
+        {
+            InMemoryViewable valve = new InMemoryViewable();
+            Put(valve, "Name.0", ViewableReqType.GET_STRING, "<value><text>VLV-100</text></value>");
+            Put(valve, "Pressure.0", ViewableReqType.REQTYPE_NumericValue,
+                "<value><float>101.3</float><Unit>kPa</Unit><UnitList UCT=\"3\"><Unit>kPa</Unit><Unit>bar</Unit></UnitList></value>");
+            Put(valve, "Characteristic.0", ViewableReqType.GET_VALUE,
+                "<value><enum>0</enum><OptList><Option value=\"0\">Linear</Option><Option value=\"1\">Equal percentage</Option>" +
+                "<Option value=\"2\">Quick opening</Option></OptList></value>");
+            Put(valve, "Cv.0", ViewableReqType.REQTYPE_NumericValue,
+                "<value><float>250</float><Unit>USGPM</Unit><UnitList UCT=\"40\"><Unit>USGPM</Unit></UnitList></value>");
+            Put(valve, ":RatingMode.0", ViewableReqType.VIEWABLE_GETSTATE, "<value><int>0</int></value>");
+
+            IUnityContainer container = new UnityContainer();
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            container.RegisterInstance<IHysysApplication>(new HostApplication());
+            container.RegisterInstance<IHysysViewableCreator>(new HostViewableCreator(valve));
+
+            HysysInterface hysys = new HysysInterface();
+            hysys.SetInterface(valve);
+            hysys.SetContainer(container);
+
+            Application app = new Application();
+            Grid host = new Grid();
+            FormBuilder builder = new FormBuilder(hysys);
+            builder.BuildOdfView(host, Path.Combine(AppContext.BaseDirectory, "Sample.odf"), "Main", null);
+
+            Window window = new Window();
+            window.Title = "Odf2Xaml sample form";
+            window.Width = 420;
+            window.Height = 260;
+            window.Content = host;
+            app.Run(window);
+        }
+
+        private static void Put(InMemoryViewable viewable, string moniker, ViewableReqType type, string value)
+        {
+            viewable.SetValue(moniker, value, type, ViewableDisableBoundsCheck.None, null, null, null, null);
+        }
+    }
+
+    /// <summary>The host application: one document, in simulation mode.</summary>
+    public class HostApplication : IHysysApplication, IHysysDocument
+    {
+        public IHysysDocument ActiveDocument
+        {
+            get { return this; }
+        }
+
+        public ProblemModes ActiveMode
+        {
+            get { return ProblemModes.SimulationMode; }
+        }
+    }
+
+    /// <summary>Finds the host's one object by its handle.</summary>
+    public class HostViewableCreator : IHysysViewableCreator
+    {
+        private readonly IHysysViewable _viewable;
+
+        public HostViewableCreator(IHysysViewable viewable)
+        {
+            _viewable = viewable;
+        }
+
+        public IHysysViewable GetViewableFromHandle(long handle)
+        {
+            return handle == _viewable.ViewableHandle() ? _viewable : null;
+        }
+    }
+}
