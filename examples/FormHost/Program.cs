@@ -27,7 +27,6 @@ namespace FormHost
                 "<Option value=\"2\">Quick opening</Option></OptList></value>");
             Put(valve, "Cv.0", ViewableReqType.REQTYPE_NumericValue,
                 "<value><float>250</float><Unit>USGPM</Unit><UnitList UCT=\"40\"><Unit>USGPM</Unit></UnitList></value>");
-            Put(valve, ":RatingMode.0", ViewableReqType.VIEWABLE_GETSTATE, "<value><int>0</int></value>");
 
             IUnityContainer container = new UnityContainer();
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
