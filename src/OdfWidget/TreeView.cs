@@ -127,13 +127,27 @@ namespace Odf2Xaml
         }
 
         /// <summary>
-        /// Turns the reply of the host into the tree document LoadTree returns (null when the host has nothing).
+        /// Turns a reply of the host (&lt;OptList&gt;&lt;Option value="..."&gt;text&lt;/Option&gt;...) into the tree document
+        /// LoadTree returns, one item per option, named by its text or else its value (null when the host has nothing).
         /// </summary>
         protected string ConvertString(string reply)
         {
             if (string.IsNullOrEmpty(reply))
                 return null;
-            return reply;
+
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(reply);
+            XmlDocument tree = new XmlDocument();
+            tree.LoadXml("<root/>");
+            foreach (XmlNode option in doc.SelectNodes("//OptList/Option"))
+            {
+                string value = option.Attributes["value"].Value;
+                XmlElement item = tree.CreateElement("item");
+                item.SetAttribute("value", value);
+                item.SetAttribute("name", option.InnerText != "" ? option.InnerText : value);
+                tree.DocumentElement.AppendChild(item);
+            }
+            return tree.OuterXml;
         }
 
         /// <summary>
