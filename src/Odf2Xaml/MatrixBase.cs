@@ -15,8 +15,6 @@ using System.Xml;
 using AspenTech.AspenCxs.CxsViewModel;
 using AspenTech.AspenHysys.EOGridForms;
 using AspenTech.AspenHysys.Infrastructure;
-using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Editors;
 using static AspenTech.AspenCxs.CxsViewModel.ShellTools;
 
 

@@ -1,6 +1,5 @@
 using AspenTech.ColumnAnalysis.UserInterfaces.Controls;
 using AspenTech.ColumnAnalysis.UserInterfaces.Controls.Trays;
-using AspenTech.ColumnAnalysis.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Collections.ObjectModel;
 using System.Windows.Data;
 using AspenTech.Visualisation.CommonShell.Framework.UI.Wpf.Commands;
-using Infragistics.Controls.Primitives;
 
 namespace Odf2Xaml
 {

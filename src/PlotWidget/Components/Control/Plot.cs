@@ -14,7 +14,6 @@ namespace Odf2Xaml
     using AspenTech.Visualisation.Wpf;
     using AspenTech.AspenHysys.Infrastructure;
     using AspenTech.ColumnAnalysis.UserInterfaces;
-    using Infragistics.Windows.Controls;
     using AspenTech.Visualisation.Controls.Plot.Wpf;
     
 
