@@ -8,7 +8,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using AspenTech.AspenHysys.Infrastructure;
-using AspenTech.AspenHysys.Localization;
 
 namespace Odf2Xaml
 {

@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Threading;
 using AspenTech.AspenHysys.Localization;
-using AspenTech.AspenHysys.UnmanagedWrapper;
-using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {
