@@ -48,10 +48,13 @@ namespace AspenTech.Engineering.GridControls
         private object _value;
         private readonly Type _valueType;
         private string _currentUnits;
-        // WPF value types are kept boxed, so that this class loads without WPF.
+        // WPF values are kept as object (or int), so that the model runs without WPF where no WPF member is called.
         private int _contentHorizontalAlignment;
         private object _fontWeight;
         private object _fontStyle;
+        private object _background;
+        private object _foreground;
+        private object _numberToTextConverter;
 
         internal DataCell(object value, Type valueType)
         {
@@ -72,9 +75,24 @@ namespace AspenTech.Engineering.GridControls
         public object Tag { get; set; }
         public string Tooltip { get; set; }
         public string Mask { get; set; }
-        public System.Windows.Media.Brush Background { get; set; }
-        public System.Windows.Media.Brush Foreground { get; set; }
-        public System.Windows.Data.IValueConverter NumberToTextConverter { get; set; }
+
+        public System.Windows.Media.Brush Background
+        {
+            get { return (System.Windows.Media.Brush)_background; }
+            set { _background = value; }
+        }
+
+        public System.Windows.Media.Brush Foreground
+        {
+            get { return (System.Windows.Media.Brush)_foreground; }
+            set { _foreground = value; }
+        }
+
+        public System.Windows.Data.IValueConverter NumberToTextConverter
+        {
+            get { return (System.Windows.Data.IValueConverter)_numberToTextConverter; }
+            set { _numberToTextConverter = value; }
+        }
 
         public System.Windows.HorizontalAlignment ContentHorizontalAlignment
         {
@@ -137,12 +155,22 @@ namespace AspenTech.Engineering.GridControls
             get
             {
                 string text = ValueAsString;
-                if (NumberToTextConverter != null && _value != null && !(_value is string))
-                    text = Convert.ToString(NumberToTextConverter.Convert(_value, typeof(string), null, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+                if (_numberToTextConverter != null && _value != null && !(_value is string))
+                    text = ConvertNumberToText();
                 if (Row != null && Row.DataTable != null)
                     return Row.DataTable.FixText(this, text);
                 return text;
             }
+        }
+
+        private string ConvertNumberToText()
+        {
+            return Convert.ToString(NumberToTextConverter.Convert(_value, typeof(string), null, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+        }
+
+        internal void SetBackground(object background)
+        {
+            _background = background;
         }
 
         /// <summary>Sets the value from text typed or pasted by the user, converted to the cell's value type.</summary>
@@ -183,9 +211,9 @@ namespace AspenTech.Engineering.GridControls
             Tag = feed.Tag;
             Tooltip = feed.Tooltip;
             Mask = feed.Mask;
-            Background = feed.Background;
-            Foreground = feed.Foreground;
-            NumberToTextConverter = feed.NumberToTextConverter;
+            _background = feed._background;
+            _foreground = feed._foreground;
+            _numberToTextConverter = feed._numberToTextConverter;
             _contentHorizontalAlignment = feed._contentHorizontalAlignment;
             _fontWeight = feed._fontWeight;
             _fontStyle = feed._fontStyle;
@@ -203,13 +231,19 @@ namespace AspenTech.Engineering.GridControls
     /// <summary>A cell holding a bool? (check box cell).</summary>
     public class DataCellBoolean : DataCell
     {
+        private object _template;
+
         internal DataCellBoolean(object value, Type valueType) : base(value, valueType)
         {
         }
 
         public bool IsThreeState { get; set; }
 
-        public System.Windows.DataTemplate Template { get; set; }
+        public System.Windows.DataTemplate Template
+        {
+            get { return (System.Windows.DataTemplate)_template; }
+            set { _template = value; }
+        }
 
         public new bool? Value
         {
@@ -228,8 +262,8 @@ namespace AspenTech.Engineering.GridControls
             if (b != null)
             {
                 IsThreeState = b.IsThreeState;
-                if (b.Template != null)
-                    Template = b.Template;
+                if (b._template != null)
+                    _template = b._template;
             }
             base.Reload(feed);
         }
@@ -353,10 +387,12 @@ namespace AspenTech.Engineering.GridControls
             }
         }
 
-        /// <summary>Creates a cell; its value type is the one given, else the value's (numbers nullable).</summary>
+        /// <summary>Creates a cell; its value type is the one given, else the value's (numbers nullable).
+        /// The callers pass only null for unused5, unused8 and unused9; background is a Brush (taken as object, so that
+        /// callers run without WPF).</summary>
         public static IDataCell CreateDataCell(object value, bool isReadOnly = false, IEnumerable<string> itemsSource = null,
-            CellUIType uiType = default(CellUIType), object editorSettings = null, System.Windows.Media.Brush background = null,
-            Type valueType = null, object foreground = null, object tag = null)
+            CellUIType uiType = default(CellUIType), object unused5 = null, object background = null,
+            Type valueType = null, object unused8 = null, object unused9 = null)
         {
             if (valueType == null)
             {
@@ -375,9 +411,7 @@ namespace AspenTech.Engineering.GridControls
             DataCell cell = valueType == BooleanType ? new DataCellBoolean(value, valueType) : new DataCell(value, valueType);
             cell.IsReadOnly = isReadOnly;
             cell.ItemsSource = itemsSource;
-            cell.Background = background;
-            cell.Foreground = foreground as System.Windows.Media.Brush;
-            cell.Tag = tag;
+            cell.SetBackground(background);
             return cell;
         }
 
