@@ -13,8 +13,6 @@ using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Xml;
 using AspenTech.AspenHysys.Infrastructure;
-using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Editors;
 
 
 namespace Odf2Xaml

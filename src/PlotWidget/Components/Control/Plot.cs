@@ -13,7 +13,6 @@ namespace Odf2Xaml
 
     using AspenTech.AspenHysys.Infrastructure;
     using AspenTech.ColumnAnalysis.UserInterfaces;
-    using Infragistics.Windows.Controls;
     
 
     public class Plot : OdfWidget
