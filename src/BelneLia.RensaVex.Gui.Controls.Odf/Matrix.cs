@@ -8,7 +8,7 @@ using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {
-    public class Matrix : MatrixBase
+    public partial class Matrix : MatrixBase
     {
         private int _totalrows;
         private double _rowheight;

@@ -567,7 +567,7 @@ namespace Odf2Xaml
 			{
 				_editingCell = content.Parent as DataGridCell;
 			}
-			_textBoxEdit = e.EditingElement as TextBox;
+			_textBoxEdit = e.EditingElement as System.Windows.Controls.TextBox;
 			OdfDataGrid grid = (OdfDataGrid)sender;
 			string path = e.Column.SortMemberPath;
 			string prefix = "col";
@@ -603,9 +603,9 @@ namespace Odf2Xaml
 				MatrixInfo info = _content[infoIndex];
 				if (info.ViewOnly != "True")
 				{
-					if (_SpaceEditing && e.EditingElement is TextBox)
+					if (_SpaceEditing && e.EditingElement is System.Windows.Controls.TextBox)
 					{
-						TextBox textBox = (TextBox)e.EditingElement;
+						System.Windows.Controls.TextBox textBox = (System.Windows.Controls.TextBox)e.EditingElement;
 						if (cellNode != null && cellNode.Attributes["unit"] != null)
 							unit = node.Attributes["unit"].Value;
 						if (string.IsNullOrEmpty(unit) && cellNode.Attributes["unit"] != null)
@@ -835,9 +835,9 @@ namespace Odf2Xaml
 							if (dr == null)
 								break;
 							FrameworkElement elt = odg.Columns[col].GetCellContent(dr);
-							if (elt is TextBox)
+							if (elt is System.Windows.Controls.TextBox)
 							{
-								var t = (TextBox)elt;
+								var t = (System.Windows.Controls.TextBox)elt;
 								if (t.SelectionStart < 0)
 									break;
 								t.SelectionStart += 1;
@@ -875,9 +875,9 @@ namespace Odf2Xaml
                             if (dr == null)
                                 break;
                             FrameworkElement elt = odg.Columns[col].GetCellContent(dr);
-                            if (elt is TextBox)
+                            if (elt is System.Windows.Controls.TextBox)
                             {
-                                var t = (TextBox)elt;
+                                var t = (System.Windows.Controls.TextBox)elt;
                                 if (t.SelectionStart <= 0)
                                     break;
                                 t.SelectionStart -= 1;

@@ -108,7 +108,7 @@ namespace Odf2Xaml
             FrameworkElementFactory img = new FrameworkElementFactory(typeof(System.Windows.Controls.Image));
             img.SetValue(FrameworkElement.NameProperty, icon);
             img.SetValue(System.Windows.Controls.Image.SourceProperty, GetIconImage(icon));
-            img.SetValue(System.Windows.Controls.Image.StretchProperty, Stretch.None);
+            img.SetValue(System.Windows.Controls.Image.StretchProperty, System.Windows.Media.Stretch.None);
 
             img.SetBinding(UIElement.VisibilityProperty, new Binding()
             {

@@ -49,12 +49,12 @@ namespace Odf2Xaml
             DataTemplate itemTemplate = new DataTemplate();
             
             FrameworkElementFactory factoryGrid = new FrameworkElementFactory(typeof(Grid));
-            FrameworkElementFactory btnElementFactory = new FrameworkElementFactory(typeof(Button));
-            btnElementFactory.SetValue(Button.MarginProperty, new Thickness(0, 1, 0, 1));
-            btnElementFactory.SetValue(Button.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+            FrameworkElementFactory btnElementFactory = new FrameworkElementFactory(typeof(System.Windows.Controls.Button));
+            btnElementFactory.SetValue(System.Windows.Controls.Button.MarginProperty, new Thickness(0, 1, 0, 1));
+            btnElementFactory.SetValue(System.Windows.Controls.Button.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
 
-            btnElementFactory.AddHandler(Button.ClickEvent, new RoutedEventHandler(btn_Click));
-            btnElementFactory.AddHandler(Button.LoadedEvent, new RoutedEventHandler(btn_Loaded));
+            btnElementFactory.AddHandler(System.Windows.Controls.Button.ClickEvent, new RoutedEventHandler(btn_Click));
+            btnElementFactory.AddHandler(System.Windows.Controls.Button.LoadedEvent, new RoutedEventHandler(btn_Loaded));
 
             if (Global.resourcedictionary != null)
             {
@@ -92,12 +92,12 @@ namespace Odf2Xaml
                 }
                 else
                 {
-                    btnElementFactory.SetValue(Button.ContentProperty, new Binding());
+                    btnElementFactory.SetValue(System.Windows.Controls.Button.ContentProperty, new Binding());
                 }
             }
             else
             {
-                btnElementFactory.SetValue(Button.ContentProperty, new Binding());
+                btnElementFactory.SetValue(System.Windows.Controls.Button.ContentProperty, new Binding());
             }
 
             if(info !=null && info.ButtonStyle == "LabelImage")
@@ -121,7 +121,7 @@ namespace Odf2Xaml
                 label.SetValue(TextBlock.HorizontalAlignmentProperty, HorizontalAlignment.Center);
                 label.SetValue(TextBlock.MarginProperty, new Thickness(4,0,2,0));
 
-                btnElementFactory.SetValue(Button.MarginProperty, new Thickness(2));
+                btnElementFactory.SetValue(System.Windows.Controls.Button.MarginProperty, new Thickness(2));
                 
                 stackPanel.AppendChild(label);
                 stackPanel.AppendChild(btnElementFactory);
@@ -199,7 +199,7 @@ namespace Odf2Xaml
 
         private void btn_Loaded(object sender, RoutedEventArgs e)
         {
-            Button btn = sender as Button;
+            System.Windows.Controls.Button btn = sender as System.Windows.Controls.Button;
             ItemsControl itemscontrol = OdfWidget.FindAncestor<ItemsControl>(btn);
             XmlNode node = itemscontrol?.DataContext as XmlNode;
             if (node != null)
@@ -232,7 +232,7 @@ namespace Odf2Xaml
 
         private void btn_Click(object sender, RoutedEventArgs e)
         {
-            Button btn = sender as Button;
+            System.Windows.Controls.Button btn = sender as System.Windows.Controls.Button;
             DataGridCell dataCell = OdfWidget.FindAncestor<DataGridCell>(btn);
             if (dataCell != null) // the dataCell is null if click a button which is in tooltip
             {
@@ -255,7 +255,7 @@ namespace Odf2Xaml
                     }
                     _matrix.SendMessage(command);
                     if (_info != null)
-                        _info.SetLastClickedZIndex();
+                        _info.SetLastClickedZIndex(null);
                 }                
             }
         }

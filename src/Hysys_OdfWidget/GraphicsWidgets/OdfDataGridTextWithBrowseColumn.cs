@@ -12,7 +12,7 @@ namespace Odf2Xaml
 {
     public class OdfDataGridTextWithBrowseColumn : DataGridTextColumn
     {
-        private List<Button> _buttons = null;
+        private List<System.Windows.Controls.Button> _buttons = null;
         private ImageSource _browseButtonIcon = null;
         private RoutedEventHandler _clickHandler = null;
 
@@ -27,7 +27,7 @@ namespace Odf2Xaml
         {
             if (this._buttons != null)
             {
-                foreach (Button b in this._buttons)
+                foreach (System.Windows.Controls.Button b in this._buttons)
                 {
                     b.Click -= this._clickHandler;
                 }
@@ -60,13 +60,13 @@ namespace Odf2Xaml
             }
 
             // check the root content of the cell, it might have new content
-            TextBox textBox = cell.Content as TextBox;
+            System.Windows.Controls.TextBox textBox = cell.Content as System.Windows.Controls.TextBox;
             if (textBox != null && textBox.Text.Length > 0)
             {
                 (fe as TextBlock).Text = textBox.Text;
             }
             
-            Button button = new Button();
+            System.Windows.Controls.Button button = new System.Windows.Controls.Button();
             button.Name = "BrowseButton";
             button.Visibility = Visibility.Hidden;
             if (this.BrowseButtonIcon != null)
@@ -92,7 +92,7 @@ namespace Odf2Xaml
             button.Click += this._clickHandler;
 
             if (this._buttons == null)
-                this._buttons = new List<Button>();
+                this._buttons = new List<System.Windows.Controls.Button>();
             this._buttons.Add(button);
 
             grid.Children.Add(fe);

@@ -559,11 +559,11 @@ namespace Odf2Xaml
       return checkbox;
     }
 
-    Button GetDataGridCellButton(XmlNode context, XmlNode colnode, DataGridCell cell)
+    System.Windows.Controls.Button GetDataGridCellButton(XmlNode context, XmlNode colnode, DataGridCell cell)
     {
-      var btn = new Button();
+      var btn = new System.Windows.Controls.Button();
       btn.Click += this.btn_Pressed;
-      var buttonstyle = new Style(typeof(Button), Global.resourcedictionary["Button"] as Style);
+      var buttonstyle = new Style(typeof(System.Windows.Controls.Button), Global.resourcedictionary["Button"] as Style);
       if (colnode.Attributes["a"] != null)
       {
         btn.Tag = colnode.Attributes["a"].Value;
@@ -585,7 +585,7 @@ namespace Odf2Xaml
       }
       else
       {
-        var contentsetter = new Setter(Button.ContentProperty, new Binding() { XPath = colnode.Name });
+        var contentsetter = new Setter(System.Windows.Controls.Button.ContentProperty, new Binding() { XPath = colnode.Name });
         buttonstyle.Setters.Add(contentsetter);
         btn.HorizontalAlignment = HorizontalAlignment.Stretch;
       }
@@ -676,7 +676,7 @@ namespace Odf2Xaml
 
     private XmlElement AddRow(XmlDocument doc, MatrixInfo info, XmlNode labelnode, string unit, int infoindex, int rowindex, ref int colindex)
     {
-      var row = this.AddElement(doc, doc.DocumentElement, "row");
+      var row = this.AddElement(doc, doc.DocumentElement, "row", null);
       AddAttribute(doc, row, "row", _totalrows.ToString());
       AddAttribute(doc, row, "filter", "in");
 		  _totalrows++;
@@ -769,7 +769,7 @@ namespace Odf2Xaml
 
     void btn_Pressed(object sender, RoutedEventArgs e)
     {
-      var btn = sender as Button;
+      var btn = sender as System.Windows.Controls.Button;
       if (btn != null && btn.Tag is string)
       {
         this.SendMessage((string)btn.Tag);

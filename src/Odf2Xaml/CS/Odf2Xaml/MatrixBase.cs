@@ -859,7 +859,7 @@ namespace Odf2Xaml
                 MatrixBase dataGrt = (MatrixBase)this._fieldmgr.FindNearestWidget(this.SynchronizeXOriginMatrix, this.ID);
                 if (dataGrt != null)
                 {
-                    double offset = dataGrt.GetScrollViewerOffset(isVertical: false);
+                    double offset = dataGrt.GetScrollViewerOffset(vertical: false);
                     if (offset != 0)
                         ((ScrollViewer)sender).ScrollToHorizontalOffset(offset);
                 }
@@ -869,7 +869,7 @@ namespace Odf2Xaml
                 MatrixBase dataGrt = (MatrixBase)this._fieldmgr.FindNearestWidget(this.SynchronizeYOriginMatrix, this.ID);
                 if (dataGrt != null)
                 {
-                    double offset = dataGrt.GetScrollViewerOffset(isVertical: true);
+                    double offset = dataGrt.GetScrollViewerOffset(vertical: true);
                     if (offset != 0)
                         ((ScrollViewer)sender).ScrollToVerticalOffset(offset);
                 }

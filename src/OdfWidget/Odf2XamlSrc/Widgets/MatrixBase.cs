@@ -612,9 +612,9 @@ namespace Odf2Xaml
                 XmlNode context = (XmlNode)e.Row.DataContext;
                 XmlNode cellnode = context.SelectSingleNode(path);
 
-                if (e.EditingElement is TextBox)
+                if (e.EditingElement is System.Windows.Controls.TextBox)
                 {
-                    TextBox tb = (TextBox)e.EditingElement;
+                    System.Windows.Controls.TextBox tb = (System.Windows.Controls.TextBox)e.EditingElement;
                     string newText = tb.Text;
                     bool valueChanged = false;
                     if (cellnode.Attributes["a"] != null)
