@@ -12,12 +12,7 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using System.Xml;
-using AspenTech.AspenCxs.CxsViewModel;
-using AspenTech.AspenHysys.EOGridForms;
 using AspenTech.AspenHysys.Infrastructure;
-using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Editors;
-using static AspenTech.AspenCxs.CxsViewModel.ShellTools;
 
 
 namespace Odf2Xaml

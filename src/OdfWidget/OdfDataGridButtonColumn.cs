@@ -7,8 +7,6 @@ using System.Xml;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
 using System.Windows.Data;
-using AspenTech.Visualisation.CommonShell.Framework.UI.Wpf.Commands;
-using Infragistics.Controls.Primitives;
 
 namespace Odf2Xaml
 {

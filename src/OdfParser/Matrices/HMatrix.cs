@@ -10,9 +10,7 @@ namespace Odf2Xaml
   using System.Collections.Generic;
   using AspenTech.AspenHysys.Infrastructure;
   using AspenTech.AspenHysys.Localization.Properties;
-  using AspenTech.ColumnAnalysis.UserInterfaces;
   using System.Windows.Input;
-  using AspenTech.Visualisation.CommonShell.Infrastructure.Wpf;
 
   public class HMatrix : MatrixBase
   {

@@ -6,7 +6,6 @@ namespace Odf2Xaml
   using System.Xml;
   using AspenTech.AspenHysys.Infrastructure;
   using AspenTech.AspenHysys.Localization.Properties;
-  using AspenTech.ColumnAnalysis.UserInterfaces;
 
   public class HWorkSheetMatrix : HMatrix
   {
@@ -185,7 +184,7 @@ namespace Odf2Xaml
 
               cmenu.Items.Add(new MenuItem
                 {
-                  Header = Resources.HideObject,
+                  Header = AspenTech.AspenHysys.Localization.Properties.Resources.HideObject,
                   CommandTarget = this,
                   Command = this.ODFMenuCommand,
                   CommandParameter = new ODFMenuItemContext()
@@ -196,7 +195,7 @@ namespace Odf2Xaml
 
               cmenu.Items.Add(new MenuItem
               {
-                Header = Resources.View,
+                Header = AspenTech.AspenHysys.Localization.Properties.Resources.View,
                 CommandTarget = this,
                 Command = this.ODFMenuCommand,
                 CommandParameter = new ODFMenuItemContext()
@@ -208,7 +207,7 @@ namespace Odf2Xaml
 
               cmenu.Items.Add(new MenuItem
               {
-                Header = Resources.Print,
+                Header = AspenTech.AspenHysys.Localization.Properties.Resources.Print,
                 CommandTarget = this,
                 Command = this.ODFMenuCommand,
                 CommandParameter = new ODFMenuItemContext()
@@ -222,7 +221,7 @@ namespace Odf2Xaml
               {
                 cmenu.Items.Add(new MenuItem
                 {
-                  Header = Resources.FindInPFD,
+                  Header = AspenTech.AspenHysys.Localization.Properties.Resources.FindInPFD,
                   CommandTarget = this,
                   Command = this.ODFMenuCommand,
                   CommandParameter = new ODFMenuItemContext()
@@ -237,7 +236,7 @@ namespace Odf2Xaml
               {
                 cmenu.Items.Add(new MenuItem
                 {
-                  Header = Resources.Connections,
+                  Header = AspenTech.AspenHysys.Localization.Properties.Resources.Connections,
                   CommandTarget = this,
                   Command = this.ODFMenuCommand,
                   CommandParameter = new ODFMenuItemContext()
@@ -250,7 +249,7 @@ namespace Odf2Xaml
 
               cmenu.Items.Add(new MenuItem
               {
-                Header = Resources.Delete,
+                Header = AspenTech.AspenHysys.Localization.Properties.Resources.Delete,
                 CommandTarget = this,
                 Command = this.ODFMenuCommand,
                 CommandParameter = new ODFMenuItemContext()

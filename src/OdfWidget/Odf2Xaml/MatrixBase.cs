@@ -7,7 +7,6 @@ using System.Xml;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Threading;
-using Infragistics.Controls.Grids.Primitives;
 using AspenTech.AspenHysys.Localization;
 using AspenTech.AspenHysys.UnmanagedWrapper;
 using AspenTech.AspenHysys.Infrastructure;

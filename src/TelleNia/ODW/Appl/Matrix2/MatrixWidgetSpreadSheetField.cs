@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Xml.Linq;
 using System.Xml.XPath;
 
-using AspenTech.ColumnAnalysis.UserInterfaces;
 using AspenTech.Engineering.GridControls;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenHysysUnmanagedWrapper;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using AspenTech.AspenHysys.Infrastructure;
-using Odf2Xaml.Utils;
 using AspenTech.Engineering.GridControls;
 
 #endregion
