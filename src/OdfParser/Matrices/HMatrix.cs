@@ -9,7 +9,6 @@ namespace Odf2Xaml
   using System.Xml;
   using System.Collections.Generic;
   using AspenTech.AspenHysys.Infrastructure;
-  using AspenTech.AspenHysys.Localization.Properties;
   using System.Windows.Input;
 
   public class HMatrix : MatrixBase

@@ -5,7 +5,6 @@ namespace Odf2Xaml
   using System.Windows.Controls;
   using System.Xml;
   using AspenTech.AspenHysys.Infrastructure;
-  using AspenTech.AspenHysys.Localization.Properties;
 
   public class HWorkSheetMatrix : HMatrix
   {
