@@ -1,0 +1,103 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml;
+using AspenTech.AspenHysys.Localization;
+using Odf2Xaml;
+using Xunit;
+
+namespace Odf2Xaml.Tests
+{
+    public class MatrixTests
+    {
+        // Rows of a matrix cell document: /Data/row/colN
+        private static ArrayList Rows(params string[] texts)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<Data></Data>");
+            ArrayList rows = new ArrayList();
+            foreach (string text in texts)
+            {
+                XmlElement row = doc.CreateElement("row");
+                XmlElement label = doc.CreateElement("col1");
+                label.InnerText = "x";
+                XmlElement cell = doc.CreateElement("col2");
+                cell.InnerText = text;
+                row.AppendChild(label);
+                row.AppendChild(cell);
+                doc.DocumentElement.AppendChild(row);
+                rows.Add(row);
+            }
+            return rows;
+        }
+
+        private static string[] Texts(ArrayList rows)
+        {
+            List<string> texts = new List<string>();
+            foreach (XmlElement row in rows)
+                texts.Add(row.SelectSingleNode("col2").InnerText);
+            return texts.ToArray();
+        }
+
+        [Fact]
+        public void SortComparerOrdersRowsByTheSortedColumn()
+        {
+            ArrayList rows = Rows("10", "9.5", "Beta", "alpha", "-1");
+            rows.Sort(new MatrixSortComparer(ListSortDirection.Ascending, "col2"));
+            Assert.Equal(new[] { "-1", "9.5", "10", "alpha", "Beta" }, Texts(rows));
+        }
+
+        [Fact]
+        public void SortComparerReversesDescending()
+        {
+            ArrayList rows = Rows("2", "3", "1");
+            rows.Sort(new MatrixSortComparer(ListSortDirection.Descending, "col2"));
+            Assert.Equal(new[] { "3", "2", "1" }, Texts(rows));
+        }
+
+        [Fact]
+        public void SortComparerPutsEmptyCellsLast()
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlElement empty = doc.CreateElement("row");
+            empty.InnerText = ODFWidgetRes.Str_Empty;
+            XmlElement full = doc.CreateElement("row");
+            full.InnerText = "1";
+            MatrixSortComparer comparer = new MatrixSortComparer(ListSortDirection.Ascending, null);
+            Assert.Equal(1, comparer.Compare(empty, full));
+            Assert.Equal(-1, comparer.Compare(full, empty));
+        }
+
+        [Fact]
+        public void SortComparerIgnoresNonElements()
+        {
+            MatrixSortComparer comparer = new MatrixSortComparer(ListSortDirection.Ascending, "col2");
+            Assert.Equal(0, comparer.Compare("a", "b"));
+        }
+
+        [Fact]
+        public void CompareAlphabeticalPutsNumbersBeforeTexts()
+        {
+            Assert.True("2".CompareAlphabetical("10") < 0);
+            Assert.True("zeta".CompareAlphabetical("5") > 0);
+            Assert.Equal(0, "Feed".CompareAlphabetical("feed"));
+        }
+
+        [Fact]
+        public void StringComparerOrdersLeadingNumbersByValue()
+        {
+            List<string> items = new List<string> { "Stage 10", "b", "", "12 Tray", "2 Tray", "A" };
+            items.Sort(new MyStringComparer());
+            Assert.Equal(new[] { "2 Tray", "12 Tray", "A", "b", "Stage 10", "" }, items.ToArray());
+        }
+
+        [Fact]
+        public void StringComparerTreatsTwoEmptiesAsEqual()
+        {
+            MyStringComparer comparer = new MyStringComparer();
+            Assert.Equal(0, comparer.Compare(null, ""));
+            Assert.Equal(-1, comparer.Compare("1a", "x"));
+            Assert.Equal(1, comparer.Compare("x", "1a"));
+        }
+    }
+}
