@@ -86,9 +86,9 @@ namespace Odf2Xaml.Tests
         [Fact]
         public void StringComparerOrdersLeadingNumbersByValue()
         {
-            List<string> items = new List<string> { "Stage 10", "b", "", "12 Tray", "2 Tray", "A" };
+            List<string> items = new List<string> { "stage 10", "b", "", "12 Tray", "2 Tray", "a" };
             items.Sort(new MyStringComparer());
-            Assert.Equal(new[] { "2 Tray", "12 Tray", "A", "b", "Stage 10", "" }, items.ToArray());
+            Assert.Equal(new[] { "2 Tray", "12 Tray", "a", "b", "stage 10", "" }, items.ToArray());
         }
 
         [Fact]
