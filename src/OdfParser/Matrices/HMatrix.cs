@@ -9,7 +9,6 @@ namespace Odf2Xaml
   using System.Xml;
   using System.Collections.Generic;
   using AspenTech.AspenHysys.Infrastructure;
-  using AspenTech.ColumnAnalysis.UserInterfaces;
   using System.Windows.Input;
 
   public class HMatrix : MatrixBase
@@ -557,11 +556,11 @@ namespace Odf2Xaml
       return checkbox;
     }
 
-    Button GetDataGridCellButton(XmlNode context, XmlNode colnode, DataGridCell cell)
+    System.Windows.Controls.Button GetDataGridCellButton(XmlNode context, XmlNode colnode, DataGridCell cell)
     {
-      var btn = new Button();
+      var btn = new System.Windows.Controls.Button();
       btn.Click += this.btn_Pressed;
-      var buttonstyle = new Style(typeof(Button), Global.resourcedictionary["Button"] as Style);
+      var buttonstyle = new Style(typeof(System.Windows.Controls.Button), Global.resourcedictionary["Button"] as Style);
       if (colnode.Attributes["a"] != null)
       {
         btn.Tag = colnode.Attributes["a"].Value;
@@ -583,7 +582,7 @@ namespace Odf2Xaml
       }
       else
       {
-        var contentsetter = new Setter(Button.ContentProperty, new Binding() { XPath = colnode.Name });
+        var contentsetter = new Setter(System.Windows.Controls.Button.ContentProperty, new Binding() { XPath = colnode.Name });
         buttonstyle.Setters.Add(contentsetter);
         btn.HorizontalAlignment = HorizontalAlignment.Stretch;
       }
@@ -674,7 +673,7 @@ namespace Odf2Xaml
 
     private XmlElement AddRow(XmlDocument doc, MatrixInfo info, XmlNode labelnode, string unit, int infoindex, int rowindex, ref int colindex)
     {
-      var row = this.AddElement(doc, doc.DocumentElement, "row");
+      var row = this.AddElement(doc, doc.DocumentElement, "row", null);
       AddAttribute(doc, row, "row", _totalrows.ToString());
       AddAttribute(doc, row, "filter", "in");
 		  _totalrows++;
@@ -767,7 +766,7 @@ namespace Odf2Xaml
 
     void btn_Pressed(object sender, RoutedEventArgs e)
     {
-      var btn = sender as Button;
+      var btn = sender as System.Windows.Controls.Button;
       if (btn != null && btn.Tag is string)
       {
         this.SendMessage((string)btn.Tag);
