@@ -156,7 +156,8 @@ namespace Odf2Xaml
     {
         Exponential,
         FixedDecimalPoint,
-        SignificantFigures
+        SignificantFigures,
+        SignificantDecimalPoint
     }
 
     public interface INumericFieldInterface
@@ -217,7 +218,8 @@ namespace Odf2Xaml
         NotReady,
         TwoDimPlot,
         StripDimPlot,
-        ThreeDimPlot
+        ThreeDimPlot,
+        LiveDataPlot
     }
 
     public enum PrintType

@@ -841,7 +841,7 @@ namespace Odf2Xaml
             {
                 if (null == _mycustomMultiYAxis)
                 {
-                    _mycustomMultiYAxis = new CustomMultiAxis(graph);
+                    _mycustomMultiYAxis = new CustomMultiAxis(graph, new LinearAxisAnnotator());
                     BuildChildYAxes(_mycustomMultiYAxis);
                 }
                 return _mycustomMultiYAxis;

@@ -10,9 +10,6 @@ namespace Odf2Xaml
 {
     public partial class PlotWidget : UserControl
     {
-        public static readonly RoutedEvent PlotWidgetDisplayEvent = EventManager.RegisterRoutedEvent("PlotWidgetDisplay", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PlotWidget));
-        public static readonly RoutedEvent PlotWidgetPrintEvent = EventManager.RegisterRoutedEvent("PlotWidgetPrint", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PlotWidget));
-
         internal void SetThreeDimGraphRotation(ThreeDimRotationInfos GraphThreeDimRotationInfos)
         {
             if (PlotType == "ThreeDimPlot" && null != this.graph && this.graph.AxesStyle == PlotAxesStyle.ThreeDimAxes)
