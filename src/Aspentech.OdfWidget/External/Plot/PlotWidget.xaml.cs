@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using AspenTech.Visualisation.Controls.Plot;
 using AspenTech.Visualisation.Controls.Support;
-using AspenTech.AspenHysys.Localization;
 using _3dPlot.ThreeDimChartPropDlg;
 using Odf2Xaml.Resources;
 using Microsoft.Win32;
