@@ -38,8 +38,8 @@ namespace Odf2Xaml
                 {
                     if (_control == null)
                     {
-                        _control = new Button();
-                        (_control as Button).MouseDoubleClick += EditResourceWidget_MouseDoubleClick;
+                        _control = new System.Windows.Controls.Button();
+                        (_control as System.Windows.Controls.Button).MouseDoubleClick += EditResourceWidget_MouseDoubleClick;
                     }
                 }
                 else
@@ -90,11 +90,11 @@ namespace Odf2Xaml
         {
             if (ResourceType == "Font")
             {
-                (_control as Button).Template = GetTemplate("TemplateForEditResourceWidget");
+                (_control as System.Windows.Controls.Button).Template = GetTemplate("TemplateForEditResourceWidget");
             }
             else if (ResourceType == "Color")
             {
-                (_control as Button).Template = GetTemplate("TemplateForColorResourceWidget");
+                (_control as System.Windows.Controls.Button).Template = GetTemplate("TemplateForColorResourceWidget");
             }
             if (_bLoaded == true)
             {
@@ -204,7 +204,7 @@ namespace Odf2Xaml
                 XmlDocument _xmldoc = new XmlDocument();
                 _xmldoc.LoadXml(colorText);
                 string[] items = _xmldoc.FirstChild.FirstChild.InnerText.Split();
-                Button btn = (Button)_control;
+                System.Windows.Controls.Button btn = (System.Windows.Controls.Button)_control;
                 if (btn != null)
                 {
                     Color c = new Color();
@@ -224,7 +224,7 @@ namespace Odf2Xaml
 
         private void UpdateFontContent()
         {
-            Button btn = _control as Button;
+            System.Windows.Controls.Button btn = _control as System.Windows.Controls.Button;
             btn.Background = System.Windows.Media.Brushes.White;
 
             // Element 1 = Font name

@@ -20,18 +20,18 @@ namespace Odf2Xaml
 
         public FileLocationList() : base()
         {
-            _control = new ListBox();
+            _control = new System.Windows.Controls.ListBox();
             this.Loaded += this.FileLocationList_Loaded;
             _control.Loaded += this.wpfControl_Loaded;
 
             fileLocDirsDrives = new ObservableCollection<string>();
-            ((ListBox)_control).ItemsSource = fileLocDirsDrives;
-            ((ListBox)_control).MouseDoubleClick += FileLocationList_MouseDoubleClick;
+            ((System.Windows.Controls.ListBox)_control).ItemsSource = fileLocDirsDrives;
+            ((System.Windows.Controls.ListBox)_control).MouseDoubleClick += FileLocationList_MouseDoubleClick;
         }
 
         private void FileLocationList_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            ListBox fileLocDirsDrivesListBox = (ListBox)_control;
+            System.Windows.Controls.ListBox fileLocDirsDrivesListBox = (System.Windows.Controls.ListBox)_control;
             // make sure it's been loaded and has something selected
             if (_bLoaded && fileLocDirsDrivesListBox.SelectedIndex >= 0 && !string.IsNullOrWhiteSpace(TargetMoniker))
             {
@@ -73,7 +73,7 @@ namespace Odf2Xaml
                 this.SetStyle("ListBox");
                 this.WidgetLoaded();
 
-                ListBox fileLocDirsDrivesListBox = ((ListBox)_control);
+                System.Windows.Controls.ListBox fileLocDirsDrivesListBox = ((System.Windows.Controls.ListBox)_control);
                 this.UpdateDirsDrives();
                 if (fileLocDirsDrivesListBox.SelectedItem != null)
                 {

@@ -139,7 +139,7 @@ namespace Odf2Xaml
 
             return new Image()
             {
-                Stretch = Stretch.None,
+                Stretch = System.Windows.Media.Stretch.None,
                 
                 Source = new BitmapImage(new Uri(sb.ToString(), UriKind.RelativeOrAbsolute))
             };

@@ -12,8 +12,8 @@ namespace Odf2Xaml
     public class SpinnerInput : OdfWidget
     {
         //Commonly used controls.
-        private Button _upbutton;
-        private Button _downbutton;
+        private System.Windows.Controls.Button _upbutton;
+        private System.Windows.Controls.Button _downbutton;
         private NumericalInput _text;
         private StackPanel _panel;
         private StackPanel _panel2;
@@ -23,8 +23,8 @@ namespace Odf2Xaml
         {
             _control = new Canvas();
             _text = new NumericalInput();
-            _upbutton = new Button();
-            _downbutton = new Button();
+            _upbutton = new System.Windows.Controls.Button();
+            _downbutton = new System.Windows.Controls.Button();
 
             Loaded += SpinnerInput_Loaded;
         }
@@ -132,7 +132,7 @@ namespace Odf2Xaml
 
         void _updownbutton_Click(object sender, RoutedEventArgs e)
         {
-            Button but = (Button)sender;
+            System.Windows.Controls.Button but = (System.Windows.Controls.Button)sender;
             double nval;
 
             //Handle updown button clicks.

@@ -98,7 +98,7 @@ namespace Odf2Xaml
                     sb.AppendLine();
                 }
 
-                var tb = new TextBox() 
+                var tb = new System.Windows.Controls.TextBox() 
                 { Text = sb.ToString(), AcceptsReturn = true, 
                     VerticalScrollBarVisibility= ScrollBarVisibility.Auto, 
                     HorizontalScrollBarVisibility = ScrollBarVisibility.Auto,
