@@ -11,7 +11,6 @@ namespace Odf2Xaml
   using AspenTech.AspenHysys.Infrastructure;
   using AspenTech.ColumnAnalysis.UserInterfaces;
   using System.Windows.Input;
-  using AspenTech.Visualisation.CommonShell.Infrastructure.Wpf;
 
   public class HMatrix : MatrixBase
   {
