@@ -47,7 +47,9 @@ namespace Odf2Xaml.Matrix2
     {
         Scalar,
         One,
-        Two
+        Two,
+        Zero = Scalar,
+        NonDimension = Scalar
     }
 
     public enum SCIERR

@@ -40,6 +40,37 @@ namespace AspenTech.Visualisation.Controls.Plot
         object Tag { get; set; }
     }
 
+    /// <summary>A scooter that holds what is set on it.</summary>
+    internal class GraphScooter : IGraphScooter
+    {
+        internal GraphScooter(IGraphAxis axis, PlotRenderer renderer)
+        {
+            LinkedAxis = axis;
+            Renderer = renderer;
+            LabelFontFamily = new FontFamily("Segoe UI");
+        }
+
+        public FontFamily LabelFontFamily { get; private set; }
+
+        public Color LineColour { get; set; }
+
+        public double LineWidth { get; set; }
+
+        public IGraphAxis LinkedAxis { get; private set; }
+
+        public PlotRenderer Renderer { get; private set; }
+
+        public object ScooterPosition { get; set; }
+
+        public ScooterType ScooterType { get; set; }
+
+        public bool ShowIntersectTicks { get; set; }
+
+        public bool ShowIntersectValues { get; set; }
+
+        public object Tag { get; set; }
+    }
+
     /// <summary>How the elements of a graph are laid out in its frame.</summary>
     public class GraphLayout
     {
@@ -60,6 +91,7 @@ namespace AspenTech.Visualisation.Controls.Plot
         private PlotCanvasBase _titleVisual;
         private readonly TextBlock _titleText = new TextBlock();
         private readonly DataSeriesCollection _dataSeries = new DataSeriesCollection();
+        private readonly List<IGraphScooter> _scooters = new List<IGraphScooter>();
 
         public Graph()
         {
@@ -105,10 +137,18 @@ namespace AspenTech.Visualisation.Controls.Plot
         /// <summary>The rotation of a 3-D graph.</summary>
         public AxisAngleRotation3D SceneRotation { get; private set; }
 
-        /// <summary>The scooters of the graph; the stand-in makes none.</summary>
+        /// <summary>The scooters of the graph.</summary>
         public IEnumerable<IGraphScooter> ScooterCollection
         {
-            get { return new IGraphScooter[0]; }
+            get { return _scooters; }
+        }
+
+        /// <summary>Adds a scooter linked to the axis <paramref name="axis"/>.</summary>
+        public IGraphScooter NewScooter(PlotAxisID axis)
+        {
+            GraphScooter scooter = new GraphScooter(Axes.GetAxis(axis), Renderer);
+            _scooters.Add(scooter);
+            return scooter;
         }
 
         public string Title

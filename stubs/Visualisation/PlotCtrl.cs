@@ -129,6 +129,12 @@ namespace AspenTech.Visualisation.Controls.Plot
         {
         }
 
+        /// <summary>Puts a visual of the caller's on the plot's canvas.</summary>
+        public void AddChildVisual(UIElement child)
+        {
+            _plot.Renderer.Visual.AddChild(child, new Point(0, 0));
+        }
+
         /// <summary>Removes a visual that was added to one of the plot's canvases.</summary>
         public void RemoveChildVisual(UIElement child)
         {

@@ -763,7 +763,7 @@ namespace Odf2Xaml
                 return;
             }
 
-            if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift) && grid.SelectionMode != DataGridSelectionMode.None)
+            if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift) && grid.SelectionMode != DataGridSelectionMode.Single)
             {
                 if (cellShiftStartWith != null)
                 {

@@ -887,7 +887,7 @@ namespace Odf2Xaml
                 {
                     Binding fontWTBinding = new Binding();
                     fontWTBinding.XPath = "col1/@fontWeight";
-                    style.Setters.Add(new Setter(FontWeightProperty, fontWTBinding));
+                    style.Setters.Add(new Setter(Control.FontWeightProperty, fontWTBinding));
                 }
             }
             else if (colpath == "BooleanMatrixInfo")
@@ -899,7 +899,7 @@ namespace Odf2Xaml
             else if (isColor)
             {
                 style.BasedOn = Global.resourcedictionary["ColourCellStyle"] as Style;
-                style.Setters.Add(new Setter(TemplateProperty, GetTemplate("TemplateForDataGridColourCell")));
+                style.Setters.Add(new Setter(Control.TemplateProperty, GetTemplate("TemplateForDataGridColourCell")));
                 style.Setters.Add(new EventSetter(LoadedEvent, new RoutedEventHandler(CellColorEditor_Loaded)));
             }
             else
@@ -914,20 +914,20 @@ namespace Odf2Xaml
                 }
                 Binding colorBinding = new Binding();
                 colorBinding.XPath = colpath + "/@color";
-                style.Setters.Add(new Setter(ForegroundProperty, colorBinding));
+                style.Setters.Add(new Setter(Control.ForegroundProperty, colorBinding));
                 Binding fsBinding = new Binding();
                 fsBinding.XPath = colpath + "/@fontStyle";
-                style.Setters.Add(new Setter(FontStyleProperty, fsBinding));
+                style.Setters.Add(new Setter(Control.FontStyleProperty, fsBinding));
                 Binding fontWTBinding = new Binding();
                 fontWTBinding.XPath = colpath + "/@fontWeight";
-                style.Setters.Add(new Setter(FontWeightProperty, fontWTBinding));
+                style.Setters.Add(new Setter(Control.FontWeightProperty, fontWTBinding));
                 Binding alignWestBinding = new Binding();
                 alignWestBinding.XPath = colpath + "/@alignWest";
                 style.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, alignWestBinding));
                 Binding bkBinding = new Binding();
                 bkBinding.XPath = colpath + "/@background";
-                style.Setters.Add(new Setter(BackgroundProperty, bkBinding));
-                style.Setters.Add(new Setter(TemplateProperty, GetTemplate("TemplateForDataGridCell")));
+                style.Setters.Add(new Setter(Control.BackgroundProperty, bkBinding));
+                style.Setters.Add(new Setter(Control.TemplateProperty, GetTemplate("TemplateForDataGridCell")));
             }
             style.Setters.Add(new EventSetter(MouseMoveEvent, new MouseEventHandler(Cell_MouseMove)));
             style.Setters.Add(new EventSetter(Control.PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(Cell_PreviewMouseLeftButtonUp)));

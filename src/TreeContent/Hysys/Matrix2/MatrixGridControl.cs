@@ -607,7 +607,7 @@ namespace Odf2Xaml.Matrix2
                                 var sprase = field as MatrixWidgetSpreadSheetField;
                                 if(sprase.IsTrackedCellFormula())
                                 {
-                                    sprase.UpdateCellData(dc);
+                                    sprase.UpdateCellData(dc, dc.Value, dc.Value);
                                 }
                             }
                         }

@@ -207,7 +207,7 @@ namespace Odf2Xaml.Matrix2
             double copiedValue = 0.0;
             CPCBRetVal cbVal;
 
-            cbVal = CHysysClipboardMgrHelper.CBFindNumber(ref copiedValue, this.Unitless, x, y);
+            cbVal = CHysysClipboardMgrHelper.CBFindNumber(ref copiedValue, Unitless, x, y);
 
             if (cbVal == CPCBRetVal.E_OK)
             {
