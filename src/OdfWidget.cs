@@ -47,7 +47,9 @@ namespace Odf2Xaml.Matrix2
     {
         Scalar,
         One,
-        Two
+        Two,
+        Zero = Scalar,
+        NonDimension = Scalar
     }
 
     public enum SCIERR
@@ -156,7 +158,8 @@ namespace Odf2Xaml
     {
         Exponential,
         FixedDecimalPoint,
-        SignificantFigures
+        SignificantFigures,
+        SignificantDecimalPoint
     }
 
     public interface INumericFieldInterface
@@ -217,7 +220,8 @@ namespace Odf2Xaml
         NotReady,
         TwoDimPlot,
         StripDimPlot,
-        ThreeDimPlot
+        ThreeDimPlot,
+        LiveDataPlot
     }
 
     public enum PrintType

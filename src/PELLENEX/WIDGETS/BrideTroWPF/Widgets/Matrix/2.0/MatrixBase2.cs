@@ -1,17 +1,7 @@
 using AspenHysysUnmanagedWrapper;
 using AspenTech.AspenHysys.Infrastructure;
 using AspenTech.AspenHysys.Localization;
-using AspenTech.ColumnAnalysis.UserInterfaces;
-using Infragistics.Controls.Editors;
-using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Editors.Events;
-using Infragistics.Windows.Helpers;
 using Odf2Xaml.Matrix2;
-using Odf2Xaml.Matrix2.Commands;
-using Odf2Xaml.Matrix2.Editors;
-using Odf2Xaml.Matrix2.Editors.IntelliOsm;
-using Odf2Xaml.Matrix2.MyInfo;
-using Odf2Xaml.Matrix2.ValueConvertor;
 using System;
 using System.Collections;
 using System.Collections.Generic;
