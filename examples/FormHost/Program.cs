@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using AspenTech.AspenCxs.CxsViewModel;
 using AspenTech.AspenHysys.Infrastructure;
 using Microsoft.Practices.Composite.Events;
 using Odf2Xaml;
 using Unity;
+using Unity.Lifetime;
 
 namespace FormHost
 {
@@ -32,6 +34,7 @@ namespace FormHost
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
             container.RegisterInstance<IHysysApplication>(new HostApplication());
             container.RegisterInstance<IHysysViewableCreator>(new HostViewableCreator(valve));
+            container.RegisterType<CxvSharedParameters>(new ContainerControlledLifetimeManager());
 
             HysysInterface hysys = new HysysInterface();
             hysys.SetInterface(valve);

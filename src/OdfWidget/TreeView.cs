@@ -80,7 +80,7 @@ namespace Odf2Xaml
         {
             foreach (XmlNode node in parent.SelectNodes("item"))
             {
-                TreeViewItem item = new TreeViewItem();
+                TreeViewItem item = new TreeViewCustomItem();
                 item.Header = node.Attributes["name"].Value;
                 item.Tag = node.Attributes["value"].Value;
                 items.Add(item);

@@ -24,7 +24,8 @@ namespace Odf2Xaml
     ///     &lt;GenObj ID="..."&gt;&lt;Entry v1="unique tag"/&gt;&lt;/GenObj&gt;
     ///   &lt;/Root&gt;
     /// The XAML uses the prefixes odf (OdfNamespace) and odfm2 (Matrix2Namespace). The content of a
-    /// TabItem with NotLoaded="True" is loaded when the tab is first selected.
+    /// TabItem with NotLoaded="True" is loaded when the tab is first selected. A widget with
+    /// viewvisibility="{view manager} {mask}" is left out unless bit n of mask is set, n being the view manager's state.
     /// </summary>
     public class FormBuilder
     {
@@ -175,6 +176,7 @@ namespace Odf2Xaml
             {
                 SubViewMgr mgr = _viewmgr.FindMgr(node.Attributes["ID"].Value, false, false);
                 mgr.TargetMoniker = node["TargetMoniker"].Attributes["v1"].Value;
+                mgr.Retrieve(_rootmoniker);
             }
 
             Field field = NewField(fieldname, view.SelectSingleNode("Field[@Name='Panel']"), host);
@@ -200,8 +202,7 @@ namespace Odf2Xaml
         /// </summary>
         private void LoadField(Field field)
         {
-            XmlDocument source = new XmlDocument();
-            source.LoadXml(field.Node.FirstChild.OuterXml);
+            XmlDocument source = FieldSource(field);
             field.Mgr.Source = source.InnerXml;
 
             foreach (XmlNode item in source.SelectNodes("//odf:TabItem[@NotLoaded='True']", _nsmgr))
@@ -216,6 +217,25 @@ namespace Odf2Xaml
             UIElement element = (UIElement)XamlReader.Parse(source.OuterXml);
             Global.formbuilder = prebuilder;
             field.Panel.Children.Add(element);
+        }
+
+        /// <summary>
+        /// The XAML of a field without the widgets whose viewvisibility the state of their view manager doesn't match.
+        /// </summary>
+        private XmlDocument FieldSource(Field field)
+        {
+            XmlDocument source = new XmlDocument();
+            source.LoadXml(field.Node.FirstChild.OuterXml);
+            ArrayList elements = new ArrayList();
+            foreach (XmlNode node in source.SelectNodes("//*[@viewvisibility]"))
+                elements.Add(node);
+            foreach (XmlElement element in elements)
+            {
+                string[] parts = element.GetAttribute("viewvisibility").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (!_viewmgr.MatchState(parts[0], long.Parse(parts[1]), false))
+                    element.ParentNode.RemoveChild(element);
+            }
+            return source;
         }
 
         private Field FindField(string name)
