@@ -27,6 +27,13 @@ namespace FormHost
                 "<Option value=\"2\">Quick opening</Option></OptList></value>");
             Put(valve, "Cv.0", ViewableReqType.REQTYPE_NumericValue,
                 "<value><float>250</float><Unit>USGPM</Unit><UnitList UCT=\"40\"><Unit>USGPM</Unit></UnitList></value>");
+            // The Matrix page: the row labels and the two columns, one value per row.
+            Put(valve, "StreamName.[]", ViewableReqType.Value,
+                "<value><array><value><text>Inlet</text></value><value><text>Outlet</text></value></array></value>");
+            Put(valve, "Temperature.[]", ViewableReqType.VIEWABLEREQ_TYPE_SCALARREAL,
+                "<value><array><value><float>25</float><Unit>C</Unit></value><value><float>23.4</float><Unit>C</Unit></value></array></value>");
+            Put(valve, "MolarFlow.[]", ViewableReqType.VIEWABLEREQ_TYPE_SCALARREAL,
+                "<value><array><value><float>100</float><Unit>kgmole/h</Unit></value><value><float>100</float><Unit>kgmole/h</Unit></value></array></value>");
 
             IUnityContainer container = new UnityContainer();
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
