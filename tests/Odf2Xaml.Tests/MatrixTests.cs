@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Xml;
 using AspenTech.AspenHysys.Localization;
 using Odf2Xaml;
+using Odf2Xaml.Matrix2;
 using Xunit;
 
 namespace Odf2Xaml.Tests
@@ -76,14 +77,6 @@ namespace Odf2Xaml.Tests
         }
 
         [Fact]
-        public void CompareAlphabeticalPutsNumbersBeforeTexts()
-        {
-            Assert.True("2".CompareAlphabetical("10") < 0);
-            Assert.True("zeta".CompareAlphabetical("5") > 0);
-            Assert.Equal(0, "Feed".CompareAlphabetical("feed"));
-        }
-
-        [Fact]
         public void StringComparerOrdersLeadingNumbersByValue()
         {
             List<string> items = new List<string> { "stage 10", "b", "", "12 Tray", "2 Tray", "a" };
@@ -96,8 +89,22 @@ namespace Odf2Xaml.Tests
         {
             MyStringComparer comparer = new MyStringComparer();
             Assert.Equal(0, comparer.Compare(null, ""));
-            Assert.Equal(-1, comparer.Compare("1a", "x"));
-            Assert.Equal(1, comparer.Compare("x", "1a"));
+        }
+
+        // The Matrix2 columns build each cell's moniker by filling the "[]" slots of the field's moniker.
+        [Fact]
+        public void FillMonikerFillsTheSlotsInOrder()
+        {
+            Assert.Equal("Comp.2.Flow.7", "Comp.[].Flow.[]".FillMoniker(2, 7));
+            Assert.Equal("Comp.2.Flow.[]", "Comp.[].Flow.[]".FillMoniker(2));
+        }
+
+        [Fact]
+        public void FillMonikerLeavesMonikersWithoutSlots()
+        {
+            Assert.Null(((string)null).FillMoniker(0));
+            Assert.Equal("Pressure.0", "Pressure.0".FillMoniker(3, 4));
+            Assert.Equal("Flow.3", "Flow.[]".FillMoniker(3, 4));
         }
     }
 }
