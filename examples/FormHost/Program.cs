@@ -27,6 +27,35 @@ namespace FormHost
                 "<Option value=\"2\">Quick opening</Option></OptList></value>");
             Put(valve, "Cv.0", ViewableReqType.REQTYPE_NumericValue,
                 "<value><float>250</float><Unit>USGPM</Unit><UnitList UCT=\"40\"><Unit>USGPM</Unit></UnitList></value>");
+            // The plot XML the Plot widget asks for with ViewableReqType.Plot under its PlotDescription (a TwoDimPlot).
+            Put(valve, "CharacteristicPlot", ViewableReqType.Plot,
+                "<value><plot><type>TwoDimPlot</type>" +
+                "<Title><AbsPlotText Text=\"Valve characteristic\" Visible=\"1\" Scale=\"1.2\" ColorR=\"0\" ColorG=\"0\" ColorB=\"0\">" +
+                "<FillBackground Action=\"0\" ColorR=\"255\" ColorG=\"255\" ColorB=\"255\" /><ShowBorder Action=\"0\" ColorR=\"0\" ColorG=\"0\" ColorB=\"0\" />" +
+                "</AbsPlotText></Title>" +
+                "<TwoDimDataPlotArea><DoFill Action=\"1\" ColorR=\"255\" ColorG=\"255\" ColorB=\"255\" /><DoBorder Action=\"1\" ColorR=\"0\" ColorG=\"0\" ColorB=\"0\" />" +
+                "<Grid Visible=\"1\" PlotMinorGrid=\"0\"><XGrid Visible=\"1\" /><YGrid Visible=\"1\" />" +
+                "<MajorGridLine ColorR=\"192\" ColorG=\"192\" ColorB=\"192\" /><MinorGridLine ColorR=\"224\" ColorG=\"224\" ColorB=\"224\" /></Grid></TwoDimDataPlotArea>" +
+                "<XAxis><Axis LogAxis=\"0\" LowVal=\"0\" HighVal=\"100\" AxisFormat=\"%3.0f\">" +
+                "<LabelAxis Visible=\"1\" Label=\"Valve opening\" Unit=\"%\" Scale=\"1.2\" ColorR=\"0\" ColorG=\"0\" ColorB=\"0\" />" +
+                "<AutoScaleManager doAutoScaleMin=\"0\" doAutoScaleMax=\"0\" AutoScaleMin=\"0\" AutoScaleMax=\"100\" /></Axis></XAxis>" +
+                "<YAxis ID=\"0\"><Axis LogAxis=\"0\" LowVal=\"0\" HighVal=\"100\" AxisFormat=\"%3.0f\">" +
+                "<LabelAxis Visible=\"1\" Label=\"Flow\" Unit=\"%\" Scale=\"1.2\" ColorR=\"0\" ColorG=\"0\" ColorB=\"0\" />" +
+                "<AutoScaleManager doAutoScaleMin=\"0\" doAutoScaleMax=\"0\" AutoScaleMin=\"0\" AutoScaleMax=\"100\" /></Axis></YAxis>" +
+                "<PlotData Visible=\"1\"><CustomXYAxis YAxisID=\"0\" /><DataSets ShowSymbol=\"1\" ShowLine=\"1\">" +
+                "<ConnectLine Thickness=\"1\" Style=\"0\" ColorR=\"0\" ColorG=\"0\" ColorB=\"255\" /><Symbol Scale=\"1\" Shape=\"0\" />" +
+                "<DataSet><XY X=\"0\" Y=\"0\" /><XY X=\"25\" Y=\"25\" /><XY X=\"50\" Y=\"50\" /><XY X=\"75\" Y=\"75\" /><XY X=\"100\" Y=\"100\" /></DataSet>" +
+                "</DataSets></PlotData>" +
+                "<PlotData Visible=\"1\"><CustomXYAxis YAxisID=\"0\" /><DataSets ShowSymbol=\"1\" ShowLine=\"1\">" +
+                "<ConnectLine Thickness=\"1\" Style=\"2\" ColorR=\"255\" ColorG=\"0\" ColorB=\"0\" /><Symbol Scale=\"1\" Shape=\"1\" />" +
+                "<DataSet><XY X=\"0\" Y=\"2\" /><XY X=\"25\" Y=\"5.3\" /><XY X=\"50\" Y=\"14.1\" /><XY X=\"75\" Y=\"37.6\" /><XY X=\"100\" Y=\"100\" /></DataSet>" +
+                "</DataSets></PlotData>" +
+                "<Legend Visible=\"1\"><Title Text=\"Characteristic\" Scale=\"1\" ColorR=\"0\" ColorG=\"0\" ColorB=\"0\" />" +
+                "<LegItem VisibleInLegend=\"1\" DataVisible=\"1\" Type=\"Line\" SymbolShow=\"1\" LineShow=\"1\"><LegText Text=\"Linear\" />" +
+                "<Line ColorR=\"0\" ColorG=\"0\" ColorB=\"255\" /><Symbol ColorR=\"0\" ColorG=\"0\" ColorB=\"255\" Shape=\"0\" /></LegItem>" +
+                "<LegItem VisibleInLegend=\"1\" DataVisible=\"1\" Type=\"Line\" SymbolShow=\"1\" LineShow=\"1\"><LegText Text=\"Equal percentage\" />" +
+                "<Line ColorR=\"255\" ColorG=\"0\" ColorB=\"0\" /><Symbol ColorR=\"255\" ColorG=\"0\" ColorB=\"0\" Shape=\"1\" /></LegItem>" +
+                "</Legend></plot></value>");
 
             IUnityContainer container = new UnityContainer();
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
