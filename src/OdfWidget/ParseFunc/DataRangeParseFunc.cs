@@ -9,7 +9,7 @@ namespace Odf2Xaml
         {
             var res = "0";
             string val;
-            if (PlotWidgetParser.AttrToString(datanode, attrinme, out val)==ParserResult.Success)
+            if (PlotWidgetParser.AttrToString(datanode, attrinme, out val)==ErroCode.Success)
             {
                 res = val;
                 if (res != lastres)
@@ -129,7 +129,7 @@ namespace Odf2Xaml
                 {
                     string highvalstr = "";
                     string val;
-                    if (PlotWidgetParser.AttrToString(node[i], attriname, out val) == ParserResult.Success)
+                    if (PlotWidgetParser.AttrToString(node[i], attriname, out val) == ErroCode.Success)
                     {
                         highvalstr = val;
                     }
