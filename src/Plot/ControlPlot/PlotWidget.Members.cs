@@ -407,7 +407,7 @@ namespace Odf2Xaml
         /// </summary>
         private void SetRMBDlgData()
         {
-            myPlotControl.ContextMenu = new ContextMenu();
+            myPlotControl.ContextMenu = new SCContextMenu();
             UpdateSelectItmesInContextMenu();
         }
 
