@@ -10,16 +10,11 @@ namespace Odf2Xaml
         /// </summary>
         public void BrowseButton(DataGridCell cell)
         {
-            XmlNode row = cell.DataContext as XmlNode;
-            XmlNode cellnode = row == null ? null : row.SelectSingleNode(cell.Column.SortMemberPath);
-            if (cellnode == null || cellnode.Attributes["a"] == null)
-                return;
-            string[] parts = cellnode.Attributes["a"].Value.Split(' ');
-            int index;
-            int.TryParse(parts[0], out index);
-            TextMatrixInfo info = index < _content.Length ? _content[index] as TextMatrixInfo : null;
+            XmlNode cellnode = GetCellNode(cell);
+            TextMatrixInfo info = GetCellInfo(cellnode) as TextMatrixInfo;
             if (info == null || info.BrowseButtonMessage == null)
                 return;
+            string[] parts = cellnode.Attributes["a"].Value.Split(' ');
             string message = FillIndex(info.BrowseButtonMessage, parts[2], parts[1]);
             if (message.StartsWith(":"))
                 message = message.Substring(1);

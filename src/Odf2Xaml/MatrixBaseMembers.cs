@@ -232,18 +232,6 @@ namespace Odf2Xaml
 
         #region Cell attributes
 
-        private static void SetCellAttribute(XmlDocument doc, XmlElement cell, string name, string value)
-        {
-            if (cell.Attributes[name] != null)
-                cell.Attributes[name].Value = value;
-            else
-            {
-                XmlAttribute att = doc.CreateAttribute(name);
-                att.Value = value;
-                cell.Attributes.Append(att);
-            }
-        }
-
         /// <summary>
         /// Colours a cell by the variable status of its value: blue bold for user specified,
         /// blue italic for defaulted, black for calculated. The "color" attribute also marks the cell as editable.
@@ -260,17 +248,17 @@ namespace Odf2Xaml
             if (status == 1)
             {
                 color = "Blue";
-                SetCellAttribute(doc, cell, "fontWeight", "Bold");
+                cell.SetAttribute("fontWeight", "Bold");
             }
             else if (status == 2)
             {
                 color = "Blue";
                 style = "Italic";
             }
-            SetCellAttribute(doc, cell, "color", color);
-            SetCellAttribute(doc, cell, "fontStyle", style);
+            cell.SetAttribute("color", color);
+            cell.SetAttribute("fontStyle", style);
             if (info != null && info.DisableColor == "True")
-                SetCellAttribute(doc, cell, "background", "White");
+                cell.SetAttribute("background", "White");
         }
 
         /// <summary>
@@ -281,7 +269,7 @@ namespace Odf2Xaml
             string align = "Left";
             if (info != null && info.AlignWest != "True" && info is NumericMatrixInfo)
                 align = "Right";
-            SetCellAttribute(doc, cell, "alignWest", align);
+            cell.SetAttribute("alignWest", align);
         }
 
         #endregion
@@ -293,10 +281,7 @@ namespace Odf2Xaml
         /// </summary>
         public DataGrid GetDataGridFromChild(DependencyObject child)
         {
-            DependencyObject parent = child;
-            while (parent != null && !(parent is DataGrid))
-                parent = VisualTreeHelper.GetParent(parent);
-            return parent as DataGrid;
+            return FindAncestor<DataGrid>(child);
         }
 
         /// <summary>
@@ -415,7 +400,10 @@ namespace Odf2Xaml
             }
         }
 
-        private XmlNode GetCellNode(DataGridCell cell)
+        /// <summary>
+        /// The node of the cell document that a grid cell shows.
+        /// </summary>
+        internal XmlNode GetCellNode(DataGridCell cell)
         {
             XmlNode row = cell == null ? null : cell.DataContext as XmlNode;
             if (row == null || cell.Column == null)
@@ -423,15 +411,24 @@ namespace Odf2Xaml
             return row.SelectSingleNode(cell.Column.SortMemberPath);
         }
 
+        /// <summary>
+        /// The matrix info of a cell node, from its address ("info row col"), or null.
+        /// </summary>
+        protected MatrixInfo GetCellInfo(XmlNode datanode)
+        {
+            if (datanode == null || datanode.Attributes["a"] == null)
+                return null;
+            int nContent = 0;
+            Int32.TryParse(datanode.Attributes["a"].Value.Split(' ')[0], out nContent);
+            return nContent < _content.Length ? _content[nContent] : null;
+        }
+
         private void CellCheckBox_PreviewLeftDown(object sender, MouseButtonEventArgs e)
         {
             DataGridCell cell = sender as DataGridCell;
             XmlNode datanode = GetCellNode(cell);
-            if (datanode == null || datanode.Attributes["a"] == null)
-                return;
-            int nContent = 0;
-            Int32.TryParse(datanode.Attributes["a"].Value.Split(' ')[0], out nContent);
-            if (nContent >= _content.Length || _content[nContent].ViewOnly == "True")
+            MatrixInfo info = GetCellInfo(datanode);
+            if (info == null || info.ViewOnly == "True")
                 return;
             if (datanode.Attributes["isEnable"] != null && datanode.Attributes["isEnable"].Value == "false")
                 return;
@@ -460,14 +457,11 @@ namespace Odf2Xaml
         {
             DataGridCell cell = sender as DataGridCell;
             XmlNode datanode = GetCellNode(cell);
-            if (datanode == null || datanode.Attributes["a"] == null)
+            MatrixInfo info = GetCellInfo(datanode);
+            if (info == null || string.IsNullOrEmpty(info.BGColourMoniker))
                 return;
             string[] address = datanode.Attributes["a"].Value.Split(' ');
-            int nContent = 0;
-            Int32.TryParse(address[0], out nContent);
-            if (nContent >= _content.Length || string.IsNullOrEmpty(_content[nContent].BGColourMoniker))
-                return;
-            string moniker = FillIndex(_content[nContent].BGColourMoniker, address[2], address[1]);
+            string moniker = FillIndex(info.BGColourMoniker, address[2], address[1]);
             string colour = GetTextData(moniker, ViewableReqType.GET_STRING);
             if (string.IsNullOrEmpty(colour))
                 return;
@@ -496,13 +490,9 @@ namespace Odf2Xaml
         private void Cell_MouseEnter(object sender, MouseEventArgs e)
         {
             DataGridCell cell = sender as DataGridCell;
-            XmlNode datanode = GetCellNode(cell);
-            if (datanode == null || datanode.Attributes["a"] == null)
-                return;
-            int nContent = 0;
-            Int32.TryParse(datanode.Attributes["a"].Value.Split(' ')[0], out nContent);
-            if (nContent < _content.Length && !string.IsNullOrEmpty(_content[nContent].FlyByDescription))
-                cell.ToolTip = _content[nContent].FlyByDescription;
+            MatrixInfo info = GetCellInfo(GetCellNode(cell));
+            if (info != null && !string.IsNullOrEmpty(info.FlyByDescription))
+                cell.ToolTip = info.FlyByDescription;
         }
 
         private void Cell_MouseLeave(object sender, MouseEventArgs e)

@@ -171,8 +171,7 @@ namespace Odf2Xaml
                 _current = text;
                 return;
             }
-            XmlNode row = _cell.DataContext as XmlNode;
-            XmlNode cellnode = row == null ? null : row.SelectSingleNode(_cell.Column.SortMemberPath);
+            XmlNode cellnode = _matrix.GetCellNode(_cell);
             if (cellnode != null && cellnode.Attributes["a"] != null)
             {
                 _matrix.CellDataChanged(cellnode.Attributes["a"].Value, text);

@@ -493,25 +493,30 @@ namespace Odf2Xaml
         /// </summary>
         public void PrintPlot()
         {
-            PlotWidgetPrintEventArgs args = new PlotWidgetPrintEventArgs(PlotWidgetPrintEvent, this, PrintType.PrintPlot) { PlotVisual = myPlotControl };
-            RaiseEvent(args);
-            if (args.Handled)
-                return;
-            if (_printDialog == null)
-                _printDialog = new PrintDialog();
-            if (_printDialog.ShowDialog() == true)
-                _printDialog.PrintVisual(myPlotControl, PlotType);
+            PrintDialog dialog = PrintDialogUnlessHostPrints(PrintType.PrintPlot);
+            if (dialog != null && dialog.ShowDialog() == true)
+                dialog.PrintVisual(myPlotControl, PlotType);
         }
 
         public void PrintSetup()
         {
-            PlotWidgetPrintEventArgs args = new PlotWidgetPrintEventArgs(PlotWidgetPrintEvent, this, PrintType.PrintSetup) { PlotVisual = myPlotControl };
+            PrintDialog dialog = PrintDialogUnlessHostPrints(PrintType.PrintSetup);
+            if (dialog != null)
+                dialog.ShowDialog();
+        }
+
+        /// <summary>
+        /// Raises PlotWidgetPrint; returns null when the host handled it, else the print dialog
+        /// </summary>
+        private PrintDialog PrintDialogUnlessHostPrints(PrintType type)
+        {
+            PlotWidgetPrintEventArgs args = new PlotWidgetPrintEventArgs(PlotWidgetPrintEvent, this, type) { PlotVisual = myPlotControl };
             RaiseEvent(args);
             if (args.Handled)
-                return;
+                return null;
             if (_printDialog == null)
                 _printDialog = new PrintDialog();
-            _printDialog.ShowDialog();
+            return _printDialog;
         }
 
         /// <summary>
