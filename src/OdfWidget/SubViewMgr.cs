@@ -351,7 +351,7 @@ namespace Odf2Xaml
 
         public bool Update(String rootmoniker)
         {
-            bool bViewChanged = false;
+            bool bViewChanged = _modified;
             if (_targetmoniker == null)
             {
                 if (_modified)
@@ -361,6 +361,7 @@ namespace Odf2Xaml
                 }
                 return false;      
             }
+            _modified = false;
             ViewableReqType type = ViewableReqType.VIEWABLE_GETSTATE;
             if (_targetmoniker.StartsWith(":Enum."))
                 type = ViewableReqType.VIEWABLE_GETSTATEFROMENUM;

@@ -10,7 +10,8 @@ namespace Odf2Xaml
     /// <summary>
     /// Base of the tree widgets. A derived tree returns its items from LoadTree as
     /// &lt;root&gt;&lt;item value="..." name="..."&gt;...nested items...&lt;/item&gt;&lt;/root&gt; (or fills the tree itself and returns null);
-    /// each item shows its name and carries its value in Tag. Selecting an item calls ItemSelected.
+    /// each item shows its name and carries its value in Tag. Selecting an item calls ItemSelected, which sends the
+    /// item's value to TargetMoniker (SendData) unless the derived tree overrides it.
     /// </summary>
     public class TreeView : OdfWidget
     {
@@ -47,6 +48,8 @@ namespace Odf2Xaml
 
         protected virtual void ItemSelected()
         {
+            if (_currentitem != null)
+                SendData((string)_currentitem.Tag);
         }
 
         /// <summary>

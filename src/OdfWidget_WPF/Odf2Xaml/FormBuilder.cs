@@ -26,6 +26,7 @@ namespace Odf2Xaml
     /// The XAML uses the prefixes odf (OdfNamespace) and odfm2 (Matrix2Namespace). The content of a
     /// TabItem with NotLoaded="True" is loaded when the tab is first selected. A widget with
     /// viewvisibility="{view manager} {mask}" is left out unless bit n of mask is set, n being the view manager's state.
+    /// View managers are looked up in the view that the field asking belongs to.
     /// </summary>
     public class FormBuilder
     {
@@ -142,7 +143,6 @@ namespace Odf2Xaml
             _doc = new XmlDocument();
             _doc.Load(odfFile);
             _viewmgr.Load(_doc, odfFile, false, _hysys);
-            _viewmgr.View = viewName;
             BuildPanel(host, viewName, "Panel");
         }
 
@@ -172,9 +172,10 @@ namespace Odf2Xaml
             if (view == null)
                 return false;
 
+            _viewmgr.View = viewName;
             foreach (XmlNode node in view.SelectNodes("SubViewMgr[TargetMoniker]"))
             {
-                SubViewMgr mgr = _viewmgr.FindMgr(node.Attributes["ID"].Value, false, false);
+                SubViewMgr mgr = _viewmgr.FindMgr(node.Attributes["ID"].Value, true, false);
                 mgr.TargetMoniker = node["TargetMoniker"].Attributes["v1"].Value;
                 mgr.Retrieve(_rootmoniker);
             }
@@ -229,6 +230,7 @@ namespace Odf2Xaml
             ArrayList elements = new ArrayList();
             foreach (XmlNode node in source.SelectNodes("//*[@viewvisibility]"))
                 elements.Add(node);
+            SetView(field);
             foreach (XmlElement element in elements)
             {
                 string[] parts = element.GetAttribute("viewvisibility").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -280,35 +282,60 @@ namespace Odf2Xaml
             return _doc.SelectSingleNode("/Root/GenObj[@ID=" + OdfWidget.EscapeXPathValueString(objInspectEntries) + "]");
         }
 
-        public void SetViewHost(string sourceViewMgr, TabControl tab)
+        /// <summary>
+        /// Makes the view managers' lookups those of the view that the field belongs to.
+        /// </summary>
+        private void SetView(Field field)
         {
-            SubViewMgr mgr = _viewmgr.FindMgr(sourceViewMgr, true, false);
+            _viewmgr.View = ((XmlElement)field.Node.ParentNode).GetAttribute("name");
+        }
+
+        /// <summary>
+        /// The view manager of that name in the view of the field fieldmgr.
+        /// </summary>
+        private SubViewMgr FindMgr(string viewMgr, FieldMgr fieldmgr)
+        {
+            foreach (Field field in _fields)
+            {
+                if (field.Mgr == fieldmgr)
+                    SetView(field);
+            }
+            return _viewmgr.FindMgr(viewMgr, true, false);
+        }
+
+        public void SetViewHost(string sourceViewMgr, TabControl tab, FieldMgr field)
+        {
+            SubViewMgr mgr = FindMgr(sourceViewMgr, field);
             if (mgr != null)
                 mgr.HostWidget = tab;
         }
 
         /// <summary>
-        /// Puts the view manager in the state of the given code; UpdateView then refreshes the fields that use it.
+        /// Puts the view manager in the state of the given code. Returns true when its code changed: the caller then
+        /// calls UpdateView, which rebuilds the fields that use it.
         /// </summary>
-        public void SetViewState(string viewMgr, long state)
+        public bool SetViewState(string viewMgr, long state, FieldMgr field)
         {
-            SubViewMgr mgr = _viewmgr.FindMgr(viewMgr, true, false);
-            if (mgr != null)
-            {
-                mgr.SetStateFromCode(state, _rootmoniker);
-                mgr.Modified = true;
-            }
+            SubViewMgr mgr = FindMgr(viewMgr, field);
+            if (mgr == null)
+                return false;
+            long code = mgr.CurrentCode;
+            mgr.SetStateFromCode(state, _rootmoniker);
+            if (mgr.CurrentCode == code)
+                return false;
+            mgr.Modified = true;
+            return true;
         }
 
-        public long ViewState(string viewMgr)
+        public long ViewState(string viewMgr, FieldMgr field)
         {
-            SubViewMgr mgr = _viewmgr.FindMgr(viewMgr, true, false);
+            SubViewMgr mgr = FindMgr(viewMgr, field);
             return mgr == null ? -1 : mgr.Value;
         }
 
-        public long ViewCode(string viewMgr)
+        public long ViewCode(string viewMgr, FieldMgr field)
         {
-            SubViewMgr mgr = _viewmgr.FindMgr(viewMgr, true, false);
+            SubViewMgr mgr = FindMgr(viewMgr, field);
             return mgr == null ? -1 : mgr.CurrentCode;
         }
 

@@ -57,7 +57,7 @@ namespace Odf2Xaml
             {
                 this.SendData(nRet.ToString());
             }
-            _fieldmgr.Builder.SetViewState(TargetViewable, nRet);
+            _fieldmgr.Builder.SetViewState(TargetViewable, nRet, _fieldmgr);
             _inSelectionChanged = true; // to access the new tag number
             _newTag = nRet;
             _plyInUpdate = ID;
@@ -83,7 +83,7 @@ namespace Odf2Xaml
 
             if (TargetMoniker == m_SubViewMgrSelector)
             {
-                long nValue = _fieldmgr.Builder.ViewCode(TargetViewable);
+                long nValue = _fieldmgr.Builder.ViewCode(TargetViewable, _fieldmgr);
                 string value = nValue.ToString();
 
                 foreach (XmlElement item in lb.Items)

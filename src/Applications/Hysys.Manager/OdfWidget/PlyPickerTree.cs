@@ -32,7 +32,7 @@ namespace Odf2Xaml
             bool bFound = false;
             if (TargetMoniker == ":SubViewMgr.0")
             {
-                long nValue = _fieldmgr.Builder.ViewCode(TargetViewable);
+                long nValue = _fieldmgr.Builder.ViewCode(TargetViewable, _fieldmgr);
 
                 if (nValue > 0)
                 {
@@ -59,7 +59,7 @@ namespace Odf2Xaml
 
             if (TargetMoniker == ":SubViewMgr.0")
             {
-                long nValue = _fieldmgr.Builder.ViewCode(TargetViewable);
+                long nValue = _fieldmgr.Builder.ViewCode(TargetViewable, _fieldmgr);
 
                 if (nValue > 0)
                 {
@@ -145,7 +145,8 @@ namespace Odf2Xaml
                             Int32 nRet = 0;
                             Int32.TryParse(sResult, out nRet);
                             _lastSentOut = sResult;
-                            _fieldmgr.Builder.SetViewState(TargetViewable, nRet);
+                            if (_fieldmgr.Builder.SetViewState(TargetViewable, nRet, _fieldmgr))
+                                _fieldmgr.Builder.UpdateView();
                         }
                     }
                     else

@@ -663,7 +663,7 @@ namespace Odf2Xaml
                                 TargetMoniker == ":SubViewMgr.0" && 
                                 TargetViewable != null)
                             {
-                                int subViewType = (int)_fieldmgr.Builder.ViewCode(TargetViewable);
+                                int subViewType = (int)_fieldmgr.Builder.ViewCode(TargetViewable, _fieldmgr);
                                 if (subViewType > 0)
                                 {
                                     lb.SelectedIndex = subViewType;

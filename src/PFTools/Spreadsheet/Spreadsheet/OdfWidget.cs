@@ -1674,7 +1674,7 @@ namespace Odf2Xaml
                         viewableReqType = ViewableReqType.SET_ATTACH;
                     else if (this is EditResourceWidget)
                         viewableReqType = ViewableReqType.SET_UNITS;
-                    else if ((this is Enumeration) || (this is EnumerationList))
+                    else if ((this is Enumeration) || (this is EnumerationList) || (this is EnumerationTree))
                     {
                         viewableReqType = ViewableReqType.SET_VALUE;
                         if ((this is ComboBox) && ((this as ComboBox).NewTextEntry))

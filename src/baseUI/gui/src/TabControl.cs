@@ -31,7 +31,7 @@ namespace Odf2Xaml
         {
             if (SourceViewMgr != null)
             {
-                _fieldmgr.Builder.SetViewHost(SourceViewMgr, this);
+                _fieldmgr.Builder.SetViewHost(SourceViewMgr, this, _fieldmgr);
             }
 
             Style tabctl_style = new Style();
@@ -44,10 +44,10 @@ namespace Odf2Xaml
                 DisableTabItems();
             }
 
-            if (TargetMoniker != null)
+            if (_fieldmgr != null && HasItems)
             {
                 int code;
-                code = this.GetHysysData(this.TargetMoniker);
+                code = TargetMoniker != null ? this.GetHysysData(this.TargetMoniker) : (int)_fieldmgr.Builder.ViewCode(SourceViewMgr, _fieldmgr);
                 this.Update(code);
                 TabItem ti = (TabItem)this.SelectedItem;
                 _curselection = this.SelectedIndex;
@@ -282,10 +282,7 @@ namespace Odf2Xaml
                 }
 
                 SelectTabItem(ti);
-                if (!string.IsNullOrEmpty(SourceViewMgr))
-                {
-                    _fieldmgr.Builder.SetViewState(SourceViewMgr, ti.Code);
-                }
+                bool changed = !string.IsNullOrEmpty(SourceViewMgr) && _fieldmgr.Builder.SetViewState(SourceViewMgr, ti.Code, _fieldmgr);
 
                 ResetControlledWidget();
 
@@ -297,6 +294,11 @@ namespace Odf2Xaml
                     {
                         Global.helpManager.Tab = ti.HelpPanel;
                     }
+                }
+
+                if (changed)
+                {
+                    _fieldmgr.Builder.UpdateView();
                 }
             }
         }

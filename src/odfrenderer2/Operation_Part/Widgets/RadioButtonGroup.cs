@@ -51,7 +51,8 @@ namespace Odf2Xaml
                     long code;
                     if (long.TryParse(data, out code))
                     {
-                        _fieldmgr.Builder.SetViewState(TargetViewable, (long)code);
+                        if (_fieldmgr.Builder.SetViewState(TargetViewable, (long)code, _fieldmgr))
+                            _fieldmgr.Builder.UpdateView();
                     }
                 }
                 _lastdata = null;
@@ -97,7 +98,7 @@ namespace Odf2Xaml
             {
                 if (TargetViewable != null)
                 {
-                    long code = _fieldmgr.Builder.ViewState(TargetViewable);
+                    long code = _fieldmgr.Builder.ViewState(TargetViewable, _fieldmgr);
                     if (code < 0 || code >= _content.Length)
                     {
                         code = 0;

@@ -363,7 +363,7 @@ namespace Odf2Xaml
                             if (listbox.SelectedIndex >= nodes.Count) {
                                 // Test if Ply Combo is hiding invalid ply entry
                                 string[] monikers = SourceViewMgr.Split(' ');
-                                long attr = _fieldmgr.Builder.ViewState(monikers[0]);
+                                long attr = _fieldmgr.Builder.ViewState(monikers[0], _fieldmgr);
                                 int plyval = -1;
                                 int.TryParse(monikers[1], out plyval);
                                 if ((plyval >= 0) && (0x2 ^ (attr & plyval)) > 0) {

@@ -32,6 +32,7 @@ namespace Odf2Xaml
 
                         var newitem = new TreeViewItem();
                         newitem.Header = level;
+                        newitem.Tag = value;
                         itemsControl.Items.Add(newitem);
                     }
                 }
