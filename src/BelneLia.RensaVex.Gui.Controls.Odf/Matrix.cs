@@ -32,7 +32,7 @@ namespace Odf2Xaml
                         string filter = att.Value;
                         int cellindex = 0;
                         if (int.TryParse(cell.Name.Substring(3), out cellindex))
-                            cellindex--;
+                            cellindex -= ShowLeftLabels ? 2 : 1;
                         if (cellindex == index && filterlist.Contains(cell.InnerText))
                         {
                             int selection = filterlist.IndexOf(cell.InnerText);

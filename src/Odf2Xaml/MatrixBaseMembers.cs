@@ -41,6 +41,9 @@ namespace Odf2Xaml
                 int.TryParse(WrapAfter2, out _wrapafter2);
             _nstacks = 0;
             _grid.Columns.Clear();
+            // a spreadsheet matrix (its first info a spreadsheet): Delete clears its cells whatever their isEnable,
+            // several of them in one MultipleDelete of that info
+            _spreadsheet = _content.Length > 0 && _content[0] is SpreadSheetMatrixInfo;
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
@@ -99,14 +102,17 @@ namespace Odf2Xaml
         /// <summary>
         /// Reads the unique tag of a worksheet matrix: its value tells whether the dynamic infos changed.
         /// The RTMatInfo description of the tag replaces the dynamic infos that follow the fixed ones.
+        /// The tag is the host's answer, which UpdateView compares with, also for an empty UniqueTag.
         /// </summary>
         protected string LoadUniqueTag()
         {
-            if (string.IsNullOrEmpty(UniqueTag))
-                return UniqueTag;
+            if (UniqueTag == null)
+                return null;
 
             ViewableReqType tagtype = this is HWorkSheetMatrix ? ViewableReqType.EOGridForms_Dyn_Generic_Filtered : ViewableReqType.OBR_Integer;
             string tag = _fieldmgr.GetData(tagtype, UniqueTag);
+            if (UniqueTag == "")
+                return tag;
 
             string xml = _fieldmgr.GetData(ViewableReqType.RTMatInfo, UniqueTag);
             if (!string.IsNullOrEmpty(xml))
@@ -175,6 +181,16 @@ namespace Odf2Xaml
         }
 
         /// <summary>
+        /// The unit to send a value of an info with: the one its edited value was converted to in its units popup,
+        /// else the info's Units.
+        /// </summary>
+        internal string SendUnit(MatrixInfo info)
+        {
+            string unit = info.Popup == null ? null : info.Popup.TakeEditUnit();
+            return unit ?? info.Units;
+        }
+
+        /// <summary>
         /// Builds the context menu of the matrix from the object inspection entries of the builder.
         /// Returns true when the entries differ from the ones loaded before.
         /// </summary>
@@ -234,7 +250,8 @@ namespace Odf2Xaml
 
         /// <summary>
         /// Colours a cell by the variable status of its value: blue bold for user specified,
-        /// blue italic for defaulted, black for calculated. The "color" attribute also marks the cell as editable.
+        /// blue italic for defaulted, black for calculated. The "color" attribute also marks the cell as editable;
+        /// "isEnable" is "false" for a cell of a view-only info (coloured only for its BGColourMoniker).
         /// </summary>
         protected void SetCellColor(XmlDocument doc, XmlElement cell, XmlNode valuenode, MatrixInfo info)
         {
@@ -257,6 +274,7 @@ namespace Odf2Xaml
             }
             cell.SetAttribute("color", color);
             cell.SetAttribute("fontStyle", style);
+            cell.SetAttribute("isEnable", info != null && info.ViewOnly == "True" ? "false" : "true");
             if (info != null && info.DisableColor == "True")
                 cell.SetAttribute("background", "White");
         }

@@ -24,6 +24,7 @@ namespace Odf2Xaml
         private NumericalInput _input;
         private string _current;
         private bool _selecting;
+        private string _editunit;
 
         public PopupComboBox(ArrayList items, OdfWidget owner)
         {
@@ -93,6 +94,7 @@ namespace Odf2Xaml
             _cell = cell;
             _input = null;
             _current = null;
+            _editunit = null;
             StaysOpen = true;
             IsOpen = true;
         }
@@ -128,13 +130,33 @@ namespace Odf2Xaml
             _selecting = false;
         }
 
+        /// <summary>
+        /// Converts a value to the chosen unit and records that unit, so that the value is sent with it:
+        /// as the NumericalInput's Unit, or for the matrix cell being edited (TakeEditUnit).
+        /// </summary>
         public string ConvertValue(string value, string fromUnit, string toUnit)
         {
             double d;
             if (_owner == null || string.IsNullOrEmpty(fromUnit) || string.IsNullOrEmpty(toUnit) ||
                 !double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                 return value;
-            return _owner.Hysys.ConvertUnit(UCT, d, fromUnit, toUnit).ToString("G", CultureInfo.InvariantCulture);
+            string converted = _owner.Hysys.ConvertUnit(UCT, d, fromUnit, toUnit).ToString("G", CultureInfo.InvariantCulture);
+            NumericalInput input = _owner as NumericalInput;
+            if (input != null)
+                input.Unit = toUnit;
+            else
+                _editunit = toUnit;
+            return converted;
+        }
+
+        /// <summary>
+        /// The unit the edited cell value was converted to, or null; given once.
+        /// </summary>
+        internal string TakeEditUnit()
+        {
+            string unit = _editunit;
+            _editunit = null;
+            return unit;
         }
 
         private void combo_SelectionChanged(object sender, SelectionChangedEventArgs e)

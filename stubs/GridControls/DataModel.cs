@@ -149,23 +149,24 @@ namespace AspenTech.Engineering.GridControls
             }
         }
 
-        /// <summary>The text the grid shows: the value's text, fixed by the table.</summary>
+        /// <summary>The text the grid shows: the value's text (a number's through the cell's converter), fixed by the table.</summary>
         public string DisplayText
         {
             get
             {
                 string text = ValueAsString;
                 if (_numberToTextConverter != null && _value != null && !(_value is string))
-                    text = ConvertNumberToText();
+                    text = ConvertNumberToText(text);
                 if (Row != null && Row.DataTable != null)
                     return Row.DataTable.FixText(this, text);
                 return text;
             }
         }
 
-        private string ConvertNumberToText()
+        /// <summary>The converter gets the number's text.</summary>
+        private string ConvertNumberToText(string text)
         {
-            return Convert.ToString(NumberToTextConverter.Convert(_value, typeof(string), null, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+            return Convert.ToString(NumberToTextConverter.Convert(text, typeof(string), null, CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
         }
 
         internal void SetBackground(object background)

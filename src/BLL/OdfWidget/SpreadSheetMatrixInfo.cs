@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
-using AspenTech.AspenHysys.Infrastructure;
 
 namespace Odf2Xaml
 {
@@ -58,7 +57,7 @@ namespace Odf2Xaml
                 return;
             }
             UpdateData(col, row, text);
-            _fieldmgr.SetData(DataType, moniker, text, null, null, Units);
+            _fieldmgr.SetData(DataType, moniker, text, null, null, Matrix.SendUnit(this));
         }
 
         public void MultipleDelete(bool bStart)
@@ -72,7 +71,7 @@ namespace Odf2Xaml
             {
                 _multicelldelete = false;
                 foreach (string moniker in _monikersToRemove)
-                    _fieldmgr.SetData(ViewableReqType.Real, moniker, string.Empty);
+                    _fieldmgr.SetData(DataType, moniker, string.Empty, null, null, Units);
                 _monikersToRemove.Clear();
             }
         }

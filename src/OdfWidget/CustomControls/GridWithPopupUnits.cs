@@ -104,6 +104,9 @@ namespace Odf2Xaml
             if (OdfCellEditEnding != null)
                 OdfCellEditEnding(this, e);
             base.OnCellEditEnding(e);
+            // a cancelled edit sends nothing: the unit chosen for it goes
+            if (e.EditAction == DataGridEditAction.Cancel && _popup != null)
+                _popup.TakeEditUnit();
             if (!e.Cancel && _popup != null && !_popup.MouseIn)
             {
                 _popup.Close();

@@ -616,17 +616,17 @@ namespace Odf2Xaml
 
             if (bIsAttachList && rootmoniker != null)
             {
-                _fieldmgr.SetDataWithRoot(rootmoniker, info.DataType, moniker, data, varmoniker, unitmoniker, info.Units);
+                _fieldmgr.SetDataWithRoot(rootmoniker, info.DataType, moniker, data, varmoniker, unitmoniker, SendUnit(info));
             }
             else
             {
                 if (info.DisableVariableBoundChecking != null)
                 {
-                    _fieldmgr.SetDataWithoutBoundCheck(info.DataType, moniker, data, info.DisableVariableBoundChecking, varmoniker, unitmoniker, info.Units);
+                    _fieldmgr.SetDataWithoutBoundCheck(info.DataType, moniker, data, info.DisableVariableBoundChecking, varmoniker, unitmoniker, SendUnit(info));
                 }
                 else
                 {
-                    _fieldmgr.SetData(info.DataType, moniker, data, varmoniker, unitmoniker, info.Units);
+                    _fieldmgr.SetData(info.DataType, moniker, data, varmoniker, unitmoniker, SendUnit(info));
                 }
             }
             _cellmodified = true;

@@ -40,6 +40,16 @@ namespace Odf2Xaml
                 Grid.SetColumn(_filterbutton, 1);
                 Children.Add(_filterbutton);
                 enuminfo.SetHeader(this);
+                // the values the column holds (read by the info before its columns are added)
+                if (enuminfo.filterlist != null)
+                {
+                    foreach (string item in enuminfo.filterlist)
+                    {
+                        if (item != enuminfo.EmptyText)
+                            UpdateFilterMenu(item, true);
+                    }
+                    ShowSelection(enuminfo);
+                }
             }
         }
 
@@ -116,13 +126,18 @@ namespace Odf2Xaml
             EnumMatrixInfo enuminfo = _info as EnumMatrixInfo;
             if (enuminfo == null || enuminfo.filterlist == null)
                 return;
+            ShowSelection(enuminfo);
+            _matrix.FilterSet(_info);
+        }
+
+        private void ShowSelection(EnumMatrixInfo enuminfo)
+        {
             foreach (MenuItem mi in _filter.Items)
             {
                 int index = enuminfo.filterlist.IndexOf(mi.Header);
                 if (index >= 0 && index < enuminfo.filterselection.Count)
                     mi.IsChecked = (int)enuminfo.filterselection[index] == 1;
             }
-            _matrix.FilterSet(_info);
         }
     }
 }
