@@ -159,7 +159,7 @@ namespace Odf2Xaml
         Exponential,
         FixedDecimalPoint,
         SignificantFigures,
-        SignificantDecimalPoint
+        SignificantDecimalPoint = Exponential
     }
 
     public interface INumericFieldInterface

@@ -1,7 +1,9 @@
 // Stand-in for Infragistics (Infragistics.Controls.Editors, the third-party WPF controls): the members the
-// resource widget uses. The colour picker holds its selected colour and reports its changes; it draws nothing.
+// resource widget uses. The colour picker shows its palette's colours as buttons; a click selects that colour and
+// reports the change.
 using System;
 using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
@@ -18,13 +20,29 @@ namespace Infragistics.Controls.Editors
     {
     }
 
-    public class XamColorPicker : Control
+    public class XamColorPicker : ContentControl
     {
         private Color? _selectedColor;
+        private ColorPalette _palette;
 
         public event EventHandler<SelectedColorChangedEventArgs> SelectedColorChanged;
 
-        public ColorPalette CurrentPalette { get; set; }
+        public ColorPalette CurrentPalette
+        {
+            get { return _palette; }
+            set
+            {
+                _palette = value;
+                WrapPanel swatches = new WrapPanel();
+                foreach (Color colour in value.Colors)
+                {
+                    Button swatch = new Button { Width = 16, Height = 16, Margin = new Thickness(1), Background = new SolidColorBrush(colour) };
+                    swatch.Click += (sender, e) => SelectedColor = colour;
+                    swatches.Children.Add(swatch);
+                }
+                Content = swatches;
+            }
+        }
 
         public int DerivedPalettesCount { get; set; }
 

@@ -311,9 +311,11 @@ namespace AspenTech.Visualisation.Controls.Plot
     public class GraphAxes
     {
         private readonly Dictionary<PlotAxisID, IGraphAxis> _axes = new Dictionary<PlotAxisID, IGraphAxis>();
+        private readonly Graph _graph;
 
-        internal GraphAxes()
+        internal GraphAxes(Graph graph)
         {
+            _graph = graph;
             Renderer = new PlotRenderer(new AxesVisual());
         }
 
@@ -322,9 +324,10 @@ namespace AspenTech.Visualisation.Controls.Plot
         /// <summary>Asks the axes to stretch to their data at the next refresh.</summary>
         public bool StretchRequired { get; set; }
 
+        /// <summary>The axis <paramref name="id"/>, or null when the graph's axes style has no such axis.</summary>
         public IGraphAxis GetAxis(PlotAxisID id)
         {
-            if (id == PlotAxisID.None)
+            if (!HasAxis(id))
                 return null;
             IGraphAxis axis;
             if (!_axes.TryGetValue(id, out axis))
@@ -333,6 +336,24 @@ namespace AspenTech.Visualisation.Controls.Plot
                 _axes[id] = axis;
             }
             return axis;
+        }
+
+        // X and Y always; the second Y axis with two or more Y axes; Z and W where the graph has a third dimension
+        private bool HasAxis(PlotAxisID id)
+        {
+            PlotAxesStyle style = _graph.AxesStyle;
+            switch (id)
+            {
+                case PlotAxisID.None:
+                    return false;
+                case PlotAxisID.Y2Axis:
+                    return style == PlotAxesStyle.Double || style == PlotAxesStyle.Multi;
+                case PlotAxisID.ZAxis:
+                case PlotAxisID.WAxisID:
+                    return style == PlotAxesStyle.ThreeDims || style == PlotAxesStyle.Twod;
+                default:
+                    return true;
+            }
         }
 
         public void SetAxis(PlotAxisID id, IGraphAxis axis)

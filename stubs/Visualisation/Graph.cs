@@ -74,6 +74,14 @@ namespace AspenTech.Visualisation.Controls.Plot
     /// <summary>How the elements of a graph are laid out in its frame.</summary>
     public class GraphLayout
     {
+        internal GraphLayout(Graph graph)
+        {
+            Graph = graph;
+        }
+
+        /// <summary>The graph laid out: a frame made with this layout shows it.</summary>
+        internal Graph Graph { get; private set; }
+
         public bool AutoElementVisibility { get; set; }
     }
 
@@ -100,8 +108,9 @@ namespace AspenTech.Visualisation.Controls.Plot
             PlotCanvasBase visual = new PlotCanvasBase();
             visual.Children.Add(_titleVisual);
             Renderer = new PlotRenderer(visual);
-            Axes = new GraphAxes();
-            GraphLayout = new GraphLayout();
+            Axes = new GraphAxes(this);
+            visual.AddChild(Axes.Renderer.Visual, new Point(0, 0));
+            GraphLayout = new GraphLayout(this);
             AnnotationCollection = new AnnotationCollection();
             SceneRotation = new AxisAngleRotation3D();
         }

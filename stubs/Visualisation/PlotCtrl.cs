@@ -1,10 +1,13 @@
 // Stand-in for the plotting control library AspenTech.Visualisation (namespace AspenTech.Visualisation.Controls.Plot):
 // a plain stand-in, not the real library. The WPF plot control, its plot and frames, and their event arguments.
-// The stand-in keeps the frames and settings it is given; it draws no graph and shows nothing.
+// The stand-in keeps the frames and settings it is given and shows the visuals its callers put on it; it draws no
+// graph. It takes the mouse: a right click shows the context-menu actions its listeners give.
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Media;
 using AspenTech.Visualisation.Controls.Support;
 
 namespace AspenTech.Visualisation.Controls.Plot
@@ -28,15 +31,26 @@ namespace AspenTech.Visualisation.Controls.Plot
     /// <summary>A frame of a plot: the area, as fractions of the plot's size, a graph is drawn in.</summary>
     public class PlotFrame
     {
-        internal PlotFrame(Rect frameArea)
+        private readonly Graph _graph;
+
+        internal PlotFrame(Rect frameArea, Graph graph)
         {
             FrameArea = frameArea;
             Renderer = new PlotRenderer(new PlotFrameVisual());
+            _graph = graph;
+            Renderer.Visual.AddChild(graph.Renderer.Visual, new Point(0, 0));
         }
 
         public Rect FrameArea { get; set; }
 
         public PlotRenderer Renderer { get; private set; }
+
+        /// <summary>Gives the graph's axes the frame's part of the plot's area as the area they enclose.</summary>
+        internal void Fit(Size plotSize)
+        {
+            ((AxesVisual)_graph.Axes.Renderer.Visual).PlotArea = new Rect(FrameArea.X * plotSize.Width, FrameArea.Y * plotSize.Height,
+                FrameArea.Width * plotSize.Width, FrameArea.Height * plotSize.Height);
+        }
     }
 
     public interface IPlot
@@ -74,10 +88,17 @@ namespace AspenTech.Visualisation.Controls.Plot
         /// <summary>Adds a frame for the graph of <paramref name="layout"/> and selects it.</summary>
         public void CreateFrame(Rect frameArea, GraphLayout layout)
         {
-            PlotFrame frame = new PlotFrame(frameArea);
+            PlotFrame frame = new PlotFrame(frameArea, layout.Graph);
             _frames.Add(frame);
             Renderer.Visual.AddChild(frame.Renderer.Visual, new Point(0, 0));
             SelectedFrame = frame;
+        }
+
+        /// <summary>Lays the frames out on the plot's canvas as it is now sized.</summary>
+        internal void Fit()
+        {
+            foreach (PlotFrame frame in _frames)
+                frame.Fit(Renderer.Visual.RenderSize);
         }
     }
 
@@ -90,6 +111,14 @@ namespace AspenTech.Visualisation.Controls.Plot
         }
 
         private readonly PlotFrames _plot = new PlotFrames();
+
+        /// <summary>The plot's canvas is the control's content; its background (transparent unless set) takes the mouse.</summary>
+        public PlotCtrl()
+        {
+            AddVisualChild(_plot.Renderer.Visual);
+            _plot.Renderer.Visual.SetBinding(Panel.BackgroundProperty,
+                new Binding("Background") { Source = this, TargetNullValue = Brushes.Transparent });
+        }
 
         public ContextMenuItems ContextMenuItems { get; set; }
 
@@ -124,9 +153,67 @@ namespace AspenTech.Visualisation.Controls.Plot
                 handler(this, new PlotEventArgs());
         }
 
-        /// <summary>Draws the plot again; the stand-in draws nothing.</summary>
+        /// <summary>Draws the plot again: the stand-in lays out its frames and draws nothing.</summary>
         public void Refresh()
         {
+            _plot.Fit();
+        }
+
+        protected override int VisualChildrenCount
+        {
+            get { return 1; }
+        }
+
+        protected override Visual GetVisualChild(int index)
+        {
+            return _plot.Renderer.Visual;
+        }
+
+        protected override Size ArrangeOverride(Size arrangeBounds)
+        {
+            Size size = base.ArrangeOverride(arrangeBounds);
+            _plot.Fit();
+            return size;
+        }
+
+        /// <summary>
+        /// A right click: the listeners of GetContextActions edit the default actions, which are shown as a context
+        /// menu; the chosen action's handler is called. A context menu of the caller's own opens instead.
+        /// </summary>
+        protected override void OnContextMenuOpening(ContextMenuEventArgs e)
+        {
+            base.OnContextMenuOpening(e);
+            if (ContextMenu != null || e.Handled)
+                return;
+            List<ActionMenu<PlotClickEventArgs>> actions = new List<ActionMenu<PlotClickEventArgs>>();
+            actions.Add(new ActionMenu<PlotClickEventArgs>("Copy", "copy", null));
+            EventHandler<GetActionsEventArgs<PlotClickEventArgs>> handler = GetContextActions;
+            if (handler != null)
+                handler(this, new GetActionsEventArgs<PlotClickEventArgs>(actions));
+            ContextMenu menu = new ContextMenu { PlacementTarget = this };
+            AddMenuItems(menu.Items, actions);
+            menu.IsOpen = true;
+            e.Handled = true;
+        }
+
+        // An action without an id is a separator; the listeners may list null for an action the stand-in lacks.
+        private void AddMenuItems(ItemCollection items, IList<ActionMenu<PlotClickEventArgs>> actions)
+        {
+            foreach (ActionMenu<PlotClickEventArgs> action in actions)
+            {
+                if (action == null)
+                    continue;
+                if (action.Id == null)
+                {
+                    items.Add(new Separator());
+                    continue;
+                }
+                MenuItem item = new MenuItem { Header = action.Header, IsEnabled = action.Enabled, IsChecked = action.IsChecked };
+                AddMenuItems(item.Items, action.Subitems);
+                if (action.Subitems.Count == 0 && action.Handler != null)
+                    item.Click += (sender, args) => action.Handler(this, new DoActionEventArgs<PlotClickEventArgs>(action));
+                items.Add(item);
+            }
         }
 
         /// <summary>Puts a visual of the caller's on the plot's canvas.</summary>

@@ -8,8 +8,6 @@ namespace AspenTech.Visualisation.Controls.Support
     /// <summary>A context-menu action; made with no arguments it is a separator.</summary>
     public class ActionMenu<T>
     {
-        private readonly string _header;
-
         public ActionMenu()
         {
             Subitems = new List<ActionMenu<T>>();
@@ -23,11 +21,13 @@ namespace AspenTech.Visualisation.Controls.Support
         public ActionMenu(string header, string id, EventHandler<DoActionEventArgs<T>> handler, bool enabled)
             : this()
         {
-            _header = header;
+            Header = header;
             Id = id;
             Handler = handler;
             Enabled = enabled;
         }
+
+        internal string Header { get; private set; }
 
         public string Id { get; private set; }
 

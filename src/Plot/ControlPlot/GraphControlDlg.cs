@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using Odf2Xaml;
 using Odf2Xaml.Resources;
 
@@ -91,6 +92,10 @@ namespace _3dPlot.ThreeDimChartPropDlg
 
         private void Apply_Click(object sender, RoutedEventArgs e)
         {
+            // Enter clicks Apply while the box being edited keeps the focus: its text goes to the view model first
+            System.Windows.Controls.TextBox box = Keyboard.FocusedElement as System.Windows.Controls.TextBox;
+            if (box != null)
+                box.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
             ThreeDimRotationInfos infos = new ThreeDimRotationInfos
             {
                 XVal = _viewmodel.AxisX,
