@@ -13,22 +13,29 @@ namespace FormHost
 {
     /// <summary>
     /// The host's part: an object holding a few values, the HysysInterface over it, a FormBuilder that builds the
-    /// sample form into a Window.
+    /// sample form into a Window, refreshed when the object changes. Started with the argument "monikertest", it also
+    /// opens the moniker test window over the same HysysInterface.
     /// </summary>
     public static class Program
     {
         [STAThread]
-        public static void Main()
+        public static void Main(string[] args)
         {
+            // The inputs carry VarStat 1, the status HYSYS gives an input (editable, blue bold).
             InMemoryViewable valve = new InMemoryViewable();
-            Put(valve, "Name.0", ViewableReqType.GET_STRING, "<value><text>VLV-100</text></value>");
+            Put(valve, "Name.0", ViewableReqType.GET_STRING, "<value><text>VLV-100</text><VarStat>1</VarStat></value>");
             Put(valve, "Pressure.0", ViewableReqType.REQTYPE_NumericValue,
-                "<value><float>101.3</float><Unit>kPa</Unit><UnitList UCT=\"3\"><Unit>kPa</Unit><Unit>bar</Unit></UnitList></value>");
+                "<value><float>101.3</float><Unit>kPa</Unit><UnitList UCT=\"3\"><Unit>kPa</Unit><Unit>bar</Unit></UnitList><VarStat>1</VarStat></value>");
             Put(valve, "Characteristic.0", ViewableReqType.GET_VALUE,
                 "<value><enum>0</enum><OptList><Option value=\"0\">Linear</Option><Option value=\"1\">Equal percentage</Option>" +
-                "<Option value=\"2\">Quick opening</Option></OptList></value>");
+                "<Option value=\"2\">Quick opening</Option></OptList><VarStat>1</VarStat></value>");
             Put(valve, "Cv.0", ViewableReqType.REQTYPE_NumericValue,
-                "<value><float>250</float><Unit>USGPM</Unit><UnitList UCT=\"40\"><Unit>USGPM</Unit></UnitList></value>");
+                "<value><float>250</float><Unit>USGPM</Unit><UnitList UCT=\"40\"><Unit>USGPM</Unit></UnitList><VarStat>1</VarStat></value>");
+            // The units the sample shows, by factor (and offset) to their base unit: kPa for pressures, K for temperatures.
+            valve.SetUnitFactor("kPa", 1);
+            valve.SetUnitFactor("bar", 100);
+            valve.SetUnitFactor("K", 1);
+            valve.SetUnitFactor("C", 1, 273.15);
             // The Matrix page: the row labels and the two columns, one value per row.
             Put(valve, "StreamName.[]", ViewableReqType.Value,
                 "<value><array><value><text>Inlet</text></value><value><text>Outlet</text></value></array></value>");
@@ -48,14 +55,14 @@ namespace FormHost
                 "<XAxis><Axis LogAxis=\"0\" LowVal=\"0\" HighVal=\"100\" AxisFormat=\"%3.0f\">" +
                 "<LabelAxis Visible=\"1\" Label=\"Valve opening\" Unit=\"%\" Scale=\"1.2\" ColorR=\"0\" ColorG=\"0\" ColorB=\"0\" />" +
                 "<AutoScaleManager doAutoScaleMin=\"0\" doAutoScaleMax=\"0\" AutoScaleMin=\"0\" AutoScaleMax=\"100\" /></Axis></XAxis>" +
-                "<YAxis ID=\"0\"><Axis LogAxis=\"0\" LowVal=\"0\" HighVal=\"100\" AxisFormat=\"%3.0f\">" +
+                "<YAxis><Axis LogAxis=\"0\" LowVal=\"0\" HighVal=\"100\" AxisFormat=\"%3.0f\">" +
                 "<LabelAxis Visible=\"1\" Label=\"Flow\" Unit=\"%\" Scale=\"1.2\" ColorR=\"0\" ColorG=\"0\" ColorB=\"0\" />" +
                 "<AutoScaleManager doAutoScaleMin=\"0\" doAutoScaleMax=\"0\" AutoScaleMin=\"0\" AutoScaleMax=\"100\" /></Axis></YAxis>" +
-                "<PlotData Visible=\"1\"><CustomXYAxis YAxisID=\"0\" /><DataSets ShowSymbol=\"1\" ShowLine=\"1\">" +
+                "<PlotData Visible=\"1\"><DataSets ShowSymbol=\"1\" ShowLine=\"1\">" +
                 "<ConnectLine Thickness=\"1\" Style=\"0\" ColorR=\"0\" ColorG=\"0\" ColorB=\"255\" /><Symbol Scale=\"1\" Shape=\"0\" />" +
                 "<DataSet><XY X=\"0\" Y=\"0\" /><XY X=\"25\" Y=\"25\" /><XY X=\"50\" Y=\"50\" /><XY X=\"75\" Y=\"75\" /><XY X=\"100\" Y=\"100\" /></DataSet>" +
                 "</DataSets></PlotData>" +
-                "<PlotData Visible=\"1\"><CustomXYAxis YAxisID=\"0\" /><DataSets ShowSymbol=\"1\" ShowLine=\"1\">" +
+                "<PlotData Visible=\"1\"><DataSets ShowSymbol=\"1\" ShowLine=\"1\">" +
                 "<ConnectLine Thickness=\"1\" Style=\"2\" ColorR=\"255\" ColorG=\"0\" ColorB=\"0\" /><Symbol Scale=\"1\" Shape=\"1\" />" +
                 "<DataSet><XY X=\"0\" Y=\"2\" /><XY X=\"25\" Y=\"5.3\" /><XY X=\"50\" Y=\"14.1\" /><XY X=\"75\" Y=\"37.6\" /><XY X=\"100\" Y=\"100\" /></DataSet>" +
                 "</DataSets></PlotData>" +
@@ -80,12 +87,19 @@ namespace FormHost
             Grid host = new Grid();
             FormBuilder builder = new FormBuilder(hysys);
             builder.BuildOdfView(host, Path.Combine(AppContext.BaseDirectory, "Sample.odf"), "Main", null);
+            // README step 3: refresh after the object's data changes, once the widget's own handling is done.
+            valve.Changed += delegate { app.Dispatcher.BeginInvoke(new Action(builder.UpdateView)); };
 
             Window window = new Window();
             window.Title = "Odf2Xaml sample form";
             window.Width = 420;
             window.Height = 260;
             window.Content = host;
+            if (args.Length > 0 && args[0] == "monikertest")
+            {
+                // Modal: its Close button is IsCancel.
+                window.Loaded += delegate { new MonikerTest(hysys) { Owner = window }.ShowDialog(); };
+            }
             app.Run(window);
         }
 

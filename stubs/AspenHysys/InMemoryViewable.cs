@@ -1,12 +1,17 @@
 // Stand-in for the Aspen HYSYS host program (AspenTech.AspenHysys.Infrastructure): one HYSYS object kept in
 // memory, for the example host and the tests. It uses no WPF type, so tests on Linux can use it.
-// Values are kept by moniker and request type (what SetValue stores, GetValue hands back), attached objects are
-// found by moniker, owned objects are listed by type, and messages sent to the object are recorded.
+// As HYSYS, it holds one value per moniker, which every read of that moniker sees whatever its request type: an XML
+// write is kept as written, a plain-text write replaces the text of the held value's element (<float>, <text>,
+// <enum>, ...) and its <Unit> when a unit is given. An element moniker (X.1, X.1.2) reaches that element of the held
+// array (X.[], X.[].[]); a leading "name:" part reaches the attached object of that name (":" the object itself).
+// Units convert by the factors the host gives; owned objects are listed by type; messages sent are recorded; the
+// object tells its listeners (Changed) when a value is set or a message is sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Security;
 using System.Text;
+using System.Xml;
 
 namespace AspenTech.AspenHysys.Infrastructure
 {
@@ -39,7 +44,8 @@ namespace AspenTech.AspenHysys.Infrastructure
         private static long _lastHandle = 0;
 
         private readonly long _handle;
-        private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
+        private readonly Dictionary<string, XmlDocument> _values = new Dictionary<string, XmlDocument>();
+        private readonly Dictionary<string, double[]> _unitFactors = new Dictionary<string, double[]>();
         private readonly Dictionary<string, string> _optLists = new Dictionary<string, string>();
         private readonly Dictionary<string, IHysysViewable> _attached = new Dictionary<string, IHysysViewable>();
         private readonly List<KeyValuePair<string, string>> _owned = new List<KeyValuePair<string, string>>();
@@ -49,6 +55,9 @@ namespace AspenTech.AspenHysys.Infrastructure
         {
             _handle = System.Threading.Interlocked.Increment(ref _lastHandle);
         }
+
+        /// <summary>Raised after a value is set or a message is sent.</summary>
+        public event EventHandler Changed;
 
         /// <summary>Everything sent to this object, oldest first.</summary>
         public IList<RecordedMessage> Messages
@@ -74,9 +83,121 @@ namespace AspenTech.AspenHysys.Infrastructure
             _optLists[moniker] = optList;
         }
 
-        private static string Key(string moniker, ViewableReqType type)
+        /// <summary>Gives a unit its conversion: a value in the unit times factor, plus offset, is the value in the
+        /// base unit of its kind (the same base for every unit converted into each other).</summary>
+        public void SetUnitFactor(string unit, double factor, double offset = 0)
         {
-            return moniker + "\n" + type.ToString();
+            _unitFactors[unit] = new double[] { factor, offset };
+        }
+
+        private void OnChanged()
+        {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
+        }
+
+        /// <summary>The held value of the moniker; for an element moniker (X.1, X.1.2) held in no value of its own,
+        /// that element of the held array (X.[], X.[].[]). Null when there is none.</summary>
+        private XmlElement Find(string moniker)
+        {
+            XmlDocument doc;
+            if (_values.TryGetValue(moniker, out doc))
+                return doc.DocumentElement;
+            string[] parts = moniker.Split('.');
+            int index;
+            for (int i = parts.Length - 1; i > 0 && int.TryParse(parts[i], out index); i--)
+            {
+                parts[i] = "[]";
+                if (_values.TryGetValue(string.Join(".", parts), out doc))
+                {
+                    XmlElement value = doc.DocumentElement;
+                    string[] indices = moniker.Split('.');
+                    for (int j = i; j < indices.Length && value != null; j++)
+                        value = (XmlElement)value.SelectSingleNode("array/value[" + (int.Parse(indices[j]) + 1) + "]");
+                    return value;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The object that the moniker's leading "name:" part names (this object for a leading ":"), with
+        /// the rest of the moniker; null when the moniker has no such part.</summary>
+        private IHysysViewable Owner(string moniker, out string rest)
+        {
+            int colon = moniker.IndexOf(':');
+            rest = moniker.Substring(colon + 1);
+            if (colon < 0)
+                return null;
+            return colon == 0 ? this : GetAttachedObject(moniker.Substring(0, colon), false);
+        }
+
+        /// <summary>The written data as XML, or null for plain text.</summary>
+        private static XmlDocument ParseXml(string data)
+        {
+            if (data == null || !data.StartsWith("<"))
+                return null;
+            XmlDocument doc = new XmlDocument();
+            try
+            {
+                doc.LoadXml(data);
+            }
+            catch (XmlException)
+            {
+                return null;
+            }
+            return doc;
+        }
+
+        /// <summary>A plot writes back its properties without its curves (PlotWidgetParser.getPlotPropertiesString):
+        /// the curves held go into the written properties.</summary>
+        private static void KeepCurves(XmlElement held, XmlDocument written)
+        {
+            XmlNodeList heldSets = held.SelectNodes("plot/PlotData/DataSets");
+            XmlNodeList sets = written.SelectNodes("/value/plot/PlotData/DataSets");
+            for (int i = 0; i < heldSets.Count && i < sets.Count; i++)
+            {
+                if (sets[i].SelectSingleNode("DataSet") == null)
+                {
+                    foreach (XmlNode set in heldSets[i].SelectNodes("DataSet"))
+                        sets[i].AppendChild(written.ImportNode(set, true));
+                }
+            }
+            XmlNode points = held.SelectSingleNode("plot/DataLogger/DataPoints");
+            XmlNode logger = written.SelectSingleNode("/value/plot/DataLogger");
+            if (points != null && logger != null && logger.SelectSingleNode("DataPoints") == null)
+                logger.AppendChild(written.ImportNode(points, true));
+        }
+
+        /// <summary>Writes data into the held value (null: none held, kept under the moniker).</summary>
+        private void Store(string moniker, XmlElement value, string data, ViewableReqType type, string unit)
+        {
+            XmlDocument written = ParseXml(data);
+            if (written != null)
+            {
+                if (type == ViewableReqType.Plot && value != null)
+                    KeepCurves(value, written);
+                if (value == null || value == value.OwnerDocument.DocumentElement)
+                    _values[moniker] = written;
+                else
+                    value.ParentNode.ReplaceChild(value.OwnerDocument.ImportNode(written.DocumentElement, true), value);
+                return;
+            }
+            if (value == null)
+            {
+                double number;
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(double.TryParse(data, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? "<value><float/></value>" : "<value><text/></value>");
+                _values[moniker] = doc;
+                value = doc.DocumentElement;
+            }
+            (value.FirstChild != null ? value.FirstChild : value).InnerText = data;
+            if (!string.IsNullOrEmpty(unit))
+            {
+                XmlNode unitNode = value.SelectSingleNode("Unit");
+                if (unitNode == null)
+                    unitNode = value.AppendChild(value.OwnerDocument.CreateElement("Unit"));
+                unitNode.InnerText = unit;
+            }
         }
 
         public long ViewableHandle()
@@ -94,20 +215,36 @@ namespace AspenTech.AspenHysys.Infrastructure
 
         public string GetValue(string moniker, ViewableReqType type, string varTypeMon, string dataFormat, string unitTypeMon, string fixedUnit, string unitsysMon, bool viewOnly)
         {
-            string value;
-            if (_values.TryGetValue(Key(moniker, type), out value))
-                return value;
-            return null;
+            if (moniker == null)
+                return null;
+            XmlElement value = Find(moniker);
+            if (value != null)
+                return value.OuterXml;
+            string rest;
+            IHysysViewable owner = Owner(moniker, out rest);
+            return owner != null ? owner.GetValue(rest, type, varTypeMon, dataFormat, unitTypeMon, fixedUnit, unitsysMon, viewOnly) : null;
         }
 
+        /// <summary>fixedUnit is the unit of plain-text data.</summary>
         public void SetValue(string moniker, string data, ViewableReqType type, ViewableDisableBoundsCheck mask, string varTypeMon, string unitTypeMon, string fixedUnit, string unitsysMon)
         {
-            _values[Key(moniker, type)] = data;
+            string rest = null;
+            XmlElement value = Find(moniker);
+            IHysysViewable owner = value == null ? Owner(moniker, out rest) : null;
+            if (owner != null)
+                owner.SetValue(rest, data, type, mask, varTypeMon, unitTypeMon, fixedUnit, unitsysMon);
+            else
+                Store(moniker, value, data, type, fixedUnit);
+            OnChanged();
         }
 
+        /// <summary>The text of the value's element.</summary>
         public string GetTextValue(string moniker)
         {
-            return GetValue(moniker, ViewableReqType.Text, null, null, null, null, null, false);
+            XmlDocument doc = ParseXml(GetValue(moniker, ViewableReqType.Text, null, null, null, null, null, false));
+            if (doc == null)
+                return null;
+            return doc.DocumentElement.FirstChild != null ? doc.DocumentElement.FirstChild.InnerText : doc.DocumentElement.InnerText;
         }
 
         public void SetTextValue(string moniker, string value)
@@ -118,7 +255,7 @@ namespace AspenTech.AspenHysys.Infrastructure
         public double GetRealValue(string moniker)
         {
             double value;
-            string text = GetValue(moniker, ViewableReqType.Real, null, null, null, null, null, false);
+            string text = GetTextValue(moniker);
             if (text != null && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                 return value;
             return HysysAppConstants.FEMPTY;
@@ -129,9 +266,17 @@ namespace AspenTech.AspenHysys.Infrastructure
             SetValue(moniker, value.ToString("R", CultureInfo.InvariantCulture), ViewableReqType.Real, ViewableDisableBoundsCheck.None, null, null, null, null);
         }
 
+        /// <summary>The dimensions of the held array, as &lt;Data&gt;&lt;Dim Low="0" High="n-1"/&gt;...&lt;/Data&gt;
+        /// (a second Dim for an array of arrays); null for a value that is no array.</summary>
         public string GetDimInfo(string moniker, ViewableReqType type)
         {
-            return null;
+            XmlDocument doc = ParseXml(GetValue(moniker, type, null, null, null, null, null, false));
+            if (doc == null)
+                return null;
+            StringBuilder sb = new StringBuilder();
+            for (XmlNode array = doc.DocumentElement.SelectSingleNode("array"); array != null; array = array.SelectSingleNode("value/array"))
+                sb.Append("<Dim Low=\"0\" High=\"").Append(array.SelectNodes("value").Count - 1).Append("\"/>");
+            return sb.Length == 0 ? null : "<Data>" + sb + "</Data>";
         }
 
         public string GetLabelFontData(string labelfontmoniker, string dimsize)
@@ -139,14 +284,16 @@ namespace AspenTech.AspenHysys.Infrastructure
             return null;
         }
 
+        /// <summary>The labels held under the label moniker.</summary>
         public string GetLabelMonikerKnownDimValues(string labelmoniker, string dimsize)
         {
-            return null;
+            return GetValue(labelmoniker, ViewableReqType.Value, null, null, null, null, null, false);
         }
 
+        /// <summary>The labels held under the label moniker.</summary>
         public string GetLabelMonikerTextValues(string labelmoniker, string datamoniker)
         {
-            return null;
+            return GetValue(labelmoniker, ViewableReqType.Value, null, null, null, null, null, false);
         }
 
         public string GetOptListByMoniker(string moniker, string indices, ViewableReqType type)
@@ -165,11 +312,13 @@ namespace AspenTech.AspenHysys.Infrastructure
         public void SendMessage(string field, string message)
         {
             _messages.Add(new RecordedMessage("SendMessage", field, message));
+            OnChanged();
         }
 
         public void SendPlotMessage(string moniker, string message)
         {
             _messages.Add(new RecordedMessage("SendPlotMessage", moniker, message));
+            OnChanged();
         }
 
         public void DisplayErrorMsg(string err, string[] data)
@@ -178,27 +327,31 @@ namespace AspenTech.AspenHysys.Infrastructure
             _messages.Add(new RecordedMessage("DisplayErrorMsg", null, text));
         }
 
-        /// <summary>Knows no unit tables: the value comes back unchanged.</summary>
+        /// <summary>Converts by the factors given with SetUnitFactor; a unit without one leaves the value unchanged.</summary>
         public double ConvertUnit(string uct, double value, string oldUnit, string newUnit)
         {
-            return value;
+            double[] from, to;
+            if (oldUnit == null || newUnit == null || !_unitFactors.TryGetValue(oldUnit, out from) || !_unitFactors.TryGetValue(newUnit, out to))
+                return value;
+            return (value * from[0] + from[1] - to[1]) / to[0];
         }
 
         public double ConvertUnitGetFormat(string uct, double value, string oldUnit, string newUnit, out string formattedValue)
         {
-            formattedValue = value.ToString(CultureInfo.InvariantCulture);
-            return value;
+            double converted = ConvertUnit(uct, value, oldUnit, newUnit);
+            formattedValue = converted.ToString(CultureInfo.InvariantCulture);
+            return converted;
         }
 
         /// <summary>Lists the owned objects of the type (all of them for null) as
-        /// &lt;root&gt;&lt;OptList&gt;&lt;Option value="name"/&gt;...&lt;/OptList&gt;&lt;/root&gt;.</summary>
+        /// &lt;root&gt;&lt;OptList&gt;&lt;Option value="name" text="name"/&gt;...&lt;/OptList&gt;&lt;/root&gt;.</summary>
         public string GetOwnedObjects(string objecttype)
         {
             StringBuilder sb = new StringBuilder("<root><OptList>");
             foreach (KeyValuePair<string, string> owned in _owned)
             {
                 if (objecttype == null || owned.Value == objecttype)
-                    sb.Append("<Option value=\"").Append(SecurityElement.Escape(owned.Key)).Append("\"/>");
+                    sb.Append("<Option value=\"").Append(SecurityElement.Escape(owned.Key)).Append("\" text=\"").Append(SecurityElement.Escape(owned.Key)).Append("\"/>");
             }
             sb.Append("</OptList></root>");
             return sb.ToString();

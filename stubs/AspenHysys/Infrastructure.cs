@@ -7,10 +7,15 @@ using Unity;
 namespace AspenTech.AspenHysys.Infrastructure
 {
     /// <summary>What a viewable request asks for. The names come from several HYSYS versions; 0 (GET_NONE) means
-    /// "no particular type".</summary>
+    /// "no particular type"; 1 to 4 are the data types string, float, attachment and enum (the moniker test window
+    /// casts them from its data-type box, OdfWidget.GetViewableReqType names them).</summary>
     public enum ViewableReqType
     {
         GET_NONE = 0,
+        GET_STRING = 1,
+        GET_LABELED_VALUE = 2,
+        GET_ATTACH = 3,
+        GET_VALUE = 4,
         Attach,
         Complex,
         ComplexUnitsRealValue,
@@ -36,17 +41,13 @@ namespace AspenTech.AspenHysys.Infrastructure
         Form,
         FormattedUnitString,
         FormattedValueString,
-        GET_ATTACH,
         GET_ATTACHLIST,
         GET_ENABLE,
         GET_FONT,
         GET_HIDDEN,
-        GET_LABELED_VALUE,
         GET_OBJECT_PROP,
-        GET_STRING,
         GET_UNITS,
         GET_UNITSNAME,
-        GET_VALUE,
         GenericStack,
         GetHints,
         GivenString,

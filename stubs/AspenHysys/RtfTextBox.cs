@@ -1,5 +1,6 @@
 // Stand-in for the Aspen HYSYS host program (AspenTech.AspenHysys.UnmanagedWrapper): the host's rich text editor
-// control. A plain stand-in: a WPF RichTextBox inside a UserControl.
+// control. A plain stand-in: a WPF RichTextBox inside a UserControl; a change of its text by the user sets
+// LastInputTime and raises TextValueChanged.
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
@@ -12,15 +13,17 @@ namespace AspenTech.AspenHysys.UnmanagedWrapper
     public class RtfTextBox : UserControl
     {
         public System.Windows.Controls.RichTextBox mainRTB = new System.Windows.Controls.RichTextBox();
+        private bool _loading;
 
         public RtfTextBox()
         {
             Content = mainRTB;
             TextValueChanged = new HandlerList();
+            mainRTB.TextChanged += mainRTB_TextChanged;
         }
 
         /// <summary>Handlers for "the text changed"; the host passes its own event arguments, so any handler
-        /// delegate is taken. This stand-in never raises it.</summary>
+        /// delegate is taken.</summary>
         public HandlerList TextValueChanged { get; set; }
 
         public bool AutoScrollToEnd { get; set; }
@@ -42,7 +45,23 @@ namespace AspenTech.AspenHysys.UnmanagedWrapper
 
         public void UpdateViewDatas(XmlDocument data)
         {
-            new TextRange(mainRTB.Document.ContentStart, mainRTB.Document.ContentEnd).Text = (data == null) ? string.Empty : data.InnerText;
+            _loading = true;
+            try
+            {
+                new TextRange(mainRTB.Document.ContentStart, mainRTB.Document.ContentEnd).Text = (data == null) ? string.Empty : data.InnerText;
+            }
+            finally
+            {
+                _loading = false;
+            }
+        }
+
+        private void mainRTB_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (_loading)
+                return;
+            LastInputTime = DateTime.Now;
+            TextValueChanged.Raise(this, GetViewDatas());
         }
 
         public class HandlerList
@@ -53,6 +72,14 @@ namespace AspenTech.AspenHysys.UnmanagedWrapper
             {
                 list._handlers.Add(handler);
                 return list;
+            }
+
+            /// <summary>Calls each handler with the event arguments it takes (their type has a constructor taking
+            /// the text).</summary>
+            public void Raise(object sender, string text)
+            {
+                foreach (Delegate handler in _handlers)
+                    handler.DynamicInvoke(sender, Activator.CreateInstance(handler.Method.GetParameters()[1].ParameterType, text));
             }
         }
     }

@@ -1,7 +1,12 @@
 // Stand-in for the Aspen HYSYS host program (AspenHysysUnmanagedWrapper, its C++/CLI wrapper): the host's internal
-// clipboard, drag & drop / send-to targets and a few helpers. A plain stand-in: there is no host behind it, so the
-// clipboard holds nothing, nothing is found and nothing is dropped.
+// clipboard, drag & drop / send-to targets and a few helpers. A plain stand-in: there is no host behind it, so no
+// variable is found and nothing is dropped; the clipboard is a small text clipboard (cells by x and y, put on and
+// taken from the system clipboard as tab-separated text).
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
 
 namespace AspenHysysUnmanagedWrapper
 {
@@ -9,17 +14,77 @@ namespace AspenHysysUnmanagedWrapper
 
     public static class CHysysClipboardMgrHelper
     {
-        public static void ClearInternalClipBoard() { }
+        // The text of each cell, by row (y) and column (x).
+        private static readonly SortedDictionary<(int Y, int X), string> _cells = new SortedDictionary<(int Y, int X), string>();
+
+        public static void ClearInternalClipBoard()
+        {
+            _cells.Clear();
+        }
+
         public static void UpdateInternalClipBoard() { }
-        public static void PutOSClipBoard() { }
-        public static void GetOSClipBoard() { }
+
+        /// <summary>Puts the cells on the system clipboard: a line per row, the columns separated by tabs.</summary>
+        public static void PutOSClipBoard()
+        {
+            if (_cells.Count == 0)
+                return;
+            int minX = _cells.Keys.Min(c => c.X);
+            int maxX = _cells.Keys.Max(c => c.X);
+            StringBuilder sb = new StringBuilder();
+            for (int y = _cells.Keys.First().Y; y <= _cells.Keys.Last().Y; y++)
+            {
+                for (int x = minX; x <= maxX; x++)
+                {
+                    string text;
+                    if (_cells.TryGetValue((y, x), out text))
+                        sb.Append(text);
+                    sb.Append(x < maxX ? "\t" : "\r\n");
+                }
+            }
+            System.Windows.Clipboard.SetText(sb.ToString());
+        }
+
+        /// <summary>Takes the cells from the text on the system clipboard (tab-separated columns, a line per row).</summary>
+        public static void GetOSClipBoard()
+        {
+            _cells.Clear();
+            if (!System.Windows.Clipboard.ContainsText())
+                return;
+            string[] lines = System.Windows.Clipboard.GetText().Replace("\r\n", "\n").TrimEnd('\n').Split('\n');
+            for (int y = 0; y < lines.Length; y++)
+            {
+                string[] texts = lines[y].Split('\t');
+                for (int x = 0; x < texts.Length; x++)
+                {
+                    if (texts[x].Length > 0)
+                        _cells[(y, x)] = texts[x];
+                }
+            }
+        }
 
         public static void PeekOSClipBoard(ref string content) { }
 
-        public static void CBAddText(string text, int x, int y) { }
-        public static void CBAddText(string text, IntPtr x, IntPtr y) { }
-        public static void CBAddNumber(double value, string varType, string units, int x, int y) { }
-        public static void CBAddNumber(double value, string varType, string units, IntPtr x, IntPtr y) { }
+        public static void CBAddText(string text, int x, int y)
+        {
+            if (text != null)
+                _cells[(y, x)] = text;
+        }
+
+        public static void CBAddText(string text, IntPtr x, IntPtr y)
+        {
+            CBAddText(text, (int)x, (int)y);
+        }
+
+        public static void CBAddNumber(double value, string varType, string units, int x, int y)
+        {
+            CBAddText(string.IsNullOrEmpty(units) ? value.ToString(CultureInfo.InvariantCulture) : value.ToString(CultureInfo.InvariantCulture) + " " + units, x, y);
+        }
+
+        public static void CBAddNumber(double value, string varType, string units, IntPtr x, IntPtr y)
+        {
+            CBAddNumber(value, varType, units, (int)x, (int)y);
+        }
         public static void CBAddVariable(long viewableHandle, string moniker, int x, int y) { }
         public static void CBAddVariable(long viewableHandle, string moniker, IntPtr x, IntPtr y) { }
         public static void CBAddFormula(string formula, int x, int y) { }
@@ -27,32 +92,47 @@ namespace AspenHysysUnmanagedWrapper
 
         public static CPCBRetVal CBFindText(ref string text, int x = 0, int y = 0)
         {
-            return CPCBRetVal.NotFound;
+            string found;
+            if (!_cells.TryGetValue((y, x), out found))
+                return CPCBRetVal.NotFound;
+            text = found;
+            return CPCBRetVal.OK;
         }
 
         public static CPCBRetVal CBFindNumber(ref double value, string varType, int x, int y)
         {
-            return CPCBRetVal.NotFound;
+            string units = null;
+            return CBFindAnyNumber(ref value, ref units, x, y);
         }
 
         public static CPCBRetVal CBFindNumber(ref double value, string varType, IntPtr x, IntPtr y)
         {
-            return CPCBRetVal.NotFound;
+            return CBFindNumber(ref value, varType, (int)x, (int)y);
         }
 
         public static CPCBRetVal CBFindDisplayNumber(ref double value, string varType, ref string text, int x, int y)
         {
-            return CPCBRetVal.NotFound;
+            return CBFindAnyNumber(ref value, ref text, x, y);
         }
 
         public static CPCBRetVal CBFindDisplayNumber(ref double value, string varType, ref string text, IntPtr x, IntPtr y)
         {
-            return CPCBRetVal.NotFound;
+            return CBFindAnyNumber(ref value, ref text, (int)x, (int)y);
         }
 
+        /// <summary>The number a cell's text starts with ("101.3 kPa"), and the units after it.</summary>
         public static CPCBRetVal CBFindAnyNumber(ref double value, ref string unitsText, int x, int y)
         {
-            return CPCBRetVal.NotFound;
+            string text = null;
+            double number;
+            if (CBFindText(ref text, x, y) != CPCBRetVal.OK)
+                return CPCBRetVal.NotFound;
+            string[] parts = text.Trim().Split(new char[] { ' ' }, 2);
+            if (!double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                return CPCBRetVal.NotFound;
+            value = number;
+            unitsText = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            return CPCBRetVal.OK;
         }
 
         public static CPCBRetVal CBFindFormula(ref string formula, int x, int y)
@@ -65,8 +145,18 @@ namespace AspenHysysUnmanagedWrapper
             return CPCBRetVal.NotFound;
         }
 
+        /// <summary>Moves x and y to the next cell after them (row by row), false after the last.</summary>
         public static bool FindNextXY(ref int x, ref int y, bool flag)
         {
+            foreach ((int Y, int X) cell in _cells.Keys)
+            {
+                if (cell.CompareTo((y, x)) > 0)
+                {
+                    x = cell.X;
+                    y = cell.Y;
+                    return true;
+                }
+            }
             return false;
         }
 

@@ -29,7 +29,7 @@ namespace Odf2Xaml.Tests
             Assert.Equal("<value><float>5</float></value>", hysys.GetDataWithRoot("a:b", ViewableReqType.GET_VALUE, "Value.0"));
 
             hysys.SetDataWithRoot("a:b", ViewableReqType.SET_VALUE, "Value.0", "7");
-            Assert.Equal("7", root.GetValue("a:b:Value.0", ViewableReqType.SET_VALUE, null, null, null, null, null, false));
+            Assert.Equal("<value><float>7</float></value>", hysys.GetDataWithRoot("a:b", ViewableReqType.GET_VALUE, "Value.0"));
         }
 
         [Fact]
@@ -55,7 +55,7 @@ namespace Odf2Xaml.Tests
             Assert.Equal("VLV-100", HysysInterface.UndoList[valve.ViewableHandle()].UndoStack.Peek().Value);
 
             HysysInterface.UndoList.Undo(valve.ViewableHandle());
-            Assert.Equal("VLV-100", valve.GetValue("Name.0", ViewableReqType.GivenString, null, null, null, null, null, false));
+            Assert.Equal("<value><text>VLV-100</text></value>", valve.GetValue("Name.0", ViewableReqType.GivenString, null, null, null, null, null, false));
             Assert.False(HysysInterface.UndoList.CanUndo(valve.ViewableHandle()));
         }
 
