@@ -218,7 +218,7 @@ namespace Odf2Xaml
                             delegate ()
                             {
                                 _inSend = true;
-                                _fieldmgr.SetData(DataType, monikerdata, strNewData, null, null, _popup.Combo.SelectedItem as string ?? Unit); // the value is in the unit chosen in the popup
+                                _fieldmgr.SetData(DataType, monikerdata, strNewData, null, null, Unit);
                                 _inSend = false;
                             }), new object[] { }
                         );
