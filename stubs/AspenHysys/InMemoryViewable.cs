@@ -42,6 +42,7 @@ namespace AspenTech.AspenHysys.Infrastructure
     public class InMemoryViewable : IHysysViewable
     {
         private static long _lastHandle = 0;
+        private static readonly Dictionary<long, InMemoryViewable> _byHandle = new Dictionary<long, InMemoryViewable>();
 
         private readonly long _handle;
         private readonly Dictionary<string, XmlDocument> _values = new Dictionary<string, XmlDocument>();
@@ -54,6 +55,17 @@ namespace AspenTech.AspenHysys.Infrastructure
         public InMemoryViewable()
         {
             _handle = System.Threading.Interlocked.Increment(ref _lastHandle);
+            lock (_byHandle)
+                _byHandle[_handle] = this;
+        }
+
+        /// <summary>The object with the handle, as the host finds its objects by handle; null for none.</summary>
+        public static InMemoryViewable FromHandle(long handle)
+        {
+            InMemoryViewable viewable;
+            lock (_byHandle)
+                _byHandle.TryGetValue(handle, out viewable);
+            return viewable;
         }
 
         /// <summary>Raised after a value is set or a message is sent.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the Aspen HYSYS host program (AspenHysysUnmanagedWrapper, its C++/CLI wrapper): the host's internal
-// clipboard, drag & drop / send-to targets and a few helpers. A plain stand-in: there is no host behind it, so no
-// variable is found and nothing is dropped; the clipboard is a small text clipboard (cells by x and y, put on and
-// taken from the system clipboard as tab-separated text).
+// clipboard, drag & drop / send-to targets and a few helpers. A plain stand-in: there is no host behind it, so
+// nothing is dropped; a variable is the moniker on the in-memory object of its handle; the clipboard is a small text
+// clipboard (cells by x and y, a variable's cell the text of its value, put on and taken from the system clipboard
+// as tab-separated text).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -85,8 +86,42 @@ namespace AspenHysysUnmanagedWrapper
         {
             CBAddNumber(value, varType, units, (int)x, (int)y);
         }
-        public static void CBAddVariable(long viewableHandle, string moniker, int x, int y) { }
-        public static void CBAddVariable(long viewableHandle, string moniker, IntPtr x, IntPtr y) { }
+        /// <summary>A variable's cell: its value's text (and units), unless the cell already holds a text.</summary>
+        public static void CBAddVariable(long viewableHandle, string moniker, int x, int y)
+        {
+            string text = null, units = null;
+            if (!_cells.ContainsKey((y, x)) && FindVariable(viewableHandle, moniker, ref text, ref units))
+                CBAddText(string.IsNullOrEmpty(units) ? text : text + " " + units, x, y);
+        }
+
+        public static void CBAddVariable(long viewableHandle, string moniker, IntPtr x, IntPtr y)
+        {
+            CBAddVariable(viewableHandle, moniker, (int)x, (int)y);
+        }
+
+        // The text of the variable's value and its units, read from the object with the handle.
+        private static bool FindVariable(long viewableHandle, string moniker, ref string text, ref string units)
+        {
+            InMemoryViewable viewable = InMemoryViewable.FromHandle(viewableHandle);
+            string xml = viewable == null || moniker == null ? null : viewable.GetValue(moniker, ViewableReqType.Value, null, null, null, null, null, false);
+            if (xml == null || !xml.StartsWith("<"))
+                return false;
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml(xml);
+            System.Xml.XmlNode first = doc.DocumentElement.FirstChild;
+            System.Xml.XmlNode unit = doc.DocumentElement.SelectSingleNode("Unit");
+            text = first == null ? doc.DocumentElement.InnerText : first.InnerText;
+            units = unit == null ? null : unit.InnerText;
+            return true;
+        }
+
+        // The variable's number; the stand-in knows no variable types, so varType stays as it is.
+        private static bool FindNumber(long viewableHandle, string moniker, ref double value)
+        {
+            string text = null, units = null;
+            return FindVariable(viewableHandle, moniker, ref text, ref units) &&
+                double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+        }
         public static void CBAddFormula(string formula, int x, int y) { }
         public static void CBAddCoords(int xSrc, int ySrc, int x, int y) { }
 
@@ -162,7 +197,7 @@ namespace AspenHysysUnmanagedWrapper
 
         public static bool FindVarTypeAndValue(long viewableHandle, string moniker, ref int varType, ref double value)
         {
-            return false;
+            return FindNumber(viewableHandle, moniker, ref value);
         }
 
         public static bool FindVarTypeDisplayUnit(long viewableHandle, string moniker, string unitSystemMoniker, ref int varType, ref string displayUnit)
@@ -170,9 +205,13 @@ namespace AspenHysysUnmanagedWrapper
             return false;
         }
 
+        /// <summary>The variable's number, shown as it is held (the stand-in has no unit sets to display it in).</summary>
         public static bool FindVarTypeValueDisplayValue(long viewableHandle, string moniker, string varTypeMoniker, string unitSystemOrDisplayUnits, ref int varType, ref double value, ref double displayValue)
         {
-            return false;
+            if (!FindNumber(viewableHandle, moniker, ref value))
+                return false;
+            displayValue = value;
+            return true;
         }
 
         /// <summary>No unit tables: the value stays as it is.</summary>
@@ -213,7 +252,12 @@ namespace AspenHysysUnmanagedWrapper
             return false;
         }
 
-        public static void FindActualVariableMsg(long viewableHandle, string moniker, ref long variableHandle, ref string variableMsg) { }
+        /// <summary>The variable behind a moniker: in the stand-in, the moniker on the object itself.</summary>
+        public static void FindActualVariableMsg(long viewableHandle, string moniker, ref long variableHandle, ref string variableMsg)
+        {
+            variableHandle = viewableHandle;
+            variableMsg = moniker;
+        }
 
         public static void DropToCaseStudy(long target, long source, string desc) { }
         public static void DropToDataFit(long target, long source, string desc) { }
