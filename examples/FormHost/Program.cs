@@ -87,8 +87,20 @@ namespace FormHost
             Grid host = new Grid();
             FormBuilder builder = new FormBuilder(hysys);
             builder.BuildOdfView(host, Path.Combine(AppContext.BaseDirectory, "Sample.odf"), "Main", null);
-            // README step 3: refresh after the object's data changes, once the widget's own handling is done.
-            valve.Changed += delegate { app.Dispatcher.BeginInvoke(new Action(builder.UpdateView)); };
+            // README step 3: refresh after the object's data changes, once the widget's own handling is done; the
+            // writes of one action (a paste of many cells) bring one refresh.
+            bool refreshPending = false;
+            valve.Changed += delegate
+            {
+                if (refreshPending)
+                    return;
+                refreshPending = true;
+                app.Dispatcher.BeginInvoke(new Action(delegate
+                {
+                    refreshPending = false;
+                    builder.UpdateView();
+                }));
+            };
 
             Window window = new Window();
             window.Title = "Odf2Xaml sample form";
