@@ -214,11 +214,12 @@ namespace Odf2Xaml
                             }
                         }
 
+                        string unit = Unit;
                         this.Dispatcher.BeginInvoke(new Action(
                             delegate ()
                             {
                                 _inSend = true;
-                                _fieldmgr.SetData(DataType, monikerdata, strNewData, null, null, Unit);
+                                _fieldmgr.SetData(DataType, monikerdata, strNewData, null, null, unit);
                                 _inSend = false;
                             }), new object[] { }
                         );

@@ -2,10 +2,11 @@
 // memory, for the example host and the tests. It uses no WPF type, so tests on Linux can use it.
 // As HYSYS, it holds one value per moniker, which every read of that moniker sees whatever its request type: an XML
 // write is kept as written, a plain-text write replaces the text of the held value's element (<float>, <text>,
-// <enum>, ...) and its <Unit> when a unit is given. An element moniker (X.1, X.1.2) reaches that element of the held
-// array (X.[], X.[].[]); a leading "name:" part reaches the attached object of that name (":" the object itself).
-// Units convert by the factors the host gives; owned objects are listed by type; messages sent are recorded; the
-// object tells its listeners (Changed) when a value is set or a message is sent.
+// <enum>, ...) and its <Unit> when a unit is given, or when a number is followed by its unit. An element moniker
+// (X.1, X.1.2) reaches that element of the held array (X.[], X.[].[]); a leading "name:" part reaches the attached
+// object of that name (":" the object itself). A Font request gets the text of the held value's element
+// (name,size,style). Units convert by the factors the host gives; owned objects are listed by type; messages sent
+// are recorded; the object tells its listeners (Changed) when a value is set or a message is sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -194,9 +195,18 @@ namespace AspenTech.AspenHysys.Infrastructure
                     value.ParentNode.ReplaceChild(value.OwnerDocument.ImportNode(written.DocumentElement, true), value);
                 return;
             }
+            // A number followed by its unit ("101.3 kPa", as UndoHistory keeps a number) gives the number and the
+            // unit, unless the held value is text.
+            double number;
+            int space = data == null ? -1 : data.IndexOf(' ');
+            if (space > 0 && string.IsNullOrEmpty(unit) && (value == null || value.FirstChild == null || value.FirstChild.Name != "text")
+                && double.TryParse(data.Substring(0, space), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            {
+                unit = data.Substring(space + 1).Trim();
+                data = data.Substring(0, space);
+            }
             if (value == null)
             {
-                double number;
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(double.TryParse(data, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? "<value><float/></value>" : "<value><text/></value>");
                 _values[moniker] = doc;
@@ -231,7 +241,7 @@ namespace AspenTech.AspenHysys.Infrastructure
                 return null;
             XmlElement value = Find(moniker);
             if (value != null)
-                return value.OuterXml;
+                return type == ViewableReqType.Font ? Text(value) : value.OuterXml;
             string rest;
             IHysysViewable owner = Owner(moniker, out rest);
             return owner != null ? owner.GetValue(rest, type, varTypeMon, dataFormat, unitTypeMon, fixedUnit, unitsysMon, viewOnly) : null;
@@ -251,12 +261,16 @@ namespace AspenTech.AspenHysys.Infrastructure
         }
 
         /// <summary>The text of the value's element.</summary>
+        private static string Text(XmlElement value)
+        {
+            return value.FirstChild != null ? value.FirstChild.InnerText : value.InnerText;
+        }
+
+        /// <summary>The text of the held value's element.</summary>
         public string GetTextValue(string moniker)
         {
             XmlDocument doc = ParseXml(GetValue(moniker, ViewableReqType.Text, null, null, null, null, null, false));
-            if (doc == null)
-                return null;
-            return doc.DocumentElement.FirstChild != null ? doc.DocumentElement.FirstChild.InnerText : doc.DocumentElement.InnerText;
+            return doc == null ? null : Text(doc.DocumentElement);
         }
 
         public void SetTextValue(string moniker, string value)

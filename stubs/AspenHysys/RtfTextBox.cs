@@ -1,6 +1,6 @@
 // Stand-in for the Aspen HYSYS host program (AspenTech.AspenHysys.UnmanagedWrapper): the host's rich text editor
-// control. A plain stand-in: a WPF RichTextBox inside a UserControl; a change of its text by the user sets
-// LastInputTime and raises TextValueChanged.
+// control. A plain stand-in: a WPF RichTextBox inside a UserControl showing the text of the value's element; a change
+// of its text by the user sets LastInputTime and raises TextValueChanged.
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
@@ -38,17 +38,23 @@ namespace AspenTech.AspenHysys.UnmanagedWrapper
 
         public void HideToolBarMethod() { }
 
+        /// <summary>The typed text, without the line break that ends the document.</summary>
         public string GetViewDatas()
         {
-            return new TextRange(mainRTB.Document.ContentStart, mainRTB.Document.ContentEnd).Text;
+            string text = new TextRange(mainRTB.Document.ContentStart, mainRTB.Document.ContentEnd).Text;
+            return text.EndsWith("\r\n") ? text.Substring(0, text.Length - 2) : text;
         }
 
+        /// <summary>Shows the text of the value's element (of its first array element for an array).</summary>
         public void UpdateViewDatas(XmlDocument data)
         {
+            XmlNode node = (data == null) ? null : data.FirstChild;
+            if (node != null && node.SelectSingleNode("array/value") != null)
+                node = node.SelectSingleNode("array/value");
             _loading = true;
             try
             {
-                new TextRange(mainRTB.Document.ContentStart, mainRTB.Document.ContentEnd).Text = (data == null) ? string.Empty : data.InnerText;
+                new TextRange(mainRTB.Document.ContentStart, mainRTB.Document.ContentEnd).Text = (node == null || node.FirstChild == null) ? string.Empty : node.FirstChild.InnerText;
             }
             finally
             {

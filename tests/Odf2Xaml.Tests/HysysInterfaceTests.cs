@@ -45,15 +45,20 @@ namespace Odf2Xaml.Tests
         }
 
         [Fact]
-        public void WriteLeavesAnUndoRecordOfTheOldValue()
+        public void WriteLeavesAnUndoRecordOfTheOldValueAndANumberComesBackWithItsUnit()
         {
             InMemoryViewable valve = new InMemoryViewable();
             valve.SetValue("Name.0", "<value><text>VLV-100</text></value>", ViewableReqType.GivenString, ViewableDisableBoundsCheck.None, null, null, null, null);
+            valve.SetValue("Pressure.0", "<value><float>101.3</float><Unit>kPa</Unit></value>", ViewableReqType.ValueBasic, ViewableDisableBoundsCheck.None, null, null, null, null);
             HysysInterface hysys = Over(valve);
 
             hysys.SetData(ViewableReqType.GivenString, "Name.0", "VLV-200");
             Assert.Equal("VLV-100", HysysInterface.UndoList[valve.ViewableHandle()].UndoStack.Peek().Value);
+            hysys.SetData(ViewableReqType.ValueBasic, "Pressure.0", "300");
+            Assert.Equal("101.3 kPa", HysysInterface.UndoList[valve.ViewableHandle()].UndoStack.Peek().Value);
 
+            HysysInterface.UndoList.Undo(valve.ViewableHandle());
+            Assert.Equal("<value><float>101.3</float><Unit>kPa</Unit></value>", valve.GetValue("Pressure.0", ViewableReqType.ValueBasic, null, null, null, null, null, false));
             HysysInterface.UndoList.Undo(valve.ViewableHandle());
             Assert.Equal("<value><text>VLV-100</text></value>", valve.GetValue("Name.0", ViewableReqType.GivenString, null, null, null, null, null, false));
             Assert.False(HysysInterface.UndoList.CanUndo(valve.ViewableHandle()));

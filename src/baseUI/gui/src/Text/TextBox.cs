@@ -271,6 +271,7 @@ namespace Odf2Xaml
 
         protected virtual void ProcessEscape()
         {
+            _isTextChanged = false;
             this.SetToHysysValue();
         }
 
