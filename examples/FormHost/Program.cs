@@ -31,6 +31,9 @@ namespace FormHost
                 "<Option value=\"2\">Quick opening</Option></OptList><VarStat>1</VarStat></value>");
             Put(valve, "Cv.0", ViewableReqType.REQTYPE_NumericValue,
                 "<value><float>250</float><Unit>USGPM</Unit><UnitList UCT=\"40\"><Unit>USGPM</Unit></UnitList><VarStat>1</VarStat></value>");
+            // The Rating page's resources: a colour as "R G B", a font as "name,size,style" (1: bold).
+            Put(valve, "PlotColour.0", ViewableReqType.GET_UNITS, "<value><text>190 190 255</text></value>");
+            Put(valve, "LabelFont.0", ViewableReqType.GET_FONT, "<value><text>Arial,12,1</text></value>");
             // The units the sample shows, by factor (and offset) to their base unit: kPa for pressures, K for temperatures.
             valve.SetUnitFactor("kPa", 1);
             valve.SetUnitFactor("bar", 100);
@@ -40,7 +43,8 @@ namespace FormHost
             Put(valve, "StreamName.[]", ViewableReqType.Value,
                 "<value><array><value><text>Inlet</text></value><value><text>Outlet</text></value></array></value>");
             Put(valve, "Temperature.[]", ViewableReqType.VIEWABLEREQ_TYPE_SCALARREAL,
-                "<value><array><value><float>25</float><Unit>C</Unit></value><value><float>23.4</float><Unit>C</Unit></value></array></value>");
+                "<value><array><value><float>25</float><Unit>C</Unit><UnitList UCT=\"4\"><Unit>C</Unit><Unit>K</Unit></UnitList></value>" +
+                "<value><float>23.4</float><Unit>C</Unit><UnitList UCT=\"4\"><Unit>C</Unit><Unit>K</Unit></UnitList></value></array></value>");
             Put(valve, "MolarFlow.[]", ViewableReqType.VIEWABLEREQ_TYPE_SCALARREAL,
                 "<value><array><value><float>100</float><Unit>kgmole/h</Unit></value><value><float>100</float><Unit>kgmole/h</Unit></value></array></value>");
             // The plot XML the Plot widget asks for with ViewableReqType.Plot under its PlotDescription (a TwoDimPlot).

@@ -203,7 +203,7 @@ namespace Odf2Xaml
             {
                 XmlDocument _xmldoc = new XmlDocument();
                 _xmldoc.LoadXml(colorText);
-                string[] items = _xmldoc.FirstChild.FirstChild.InnerText.Split();
+                string[] items = _xmldoc.FirstChild.FirstChild.InnerText.Split(' ', ',');
                 System.Windows.Controls.Button btn = (System.Windows.Controls.Button)_control;
                 if (btn != null)
                 {
@@ -338,7 +338,7 @@ namespace Odf2Xaml
                 {
                     XmlDocument _xmldoc = new XmlDocument();
                     _xmldoc.LoadXml(szcontent);
-                    string[] items = _xmldoc.FirstChild.FirstChild.InnerText.Split();
+                    string[] items = _xmldoc.FirstChild.FirstChild.InnerText.Split(' ', ',');
                     XamColorPicker pk = _control as XamColorPicker;
                     if (pk != null)
                     {
