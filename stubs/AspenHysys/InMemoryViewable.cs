@@ -47,7 +47,6 @@ namespace AspenTech.AspenHysys.Infrastructure
         private readonly long _handle;
         private readonly Dictionary<string, XmlDocument> _values = new Dictionary<string, XmlDocument>();
         private readonly Dictionary<string, double[]> _unitFactors = new Dictionary<string, double[]>();
-        private readonly Dictionary<string, string> _optLists = new Dictionary<string, string>();
         private readonly Dictionary<string, IHysysViewable> _attached = new Dictionary<string, IHysysViewable>();
         private readonly List<KeyValuePair<string, string>> _owned = new List<KeyValuePair<string, string>>();
         private readonly List<RecordedMessage> _messages = new List<RecordedMessage>();
@@ -87,12 +86,6 @@ namespace AspenTech.AspenHysys.Infrastructure
         public void AddOwnedObject(string name, string objecttype)
         {
             _owned.Add(new KeyValuePair<string, string>(name, objecttype));
-        }
-
-        /// <summary>Sets the option list that GetOptListByMoniker hands back for the moniker.</summary>
-        public void SetOptList(string moniker, string optList)
-        {
-            _optLists[moniker] = optList;
         }
 
         /// <summary>Gives a unit its conversion: a value in the unit times factor, plus offset, is the value in the
@@ -308,17 +301,37 @@ namespace AspenTech.AspenHysys.Infrastructure
             return GetValue(labelmoniker, ViewableReqType.Value, null, null, null, null, null, false);
         }
 
-        public string GetOptListByMoniker(string moniker, string indices, ViewableReqType type)
+        /// <summary>The first list element (e.g. UnitList, OptList) in the value held at the moniker, its "[]" parts filled
+        /// in turn with the space-separated indices ("i", "i j"); for no indices, the first one in the held value (the
+        /// first element's of an array). Null when there is none.</summary>
+        private string HeldList(string moniker, string indices, ViewableReqType type, string list)
         {
-            string optList;
-            if (moniker != null && _optLists.TryGetValue(moniker, out optList))
-                return optList;
-            return null;
+            if (moniker == null)
+                return null;
+            if (indices != null)
+            {
+                foreach (string index in indices.Split(' '))
+                {
+                    int at = moniker.IndexOf("[]");
+                    if (at >= 0)
+                        moniker = moniker.Substring(0, at) + index + moniker.Substring(at + 2);
+                }
+            }
+            XmlDocument doc = ParseXml(GetValue(moniker, type, null, null, null, null, null, false));
+            XmlNode node = doc == null ? null : doc.SelectSingleNode("//" + list);
+            return node == null ? null : node.OuterXml;
         }
 
+        /// <summary>The option list held in the value (&lt;OptList&gt;&lt;Option value="0"&gt;text&lt;/Option&gt;...&lt;/OptList&gt;).</summary>
+        public string GetOptListByMoniker(string moniker, string indices, ViewableReqType type)
+        {
+            return HeldList(moniker, indices, type, "OptList");
+        }
+
+        /// <summary>The unit list held in the value (&lt;UnitList UCT="n"&gt;&lt;Unit&gt;C&lt;/Unit&gt;...&lt;/UnitList&gt;).</summary>
         public string GetUnitListByMoniker(string moniker, string varTypeMon, string indices, ViewableReqType type)
         {
-            return null;
+            return HeldList(moniker, indices, type, "UnitList");
         }
 
         public void SendMessage(string field, string message)
