@@ -109,7 +109,7 @@ namespace FormHost
             Window window = new Window();
             window.Title = "Odf2Xaml sample form";
             window.Width = 420;
-            window.Height = 260;
+            window.Height = 320;
             window.Content = host;
             if (args.Length > 0 && args[0] == "monikertest")
             {

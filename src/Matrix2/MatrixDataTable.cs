@@ -276,7 +276,7 @@ namespace Odf2Xaml.Matrix2
                             }
                         }
 
-                        OwnerWidget.UpdateData(cellMoniker, valueStr, field.DataType, unitsTypeMoniker);
+                        OwnerWidget.UpdateData(cellMoniker, valueStr, field.DataType, unitsTypeMoniker, cell.CurrentUnits);
                     }
                 }
             }

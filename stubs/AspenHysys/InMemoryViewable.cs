@@ -5,8 +5,9 @@
 // <enum>, ...) and its <Unit> when a unit is given, or when a number is followed by its unit. An element moniker
 // (X.1, X.1.2) reaches that element of the held array (X.[], X.[].[]); a leading "name:" part reaches the attached
 // object of that name (":" the object itself). A Font request gets the text of the held value's element
-// (name,size,style). Units convert by the factors the host gives; owned objects are listed by type; messages sent
-// are recorded; the object tells its listeners (Changed) when a value is set or a message is sent.
+// (name,size,style); the unit and option list requests get the <UnitList> and <OptList> held. Units convert by
+// the factors the host gives; owned objects are listed by type; messages sent are recorded; the object tells its
+// listeners (Changed) when a value is set or a message is sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

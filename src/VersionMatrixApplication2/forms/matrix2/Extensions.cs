@@ -103,7 +103,7 @@ namespace Odf2Xaml.Matrix2
                 return fillMoniker.Remove(num, 2).Insert(num, index2.Value.ToString());
             }
         }
-        public static void UpdateData(this MatrixWidget widget, string moniker, string data, ViewableReqType dataType, string unitMoniker = null)
+        public static void UpdateData(this MatrixWidget widget, string moniker, string data, ViewableReqType dataType, string unitMoniker = null, string fixedUnit = null)
         {
             if (widget == null)
             {
@@ -154,11 +154,11 @@ namespace Odf2Xaml.Matrix2
 
             if (setDataWithRoot && targetMoniker != null)
             {
-                widget.FieldManager.SetDataWithRoot(targetMoniker, dataType, moniker, data, null, unitMoniker, null, null);
+                widget.FieldManager.SetDataWithRoot(targetMoniker, dataType, moniker, data, null, unitMoniker, fixedUnit, null);
             }
             else
             {
-                widget.FieldManager.SetData(dataType, moniker, data, null, unitMoniker, null, null);
+                widget.FieldManager.SetData(dataType, moniker, data, null, unitMoniker, fixedUnit, null);
             }
         }
 
