@@ -1,6 +1,6 @@
 // Stand-in for Infragistics (Infragistics.Controls.Editors, the third-party WPF controls): the members the
-// resource widget uses. The colour picker shows its palette's colours as buttons; a click selects that colour and
-// reports the change.
+// resource widget uses. The colour picker shows its palette's colours as buttons on a frame in the selected colour;
+// a click selects that colour and reports the change.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -24,6 +24,7 @@ namespace Infragistics.Controls.Editors
     {
         private Color? _selectedColor;
         private ColorPalette _palette;
+        private readonly Border _frame = new Border { Padding = new Thickness(2) };
 
         public event EventHandler<SelectedColorChangedEventArgs> SelectedColorChanged;
 
@@ -40,7 +41,8 @@ namespace Infragistics.Controls.Editors
                     swatch.Click += (sender, e) => SelectedColor = colour;
                     swatches.Children.Add(swatch);
                 }
-                Content = swatches;
+                _frame.Child = swatches;
+                Content = _frame;
             }
         }
 
@@ -54,6 +56,7 @@ namespace Infragistics.Controls.Editors
                 if (_selectedColor == value)
                     return;
                 _selectedColor = value;
+                _frame.Background = value.HasValue ? new SolidColorBrush(value.Value) : null;
                 EventHandler<SelectedColorChangedEventArgs> handler = SelectedColorChanged;
                 if (handler != null)
                     handler(this, new SelectedColorChangedEventArgs());
