@@ -2,7 +2,7 @@
 // memory, for the example host and the tests. It uses no WPF type, so tests on Linux can use it.
 // As HYSYS, it holds one value per moniker, which every read of that moniker sees whatever its request type: an XML
 // write is kept as written, a plain-text write replaces the text of the held value's element (<float>, <text>,
-// <enum>, ...) and its <Unit> when a unit is given, or when a number is followed by its unit. An element moniker
+// <enum>, ...) and its <Unit> when a unit is given, or the text's unit when a number is followed by one. An element moniker
 // (X.1, X.1.2) reaches that element of the held array (X.[], X.[].[]); a leading "name:" part reaches the attached
 // object of that name (":" the object itself). A Font request gets the text of the held value's element
 // (name,size,style); the unit and option list requests get the <UnitList> and <OptList> held. Units convert by
@@ -189,11 +189,11 @@ namespace AspenTech.AspenHysys.Infrastructure
                     value.ParentNode.ReplaceChild(value.OwnerDocument.ImportNode(written.DocumentElement, true), value);
                 return;
             }
-            // A number followed by its unit ("101.3 kPa", as UndoHistory keeps a number) gives the number and the
-            // unit, unless the held value is text.
+            // A number followed by its unit ("101.3 kPa", as UndoHistory keeps a number) gives the number and that
+            // unit, whatever unit the write gives, unless the held value is text.
             double number;
             int space = data == null ? -1 : data.IndexOf(' ');
-            if (space > 0 && string.IsNullOrEmpty(unit) && (value == null || value.FirstChild == null || value.FirstChild.Name != "text")
+            if (space > 0 && (value == null || value.FirstChild == null || value.FirstChild.Name != "text")
                 && double.TryParse(data.Substring(0, space), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
             {
                 unit = data.Substring(space + 1).Trim();

@@ -54,7 +54,7 @@ namespace Odf2Xaml.Tests
 
             hysys.SetData(ViewableReqType.GivenString, "Name.0", "VLV-200");
             Assert.Equal("VLV-100", HysysInterface.UndoList[valve.ViewableHandle()].UndoStack.Peek().Value);
-            hysys.SetData(ViewableReqType.ValueBasic, "Pressure.0", "300");
+            hysys.SetData(ViewableReqType.ValueBasic, "Pressure.0", "3", null, null, "bar");
             Assert.Equal("101.3 kPa", HysysInterface.UndoList[valve.ViewableHandle()].UndoStack.Peek().Value);
 
             HysysInterface.UndoList.Undo(valve.ViewableHandle());
