@@ -967,10 +967,10 @@ namespace Odf2Xaml
         {
             Y.Scaling = PlotAxisScaling.Normal;
             double newLowVal;
-            bool bNewLowVal = CheckLogarithmicAxisScaleRange(Y, y, out newLowVal);
 
             if (GraphYAxisSetting.LowVal != null && GraphYAxisSetting.LowVal.Length > y && GraphYAxisSetting.HighVal != null && GraphYAxisSetting.HighVal.Length > y)
             {
+                bool bNewLowVal = CheckLogarithmicAxisScaleRange(Y, y, out newLowVal);
                 if (bNewLowVal)
                 {
                     SetAxisDataRange(Y, newLowVal, GraphYAxisSetting.HighVal[y]);
@@ -1027,7 +1027,7 @@ namespace Odf2Xaml
             {
                 if (Y1.DataType == PlotAxisDataType.Numerical)
                 {
-                    SetYAxisScaleRange(ref Y1, index1);
+                    SetYAxisScaleRange(ref Y1, 0);
                 }
             }
             else if (Y2 != null && Y1 != null)
@@ -1103,7 +1103,7 @@ namespace Odf2Xaml
                     tempY.datatype = ysetting.YDataType[y];
                     Y.LabelCallback = tempY;
 
-                    if (ysetting.YAnnotatorType[y] == "Logarithmic")
+                    if (ysetting.YAnnotatorType != null && ysetting.YAnnotatorType.Length > y && ysetting.YAnnotatorType[y] == "Logarithmic")
                     {
                         Y.AxisAnnotator = new LogarithmicAxisAnnotator();
                         Y.DataType = PlotAxisDataType.Numerical;
