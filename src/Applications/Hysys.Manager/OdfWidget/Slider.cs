@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Infra = AspenTech.AspenHysys.Infrastructure;
 using System.Xml;
+using System.Globalization;
 
 
 
@@ -30,7 +31,11 @@ namespace Odf2Xaml
             }
             set
             {
-                double.TryParse(value, out _tickFrequency);
+                double parsed;
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
+                {
+                    _tickFrequency = parsed;
+                }
             }
         }
 
