@@ -64,7 +64,9 @@ namespace Odf2Xaml
 
             if (InterVal != null)
             {
-                Double.TryParse(InterVal, out _interval);
+                double interval;
+                if (LocalizationHelper.DoubleTryParseInvariant(InterVal, out interval))
+                    _interval = interval;
             }
              Canvas canvas = _control as Canvas;
 
@@ -126,7 +128,8 @@ namespace Odf2Xaml
         void _text_Loaded(object sender, RoutedEventArgs e)
         {
             _text.ID = "textboxInSpinnerInput";
-            _panel.Children.Add(_panel2);
+            if (!_panel.Children.Contains(_panel2))
+                _panel.Children.Add(_panel2);
             DelegateUpdate(_text);           
         }
 
@@ -151,7 +154,7 @@ namespace Odf2Xaml
                         return;
                 }
 
-                 _text.InnerText = nval.ToString();
+                 _text.InnerText = nval.ToString(System.Globalization.CultureInfo.InvariantCulture);
                  _lastdata = "";
             }
         }
