@@ -36,9 +36,9 @@ namespace Odf2Xaml
                 {
                     axis.Scaling = PlotAxisScaling.Manual;
                     double newLowVal = 0.0;
-                    bool flag = this.CheckLogarithmicAxisScaleRange(axis, z, out newLowVal);
                     if (((this.GraphZAxisSetting.LowVal != null) && (this.GraphZAxisSetting.HighVal != null)) && ((this.GraphZAxisSetting.HighVal.Length > z) && (this.GraphZAxisSetting.LowVal.Length > z)))
                     {
+                        bool flag = this.CheckLogarithmicAxisScaleRange(axis, z, out newLowVal);
                         if (flag)
                         {
                             PlotPropPack.SetAxisDataRange(axis, newLowVal, this.GraphZAxisSetting.HighVal[z]);
@@ -100,7 +100,7 @@ namespace Odf2Xaml
                 {
                     axisLabelCallback.datatype = PlotAxisDataType.Numeric;
                     Z.LabelCallback = axisLabelCallback;
-                    if (zsetting.ZAnnotatorType[z] == "Logarithmic")
+                    if ((zsetting.ZAnnotatorType != null) && (zsetting.ZAnnotatorType.Length > z) && (zsetting.ZAnnotatorType[z] == "Logarithmic"))
                     {
                         Z.AxisAnnotator = new LogarithmicAxisAnnotator();
                         Z.DataType = PlotAxisDataType.Numeric;
@@ -147,7 +147,7 @@ namespace Odf2Xaml
             {
                 if (zsetting != null)
                 {
-                    if (zsetting.ZAxisId.Length != 0)
+                    if ((zsetting.ZAxisId != null) && (zsetting.ZAxisId.Length != 0))
                     {
                         IGraphAxis Z = base.graph.Axes.GetAxis(PlotAxisID.ZAxis);
                         int z = (zsetting.ZAxisId[0] == -32767) ? 0 : 1;
