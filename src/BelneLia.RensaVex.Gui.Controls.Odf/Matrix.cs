@@ -472,7 +472,7 @@ namespace Odf2Xaml
             string[] parts = address.Split();
             int col = 0;
             if (int.TryParse(parts[0], out col))
-                col++;
+                col += ShowLeftLabels ? 2 : 1;
             XmlNode row;
             if (rowno >= _totalrows)
             {
