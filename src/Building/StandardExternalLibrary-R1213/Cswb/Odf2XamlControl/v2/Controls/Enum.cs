@@ -168,7 +168,7 @@ namespace Odf2Xaml
             XmlNode option = null;
             foreach (XmlNode out_pair in options)
             {
-                if (out_pair.Attributes["value"].Value == rec.InnerText)
+                if (rec != null && out_pair.Attributes["value"].Value == rec.InnerText)
                 {
                     option = out_pair;
                     break;
