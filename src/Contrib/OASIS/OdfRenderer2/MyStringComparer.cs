@@ -31,8 +31,8 @@ namespace Odf2Xaml
             // after null process, if both string are starts with number, extract the number part and compare the integer.
             if (Regex.IsMatch(sx, @"^\d+") && Regex.IsMatch(sy, @"^\d+"))
             {
-                string strx = Regex.Replace(sx, @"[^\d]", "");
-                string stry = Regex.Replace(sy, @"[^\d]", "");
+                string strx = Regex.Match(sx, @"^\d+").Value;
+                string stry = Regex.Match(sy, @"^\d+").Value;
                 int x = -1, y = -1;
                 if (int.TryParse(strx, out x) && int.TryParse(stry, out y))
                 { return x.CompareTo(y); }
