@@ -209,7 +209,7 @@ namespace Odf2Xaml.Matrix2
 
             cbVal = CHysysClipboardMgrHelper.CBFindNumber(ref copiedValue, Unitless, x, y);
 
-            if (cbVal == CPCBRetVal.E_OK)
+            if (cbVal == CPCBRetVal.E_OK && doit)
             {
                 ownerWidget.FieldManager.SetData(this.DataType, targetMoniker, copiedValue.ToString());
             }
