@@ -84,14 +84,14 @@ namespace Odf2Xaml
                     sValue = sValue.Replace("&lt;", "<");
                     sValue = sValue.Replace("&gt;", ">");
                     sValue = sValue.Replace("&quot;", "\"");
+                    xmlDoc.LoadXml(sValue);
+                    sFinalData += sValue;
+                    if (_loadeddata == null)
+                    {
+                        _loadeddata = new XmlDocument();
+                    }
+                    _loadeddata.LoadXml(sValue);
                 }
-                xmlDoc.LoadXml(sValue);
-                sFinalData += sValue;
-                if (_loadeddata == null)
-                {
-                    _loadeddata = new XmlDocument();
-                }
-                _loadeddata.LoadXml(sValue);
             }
             if (sFinalData != _lastdata)
             {

@@ -40,6 +40,7 @@ namespace Odf2Xaml
                     xml = xml.Replace("&quot;", "\"");
                 }
 
+                if (xml != null)
                 try
                 {
                     xmlData.LoadXml(xml);

@@ -63,16 +63,16 @@ namespace Odf2Xaml
                     xml = xml.Replace("&lt;", "<");
                     xml = xml.Replace("&gt;", ">");
                     xml = xml.Replace("&quot;", "\"");
+
+                    xmlData.LoadXml(xml);
+
+                    paramString += xml;
+
+                    if (this._loadeddata == null)
+                        this._loadeddata = new XmlDocument();
+
+                    this._loadeddata.LoadXml(xml);
                 }
-
-                xmlData.LoadXml(xml);
-
-                paramString += xml;
-                
-                if (this._loadeddata == null)
-                    this._loadeddata = new XmlDocument();
-
-                this._loadeddata.LoadXml(xml);
             }
 
             // in some cases, data hasn't changed, avoid refreshing the widget unnecessarily
