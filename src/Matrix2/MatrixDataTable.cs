@@ -313,7 +313,7 @@ namespace Odf2Xaml.Matrix2
 
                     if (endsWithUnit)
                     {
-                        cell.Value = string.Format("{0} {1}", converted, oldUnits);
+                        cell.Value = string.Format("{0} {1}", converted, newUnits);
                     }
                     else
                     {
