@@ -983,6 +983,8 @@ namespace Odf2Xaml
                         {
                             w.ODFLayoutTop = r.Top;
                             w.ODFLayoutBottom = r.Bottom;
+                            w.ODFLayoutLeft = r.Left;
+                            w.ODFLayoutRight = r.Right;
                             child.Arrange(r);
                         }
                     }
@@ -1267,7 +1269,7 @@ namespace Odf2Xaml
                     this.countODFChildren -= 1;
                 }
 
-                if (OdfWidget.GetOwnerWidget(visualRemoved) != null && OdfWidget.GetOwnerWidget(visualRemoved).GetType() == typeof(PlyPicker))
+                else if (OdfWidget.GetOwnerWidget(visualRemoved) != null && OdfWidget.GetOwnerWidget(visualRemoved).GetType() == typeof(PlyPicker))
                 {
                     this.countNonODFChildren -= 1;
                 }
