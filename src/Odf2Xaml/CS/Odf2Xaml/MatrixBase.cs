@@ -346,7 +346,7 @@ namespace Odf2Xaml
                         for (int i = 0; i < pkg.OriginalMonikers.Count(); i++)
                         {
                             string originalMonikers = pkg.OriginalMonikers[i];
-                            if (sourceHandle == 0)
+                            if (pkg.SourceHandle == 0)
                             {
                                 // Has to use ViewableHandle
                                 sourceHandle = pkg.ViewableHandles.ElementAt(i);
@@ -479,7 +479,7 @@ namespace Odf2Xaml
                     for (int i = 0; i < packIn.OriginalMonikers.Count(); i++)
                     {
                         string originalMonikers = packIn.OriginalMonikers[i];
-                        if (sourceHandle == 0)
+                        if (packIn.SourceHandle == 0)
                         {
                             // Has to use ViewableHandle
                             sourceHandle = packIn.ViewableHandles.ElementAt(i);
@@ -531,10 +531,10 @@ namespace Odf2Xaml
                     }
 
                     ScrollViewer scrollViewer = dataGrid.Template.FindName(DataGridScrollViewer, dataGrid) as ScrollViewer;
-                    for (int i = (int)scrollViewer.HorizontalOffset; i < dataGrid.Columns.Count; i++)
+                    for (int i = 0; i < dataGrid.Columns.Count; i++)
                     {
                         currentTotalWidth += dataGrid.Columns[i].ActualWidth;
-                        if (currentTotalWidth >= point.X)
+                        if (currentTotalWidth >= point.X + scrollViewer.HorizontalOffset)
                         {
                             currentCol = i;
                             break;
