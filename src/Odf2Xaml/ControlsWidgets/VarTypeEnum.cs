@@ -17,9 +17,12 @@ namespace Odf2Xaml
 			{
 				content = _fieldmgr.Builder.Hysys.GetChildrenWithRoot(ObjTypeMoniker, ObjTypeMoniker, null);
 				string selOption = _fieldmgr.GetData(ViewableReqType.OBR_String, TargetMoniker, null, null, null, null, null, null);
-				XmlDocument doc = new XmlDocument();
-				doc.LoadXml(selOption);
-				_selected = doc.FirstChild.FirstChild.InnerText;
+				if (!String.IsNullOrEmpty(selOption))
+				{
+					XmlDocument doc = new XmlDocument();
+					doc.LoadXml(selOption);
+					_selected = doc.FirstChild.FirstChild.InnerText;
+				}
 			}
 			return content;
 		}
