@@ -439,6 +439,7 @@ namespace Odf2Xaml.Matrix2
         private static bool InternalExpandRowsForPasting(MatrixWidget widget, int pastingRowsCount)
         {
             var cell0 = widget.GridControl.TotalOrderedSelectedCells.FirstOrDefault();
+            if (cell0.IsEmpty) return false;
             int extra = cell0.Row.DataTable.Rows.IndexOf(cell0.Row) + pastingRowsCount - cell0.Row.DataTable.Rows.Count;
             if (extra > 0)
             {
