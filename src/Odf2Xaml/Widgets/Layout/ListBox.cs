@@ -427,8 +427,9 @@ namespace Odf2Xaml
                 int prev = 0;
                 if (i > 0)
                     int.TryParse(tabStops[i - 1], out prev);
-                int cur = prev;
-                int.TryParse(tabStops[i], out cur);
+                int cur;
+                if (!int.TryParse(tabStops[i], out cur))
+                    cur = prev;
 
                 int minWidth = (int)((cur - prev) * this._fieldmgr.Builder.ScaleFactor);
 
