@@ -205,7 +205,7 @@ namespace Odf2Xaml
             colList = rowList;
             rowList = rowList.FirstChild.FirstChild;
 
-            if (info.RunDirection != null)
+            if (info != null && info.RunDirection != null)
             {
               run_same_name = info.RunDirection == "Same";
             }
@@ -358,7 +358,7 @@ namespace Odf2Xaml
               colList = colList.NextSibling;
               if (colList != null)
               {
-                index = 1;
+                index = LabelWidth > 0 ? 1 : 0;
                 if (firstList != null)
                 {
                   firstList = firstList.NextSibling;
