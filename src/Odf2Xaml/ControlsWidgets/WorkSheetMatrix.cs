@@ -10,7 +10,7 @@ namespace Odf2Xaml
             if (!_loading)
             {
                 _loading = true;
-                if (CombineFixAndDynInfos && _content.Length == CountOfFixInfos)
+                if (CombineFixAndDynInfos && _content != null && _content.Length == CountOfFixInfos)
                 {
                     _uniquetag = LoadUniqueTag();
                     base.LoadData();

@@ -19,7 +19,7 @@ namespace Odf2Xaml
       if (!_loading)
       {
         _loading = true;
-        if (this.CombineFixAndDynInfos && this._content.Length == this.CountOfFixInfos)
+        if (this.CombineFixAndDynInfos && this._content != null && this._content.Length == this.CountOfFixInfos)
         {
           this._uniquetag = this.LoadUniqueTag();
           base.LoadData();
