@@ -197,8 +197,15 @@ namespace Odf2Xaml
                             var nodeName = node.SelectSingleNode("name");
                             if (LocalizationHelper.Int32TryParseInvariant(nodeValue.FirstChild.InnerText, out iStage))
                             {
-                                diagram.FeedStages.Insert(0, iStage);
-                                diagram.FeedStageStreamsMap[iStage] = new List<string> { nodeName.FirstChild.InnerText };
+                                if (diagram.FeedStageStreamsMap.ContainsKey(iStage))
+                                {
+                                    diagram.FeedStageStreamsMap[iStage].Add(nodeName.FirstChild.InnerText);
+                                }
+                                else
+                                {
+                                    diagram.FeedStages.Insert(0, iStage);
+                                    diagram.FeedStageStreamsMap[iStage] = new List<string> { nodeName.FirstChild.InnerText };
+                                }
                             }
                         }
                         catch (ArgumentException)
@@ -218,8 +225,15 @@ namespace Odf2Xaml
                             var nodeName = node.SelectSingleNode("name");
                             if (LocalizationHelper.Int32TryParseInvariant(nodeValue.FirstChild.InnerText, out iStage))
                             {
-                                diagram.ProductStages.Insert(0, iStage);
-                                diagram.ProductStageStreamsMap[iStage] = new List<string> { nodeName.FirstChild.InnerText };
+                                if (diagram.ProductStageStreamsMap.ContainsKey(iStage))
+                                {
+                                    diagram.ProductStageStreamsMap[iStage].Add(nodeName.FirstChild.InnerText);
+                                }
+                                else
+                                {
+                                    diagram.ProductStages.Insert(0, iStage);
+                                    diagram.ProductStageStreamsMap[iStage] = new List<string> { nodeName.FirstChild.InnerText };
+                                }
                             }
                         }
                         catch (ArgumentException)
