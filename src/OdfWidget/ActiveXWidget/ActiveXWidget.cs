@@ -155,12 +155,12 @@ namespace Odf2Xaml
                 {
                     cal.SelectedDate = new DateTime(iYear, iMonth, iDay);
                 }
-                WidgetLoaded();
-                _bLoaded = true;
             }
             catch (Exception)
             {
             }
+            WidgetLoaded();
+            _bLoaded = true;
         }
 
         private void calendar_SelectedDatesChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
@@ -168,6 +168,7 @@ namespace Odf2Xaml
             if (_bLoaded == false) return;
             // check to set if FilteredMoniker exists
             var cal = _control as System.Windows.Controls.Calendar;
+            if (cal == null || cal.SelectedDate == null) return;
             foreach (AxProperty prop in AxPropertyList)
             {
                 if (!string.IsNullOrEmpty(prop.RefType) && !string.IsNullOrEmpty(prop.Moniker))
