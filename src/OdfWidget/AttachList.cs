@@ -99,11 +99,10 @@ namespace Odf2Xaml
                     }
                     else if (list.SelectedItem is ListBoxItem)
                     {
-                        selectedItems =
-                            ((((list.SelectedItem as ListBoxItem)
-                               .Content as Panel)
-                              .Children[0])
-                             as TextBlock).Text;
+                        Panel panel = (list.SelectedItem as ListBoxItem).Content as Panel;
+                        selectedItems = panel == null
+                            ? (list.SelectedItem as ListBoxItem).Content.ToString()
+                            : (panel.Children[0] as TextBlock).Text;
                     }
                     if (!string.IsNullOrEmpty(selectedItems) && selectedItems.Contains(' '))
                     {
@@ -176,6 +175,10 @@ namespace Odf2Xaml
                 return;
             }
             XmlElement element = list.SelectedItem as XmlElement;
+            if (element == null)
+            {
+                return;
+            }
             if (element.Attributes["handle"] != null)
             {
                 _fieldmgr.SetData(AspenTech.AspenHysys.Infrastructure.ViewableReqType.PartnerHandle,
