@@ -150,7 +150,7 @@ namespace Odf2Xaml
             {
                 int numbers = 1;
                 if (cell.FirstChild == null) return CPCBRetVal.Success;
-                string chkstr = cell.FirstChild.InnerText;
+                string chkstr = GetCellText(cell);
 
                 if (chkstr != "true") numbers = 0;
                 CHysysClipboardMgrHelper.CBAddNumber((double)numbers, Unitless, string.Empty, x, y);
