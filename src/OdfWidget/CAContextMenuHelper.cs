@@ -20,6 +20,7 @@ namespace Odf2Xaml
         private MenuItem Cut;
         private Separator Separator = new Separator();
         private MenuItem SendTo;
+        private bool copySucceeded;
         private readonly Dictionary<string, string> sendToMenuMaps = new Dictionary<string, string>()
         {
             { ODFWidgetRes.Menu_SendTo_DataTable, "VarsSendTo/DataBooks" },
@@ -337,7 +338,8 @@ namespace Odf2Xaml
             try
             {
                 OnCopy(sender, e);
-                CAWidget.DataClear((e.Parameter as LengthVariable).Name);
+                if (copySucceeded)
+                    CAWidget.DataClear((e.Parameter as LengthVariable).Name);
             }
             catch (Exception ex) { }
         }
@@ -354,6 +356,7 @@ namespace Odf2Xaml
 
         private void DoCopy()
         {
+            copySucceeded = false;
             int tries = 1;
             int maxTries = 40;
             int sleepTime = 20;
@@ -370,6 +373,7 @@ namespace Odf2Xaml
                         AspenHysysUnmanagedWrapper.CHysysClipboardMgrHelper.UpdateInternalClipBoard();
                         AspenHysysUnmanagedWrapper.CHysysClipboardMgrHelper.PutOSClipBoard();
                         CAWidget.updateClipboardContent();
+                        copySucceeded = true;
                         return;
                     }
                 }
