@@ -109,7 +109,7 @@ namespace Odf2Xaml
                     doc.LoadXml(docStr);
                 }
             }
-            catch { }
+            catch { doc = null; }
 
             if (doc != null)
             {

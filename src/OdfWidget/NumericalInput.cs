@@ -731,7 +731,7 @@ namespace Odf2Xaml
                     xmlDoc.LoadXml(xmlStr);
                 }
             }
-            catch { }
+            catch { xmlDoc = null; }
             if (xmlDoc != null)
             {
                 foreach (var key in sendToMenuMaps.Keys)

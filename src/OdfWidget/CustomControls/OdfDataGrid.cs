@@ -178,7 +178,7 @@ namespace Odf2Xaml
                     xdoc.LoadXml(strVarsSendTo);
                 }
             }
-            catch { }
+            catch { xdoc = null; }
 
             if (xdoc != null)
             {

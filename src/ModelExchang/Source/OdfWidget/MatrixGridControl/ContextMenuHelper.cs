@@ -363,7 +363,7 @@ namespace Odf2Xaml.Matrix2
                     xml.LoadXml(str);
                 }
             }
-            catch { }
+            catch { xml = null; }
 
             if (xml != null)
             {
