@@ -253,7 +253,7 @@ namespace Odf2Xaml
             }
 
             string szcontent = _fieldmgr.GetData(ViewableReqType.Font, TargetMoniker, null, null, null, null, null, null);
-            szcontent.Replace("-", string.Empty);
+            szcontent = szcontent.Replace("-", string.Empty);
             list = szcontent.Split(new char[] { ',' });
             tb = new TextBlock();
             tb.Text = AspenTech.AspenHysys.Localization.HysysShellDialogsResource.AlphabetSentence;
