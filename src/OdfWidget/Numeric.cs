@@ -156,6 +156,18 @@ namespace Odf2Xaml
 
                             if (useMoniker != null)
                             {
+                                if (!targetMoniker.StartsWith(":"))
+                                {
+                                    if (targetMoniker.Contains(':'))
+                                    {
+                                        //The moniker in the inner widget contain variable name, meaning we found the variable name of the material object
+                                        useMoniker += "/";
+                                    }
+                                    else
+                                    {
+                                        useMoniker += ":";
+                                    }
+                                }
                                 targetMoniker = (string)(useMoniker + targetMoniker);
                             }
                         }
