@@ -81,7 +81,7 @@ namespace Odf2Xaml
 
         private void _boxControl_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (_boxControl.IsKeyboardFocused == true && _popup.IsOpen == false)
+            if (_boxControl.IsKeyboardFocused == true && (_popup == null || _popup.IsOpen == false))
             {
                 FocusOn();
             }
@@ -180,7 +180,7 @@ namespace Odf2Xaml
 
         private void _box_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (_gettingFocusCount == 0 && _popupCombo.IsDropDownOpen == false)
+            if (_gettingFocusCount == 0 && (_popupCombo == null || _popupCombo.IsDropDownOpen == false))
             {
                 FocusOff();
             }
@@ -221,6 +221,10 @@ namespace Odf2Xaml
         }
         void SetStaysOpen()
         {
+            if (_popup == null)
+            {
+                return;
+            }
             Point mousep = Mouse.GetPosition(_boxControl);
             if (mousep.X > 0 && mousep.X < _boxControl.ActualWidth - 2 &&
         mousep.Y > 0 && mousep.Y < _boxControl.ActualHeight - 2)
@@ -291,6 +295,10 @@ namespace Odf2Xaml
             if (_popup != null)
             {
                 ShowPopup();
+            }
+            else
+            {
+                _hasValidated = false;
             }
         }
 
