@@ -297,6 +297,7 @@ namespace Odf2Xaml
 					var unitTxt = info.GetCellUnitText(newNode);
 					return unitAttr != null && unitAttr.Value == unitTxt;
 				}
+				return true;
 			}
 			return false;
 		}
@@ -401,7 +402,7 @@ namespace Odf2Xaml
             if (elemx.InnerText == ODFWidgetRes.Str_Empty)
 			{
 				// Sort at the end
-				return 1;
+				return elemy.InnerText == ODFWidgetRes.Str_Empty ? 0 : 1;
 			}
 
             if (elemy.InnerText == ODFWidgetRes.Str_Empty)
