@@ -100,7 +100,10 @@ namespace System.Windows.Controls
         protected void keepFocusTreeParent(TreeViewItem subItemTree)
         {
             TreeViewItem currItem = null;
-            int indexOfSubIt = subItemTree.Items.IndexOf(this);
+            FrameworkElement child = this;
+            while (child.Parent != subItemTree)
+                child = (FrameworkElement)child.Parent;
+            int indexOfSubIt = subItemTree.Items.IndexOf(child);
 
             //there is brother item before current subItemTree
             if (indexOfSubIt > 0)
