@@ -110,7 +110,7 @@ namespace Odf2Xaml
 
             if (Label == null)
             {
-                _button.Content = _content[index].Text;
+                _button.Content = ((ComboBoxItem)_option.SelectedItem).Content;
             }
 
             if (_bLoaded)
@@ -239,7 +239,12 @@ namespace Odf2Xaml
             }
             if (msg.Contains("%d"))
             {
-                string key = ((ComboBoxItem)_option.SelectedItem).Tag as string;
+                ComboBoxItem selected = _option.SelectedItem as ComboBoxItem;
+                if (selected == null)
+                {
+                    return;
+                }
+                string key = selected.Tag as string;
                 msg = msg.Replace("%d", key);
             }
 
