@@ -462,8 +462,9 @@ namespace Odf2Xaml
                     }
                     if (double.TryParse(totext, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ivaluehigh))
                     {
-                        _statehighcodes[i++] = (int)ivaluehigh;
+                        _statehighcodes[i] = (int)ivaluehigh;
                     }
+                    i++;
                 }
                 else if (oStateNode.Name == "ObjectTypeState")
                 {
@@ -474,7 +475,8 @@ namespace Odf2Xaml
                     }
                     _typenames[i] = oStateNode.Attributes["v2"].Value;
                     _statecodes[i] = i;
-                    _statehighcodes[i++] = i;
+                    _statehighcodes[i] = i;
+                    i++;
                 }
             }
             ValidState();
