@@ -233,7 +233,7 @@ namespace Odf2Xaml.Matrix2
 
           if (!string.IsNullOrEmpty(LabelFontMoniker))
           {
-            _labelFonts.Clear();
+            _labelFonts = new List<FontWeight>();
             var labelFontText = OwnerWidget.GetHysysDataForLabelFontMoniker(LabelFontMoniker, dataTable.Rows.Count);
             var fontDoc = XDocument.Parse(labelFontText);
 
