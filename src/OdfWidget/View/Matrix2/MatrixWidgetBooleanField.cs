@@ -105,7 +105,7 @@ namespace Odf2Xaml.Matrix2
 
     internal override CPCBRetVal DoDataPaste(MatrixWidget ownerWidget, IDataCell data, int x, int y, string targetMoniker, bool doit)
     {
-      if (data.IsReadOnly)
+      if (data.IsReadOnly || ViewOnly == "True")
       {
         return CPCBRetVal.CPCBRetValReadOnly;
       }

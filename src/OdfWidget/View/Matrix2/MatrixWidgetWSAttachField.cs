@@ -13,11 +13,19 @@ namespace Odf2Xaml.Matrix2
 
     internal override CPCBRetVal DoDataPaste(MatrixWidget ownerWidget, IDataCell data, int x, int y, string targetMoniker, bool doit)
     {
+      if (ViewOnly == "True")
+      {
+        return CPCBRetVal.CPCBRetValReadOnly;
+      }
+
       string text = null;
 
       var retVal = CHysysClipboardMgrHelper.CBFindText(ref text, x, y);
       if (retVal == CPCBRetVal.CPCBRetValOK)
       {
+        if (!doit)
+          return retVal;
+
         var targetVariable = ownerWidget.FieldManager.Hysys.GetInterface();
         targetVariable = targetVariable?.GetAttachedObject(targetMoniker, true);
 

@@ -204,6 +204,11 @@ namespace Odf2Xaml.Matrix2
         internal override CPCBRetVal DoDataPaste(MatrixWidget ownerWidget, IDataCell data, int x, int y,
                                                 string targetMoniker, bool doit)
         {
+            if (this.ViewOnly == "True")
+            {
+                return CPCBRetVal.E_READONLY;
+            }
+
             double copiedValue = 0.0;
             CPCBRetVal cbVal;
 
