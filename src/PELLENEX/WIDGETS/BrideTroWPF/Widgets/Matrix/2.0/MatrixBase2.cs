@@ -570,6 +570,7 @@ namespace Odf2Xaml
                 }
                 catch (Exception)
                 {
+                    ret = CPCBRetVal.Err_BadField;
                 }
             }
             return ret;
@@ -946,10 +947,12 @@ namespace Odf2Xaml
                 catch (Exception)
                 {
                 }
-
-                if (!string.IsNullOrEmpty(DelayLargeUpdates))
+                finally
                 {
-                    _fieldmgr.SetData(ViewableReqType.VarBool, DelayLargeUpdates, "0", null, null, null, null);
+                    if (!string.IsNullOrEmpty(DelayLargeUpdates))
+                    {
+                        _fieldmgr.SetData(ViewableReqType.VarBool, DelayLargeUpdates, "0", null, null, null, null);
+                    }
                 }
             }
 
