@@ -2026,6 +2026,7 @@ namespace Odf2Xaml
         /// </summary>
         protected void DoCopy()
         {
+            _lastCopySucceeded = false;
             int i = 1;       //The number of times trying to paste data.
             int nTotalTimes = 40;        //The total time for trying.
             int nDelayMillisecond = 20;     //Delay time of each trying.
@@ -2044,6 +2045,7 @@ namespace Odf2Xaml
                         CHysysClipboardMgrHelper.UpdateInternalClipBoard();
                         CHysysClipboardMgrHelper.PutOSClipBoard();
                         CHysysClipboardMgrHelper.PeekOSClipBoard(ref _OSClipboardContent);
+                        _lastCopySucceeded = true;
 
                         return;
                     }
@@ -2094,7 +2096,8 @@ namespace Odf2Xaml
         {
             ClipboardSource = sender;
             OnCopy(sender, e);
-            DataClear();
+            if (_lastCopySucceeded)
+                DataClear();
         }
 
         /// <summary>
@@ -2542,6 +2545,7 @@ namespace Odf2Xaml
 
         protected object ClipboardSource = null;
         protected object ClipboardDist = null;
+        private bool _lastCopySucceeded = false;
 
         #endregion
     }
