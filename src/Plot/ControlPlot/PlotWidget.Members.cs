@@ -386,10 +386,11 @@ namespace Odf2Xaml
         /// </summary>
         private void InitRulerUCProp()
         {
+            IGraphScooter baseScooter = RealTimeBaseScooter;
             foreach (IGraphScooter scooter in graph.ScooterCollection)
             {
                 scooter.ScooterPosition = 1.0;
-                if (scooter != RealTimeBaseScooter)
+                if (scooter != baseScooter)
                 {
                     scooter.Tag = FreeScooterTag;
                     scooter.LineWidth = 0;
