@@ -152,7 +152,8 @@ namespace Odf2Xaml
                     }
                     else
                     {
-                        text.Tag = "posioverrange";
+                        if ((string)text.Tag != "Hidden")
+                            text.Tag = "posioverrange";
                         text.Visibility = Visibility.Hidden;
                     }
                 }
