@@ -811,14 +811,14 @@ namespace Odf2Xaml.Matrix2
                 if (retCodeCustom == CPCBRetVal.Success && !Double.IsNaN(lpNumber)
                     && (retCodeText != CPCBRetVal.Success || lpNumber != -32767.0))
                 {
-                    ownerWidget.FieldManager.SetData(DataType, targetMoniker, lpNumber.ToString());
+                    ownerWidget.FieldManager.SetData(DataType, targetMoniker, lpNumber.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else if (retCodeNumert == CPCBRetVal.Success && !Double.IsNaN(lpNumberExpUnits)
                     && (retCodeText != CPCBRetVal.Success || lpNumberExpUnits != -32767.0))
                 {
                     if (!string.IsNullOrEmpty(currentUnitsExpUnits))
                         lpNumberExpUnits = _fieldmgr.Hysys.ConvertUnit(customDefIndex, lpNumberExpUnits, null, currentUnitsExpUnits);
-                    ownerWidget.FieldManager.SetData(DataType, targetMoniker, lpNumberExpUnits.ToString());
+                    ownerWidget.FieldManager.SetData(DataType, targetMoniker, lpNumberExpUnits.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else if (retCodeText == CPCBRetVal.Success)
                 {
