@@ -550,9 +550,9 @@ namespace Odf2Xaml.Matrix2
                 }
             }
 
-            Boolean isSpreadSheet = selection[0].Data.GetField() is MatrixWidgetSpreadSheetField;
-
             IEnumerable<DataCellInfo> dataCells = FilterOutNullDataCells(selection);
+            IDataCell firstData = dataCells.Select(d => d.Data).FirstOrDefault();
+            Boolean isSpreadSheet = firstData != null && firstData.GetField() is MatrixWidgetSpreadSheetField;
             foreach (DataCellInfo dci in dataCells)
             {
                 IDataCell dc = dci.Data;
@@ -618,7 +618,7 @@ namespace Odf2Xaml.Matrix2
             ProcessDeleteMessages(dataCells);
             if (isSpreadSheet)
             {
-                (selection[0].Data.GetField() as MatrixWidgetSpreadSheetField).MultipleDelete(false);
+                (firstData.GetField() as MatrixWidgetSpreadSheetField).MultipleDelete(false);
                 OwnerWidget.FieldManager.SetData(AspenTech.AspenHysys.Infrastructure.ViewableReqType.Value, "Boolean.600", "1");
             }
             return true;
