@@ -150,7 +150,7 @@ namespace Odf2Xaml.Matrix2
                 }
             }
 
-            return base.GetCellMonikerInternal(row);
+            return base.GetCellUnitTypeMonikerInternal(row);
         }
 
         protected string GetWorkBookCellVarTypeMonikerInternal(MatrixDataRow row)
