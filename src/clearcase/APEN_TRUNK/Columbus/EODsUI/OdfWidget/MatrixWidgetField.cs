@@ -349,7 +349,7 @@ namespace Odf2Xaml.Matrix2
 					// 1. single non-array element
 					// 2. an array element with exactly one child
 					var firstNode = XDocument.Parse(strData).Root.FirstNode as XElement;
-					if (string.Equals(firstNode.Name.LocalName, "array", StringComparison.InvariantCultureIgnoreCase))
+					if (firstNode != null && string.Equals(firstNode.Name.LocalName, "array", StringComparison.InvariantCultureIgnoreCase))
 					{
 						// Get the first value
 						firstNode = firstNode.FirstNode as XElement;
