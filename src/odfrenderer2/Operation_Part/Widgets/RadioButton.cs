@@ -34,7 +34,7 @@ namespace Odf2Xaml
         void RadioButton_Loaded(object sender, RoutedEventArgs e)
         {
             System.Windows.Controls.RadioButton rdb = sender as System.Windows.Controls.RadioButton;
-            GroupBox grpbox = _fieldmgr.FindWidget(_group.GroupBox) as GroupBox;
+            GroupBox grpbox = _group != null ? _fieldmgr.FindWidget(_group.GroupBox) as GroupBox : null;
             if (rdb != null && grpbox != null && grpbox.Top == Top && grpbox.Left < Left && grpbox.Left + grpbox.Width > Left) 
             {
                 System.Windows.Controls.RadioButton widget = 
