@@ -15,6 +15,7 @@ namespace Odf2Xaml
             UpdateInterval = 3.0;
             _control = new RtfTextBox();
             Loaded += new RoutedEventHandler(Control_Loaded);
+            Unloaded += (s, e) => timer.Stop();
             (_control as RtfTextBox).TextValueChanged += RichTextBox_TextValueChanged;
         }
 
@@ -91,7 +92,13 @@ namespace Odf2Xaml
         void Control_Loaded(object sender, RoutedEventArgs e)
         {
             if (_bLoaded)
+            {
+                if (!(this.ViewOnly != null && this.ViewOnly.Equals("true", StringComparison.CurrentCulture)))
+                {
+                    timer.Start();
+                }
                 return;
+            }
 
             RtfTextBox rtf = (RtfTextBox)_control;
             rtf.NoSpellCheck = this.NoSpellCheck;
