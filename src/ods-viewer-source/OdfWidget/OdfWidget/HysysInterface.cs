@@ -108,7 +108,7 @@ namespace Odf2Xaml
                 string[] parts = rootmoniker.Split(new char[] { ':' });
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    if (parts[i] != "")
+                    if (parts[i] != "" && viewable != null)
                     {
                         viewable = viewable.GetAttachedObject(parts[i], false);
                     }
