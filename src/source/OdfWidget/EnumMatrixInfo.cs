@@ -189,7 +189,7 @@ namespace Odf2Xaml
                             long enumValue = -1;
                             if (long.TryParse(value, out enumValue))
                             {
-                                if (enumValue < 0 || enumValue >= valuelist.Count || !valuelist.Contains(enumValue))
+                                if (enumValue < 0 || !valuelist.Contains(enumValue))
                                     continue;
                                 value = (string)notSortedlist[valuelist.IndexOf(enumValue)];
                             }
