@@ -344,8 +344,8 @@ namespace Odf2Xaml
                     if (series.GetVisualElementVisibility(PlotSeriesVisualElements.LegendEntry) != item.IsShowInLegend)
                         series.SetVisualElementVisibility(PlotSeriesVisualElements.LegendEntry, item.IsShowInLegend);
 
-                    if (series.FillBrush != null 
-                        && ((series.FillBrush as SolidColorBrush).Color != item.FillColour ))
+                    if (!(series.FillBrush is SolidColorBrush)
+                        || ((series.FillBrush as SolidColorBrush).Color != item.FillColour ))
                         series.FillBrush = new SolidColorBrush(item.FillColour);
 
                     SetDataSerisLineSymbolStyle(ref series, item);
@@ -355,7 +355,7 @@ namespace Odf2Xaml
                         series.SetVisualElementVisibility(PlotSeriesVisualElements.LegendEntry, false);
 
                     if (item.SeriesDataSourceType == PlotDataSourceType.Bar)
-                        series.LineColour = (series.FillBrush as SolidColorBrush).Color;
+                        series.LineColour = item.FillColour;
                     if (item.IsDataSetsChanged ||  isNewCreated )
                     {
                         IPlotDataStore pltStore = series.DataSource as IPlotDataStore;
@@ -484,6 +484,7 @@ namespace Odf2Xaml
                 if (item.IsDataSetsChanged)
                 {
                     IPlotDataStore pltStore = series.DataSource as IPlotDataStore;
+                    pltStore.Clear();
                     
                     if (item.YData != null && item.YData.Length != 0
                         && item.ZData != null && item.ZData.Length != 0)
