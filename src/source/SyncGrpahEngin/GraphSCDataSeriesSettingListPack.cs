@@ -30,6 +30,8 @@ namespace Odf2Xaml
             ClearGraphDataCollection(SCPlotDataList);
             foreach (SCDataPlotConnected item in SCPlotDataList)
             {
+                if (item.SeriesData == null)
+                    continue;
                 IDataSeries series = userctl.GetSCDataseriesByObjVariNme(item.ObjectVariableName);
                 if (series == null)
                 {
@@ -65,8 +67,8 @@ namespace Odf2Xaml
                     series.SetVisualElementVisibility(PlotSeriesVisualElements.LegendEntry,
                         item.SeriesData.IsShowInLegend);
 
-                if (series.FillBrush != null 
-                    && ((series.FillBrush as SolidColorBrush ).Color != item.SeriesData.FillColour))
+                if (!(series.FillBrush is SolidColorBrush)
+                    || ((series.FillBrush as SolidColorBrush ).Color != item.SeriesData.FillColour))
                         series.FillBrush = new SolidColorBrush(item.SeriesData.FillColour);
 
                 SetDataSerisLineSymbolStyle(ref series, item.SeriesData);
