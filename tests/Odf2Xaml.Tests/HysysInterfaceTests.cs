@@ -30,6 +30,10 @@ namespace Odf2Xaml.Tests
 
             hysys.SetDataWithRoot("a:b", ViewableReqType.SET_VALUE, "Value.0", "7");
             Assert.Equal("<value><float>7</float></value>", hysys.GetDataWithRoot("a:b", ViewableReqType.GET_VALUE, "Value.0"));
+
+            // A root through an object that is not attached is no root, not a crash.
+            Assert.Null(hysys.GetRoot("missing:b"));
+            Assert.Null(hysys.GetLabelDataWithRoot("missing:b", "Label.0", null, 2));
         }
 
         [Fact]

@@ -67,6 +67,9 @@ namespace Odf2Xaml.Tests
             MatrixSortComparer comparer = new MatrixSortComparer(ListSortDirection.Ascending, null);
             Assert.Equal(1, comparer.Compare(empty, full));
             Assert.Equal(-1, comparer.Compare(full, empty));
+            XmlElement otherEmpty = doc.CreateElement("row");
+            otherEmpty.InnerText = ODFWidgetRes.Str_Empty;
+            Assert.Equal(0, comparer.Compare(empty, otherEmpty));
         }
 
         [Fact]
@@ -82,6 +85,8 @@ namespace Odf2Xaml.Tests
             List<string> items = new List<string> { "stage 10", "b", "", "12 Tray", "2 Tray", "a" };
             items.Sort(new MyStringComparer());
             Assert.Equal(new[] { "2 Tray", "12 Tray", "a", "b", "stage 10", "" }, items.ToArray());
+            // Only the leading number counts, not every digit in the text.
+            Assert.True(new MyStringComparer().Compare("3 Stage", "2 Stage 5") > 0);
         }
 
         [Fact]

@@ -1,3 +1,6 @@
+using System.Globalization;
+using System.Reflection;
+using System.Threading;
 using System.Xml;
 using Odf2Xaml;
 using Xunit;
@@ -131,6 +134,37 @@ namespace Odf2Xaml.Tests
             Assert.Equal(ErroCode.Success, PlotWidgetParser.StringToChildNode(ref axis, "./LabelAxis", "Label", "Travel"));
             Assert.Equal(ErroCode.Success, PlotWidgetParser.ChildNodeToString(axis, "./LabelAxis", "Label", out value));
             Assert.Equal("Travel", value);
+        }
+
+        private static object Call(string method, params object[] args)
+        {
+            return typeof(PlotWidgetParser).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+        }
+
+        // What the parser writes back into the host's plot XML, it reads the same way on the next update.
+        [Fact]
+        public void AxisSettingsWrittenBackReadTheSame()
+        {
+            YAxisSetting y = new YAxisSetting { FormatType = new[] { FormtAxes.SignificantFigures }, Significant = new[] { 4 } };
+            XmlNode axis = Doc("<Axis AxisFormat=\"" + Call("GetAxisFormatStringYAxisSetting", y, 0) + "\" HighVal=\"1\" />").SelectSingleNode("/value/plot/Axis");
+            object[] format = { axis, null, null, null, null, null };
+            Call("ParseAxisLabelFormat", format);
+            Assert.Equal(FormtAxes.SignificantFigures, format[1]);
+            Assert.Equal(4, format[5]);
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Call("DoubleToAttr", axis, "HighVal", 0.5);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            object[] high = { axis, "HighVal", null };
+            Call("AttrToDouble", high);
+            Assert.Equal(0.5, high[2]);
         }
     }
 }
