@@ -80,7 +80,7 @@ namespace Odf2Xaml
         /// Get the text of the selected item(s) of this list.
         /// If multi-select is on, get all the selected items (items are separated by "\r" in the returned string)
         /// This is only implemented for cases where the items are plain texts inside XmlElements.
-        /// This is to address the issue HYS-78152, where we want to populate a group (PlugNumberGroup for example)
+        /// This is to populate a group (PlugNumberGroup for example)
         /// with multiple items.
         /// Currently the items in the target group are unique. We may need to provide duplicate items in the target
         /// group in the futrue to handle all cases. But for now we just use an implementation with unique items.

@@ -91,7 +91,7 @@ namespace FormHost
             Grid host = new Grid();
             FormBuilder builder = new FormBuilder(hysys);
             builder.BuildOdfView(host, Path.Combine(AppContext.BaseDirectory, "Sample.odf"), "Main", null);
-            // README step 3: refresh after the object's data changes, once the widget's own handling is done; the
+            // Refresh after the object's data changes, once the widget's own handling is done; the
             // writes of one action (a paste of many cells) bring one refresh.
             bool refreshPending = false;
             valve.Changed += delegate

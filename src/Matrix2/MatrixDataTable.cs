@@ -58,7 +58,7 @@ namespace Odf2Xaml.Matrix2
         }
 
         /// <summary>
-        /// For issue SPS-2685: Wash out recycle information.
+        /// Wash out recycle information.
         /// Unit column will be loaded after workbook cell data. In such case, unit was not loaded and DropDown (unit combo box) style was not enabled.
         /// This causes the shrink of width PropertyField occupied.
         /// </summary>
