@@ -112,7 +112,7 @@ namespace Odf2Xaml
                                         useMoniker += ":";
                                     }
                                 }
-                                targetMoniker = (string)(useMoniker + targetMoniker);
+                                targetMoniker = useMoniker + targetMoniker;
                             }
                         }
                     }
@@ -168,7 +168,7 @@ namespace Odf2Xaml
                                         useMoniker += ":";
                                     }
                                 }
-                                targetMoniker = (string)(useMoniker + targetMoniker);
+                                targetMoniker = useMoniker + targetMoniker;
                             }
                         }
                     }
@@ -348,7 +348,7 @@ namespace Odf2Xaml
                                     useMoniker += ":";
                                 }
                             }
-                            targetMoniker = (string)(useMoniker + targetMoniker);
+                            targetMoniker = useMoniker + targetMoniker;
                         }
                     }
                 }
