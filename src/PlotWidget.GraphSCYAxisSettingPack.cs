@@ -28,22 +28,22 @@ namespace Odf2Xaml
             {
                 return;
             }
-            SCYAxisSetting setting2 = setting as SCYAxisSetting;
-            if (setting2 == null)
+            SCYAxisSetting scsetting = setting as SCYAxisSetting;
+            if (scsetting == null)
             {
                 return;
             }
-            if ((setting2.YAxisId == null) || (setting2.YAxisId.Length == 0))
+            if ((scsetting.YAxisId == null) || (scsetting.YAxisId.Length == 0))
             {
                 return;
             }
             for (int i = 0; i < base.graph.DataSeriesCollection.Count; i++)
             {
-                for (int j = 0; j < setting2.YAxisId.Length; j++)
+                for (int j = 0; j < scsetting.YAxisId.Length; j++)
                 {
-                    if (setting2.YAxisId[j] == (base.graph.DataSeriesCollection[i].Tag as SCDataPlotConnected).SeriesData.YAxisId)
+                    if (scsetting.YAxisId[j] == (base.graph.DataSeriesCollection[i].Tag as SCDataPlotConnected).SeriesData.YAxisId)
                     {
-                        if (!setting2.IsSelectedSCYAxis[j])
+                        if (!scsetting.IsSelectedSCYAxis[j])
                         {
                             break;
                         }
@@ -60,29 +60,29 @@ namespace Odf2Xaml
             {
                 return;
             }
-            SCYAxisSetting setting2 = setting as SCYAxisSetting;
-            if (setting2 == null)
+            SCYAxisSetting scsetting = setting as SCYAxisSetting;
+            if (scsetting == null)
             {
                 return;
             }
-            if ((setting2.YAxisId == null) || (setting2.YAxisId.Length == 0))
+            if ((scsetting.YAxisId == null) || (scsetting.YAxisId.Length == 0))
             {
                 return;
             }
             for (int i = 0; i < base.graph.DataSeriesCollection.Count; i++)
             {
-                for (int j = 0; j < setting2.YAxisId.Length; j++)
+                for (int j = 0; j < scsetting.YAxisId.Length; j++)
                 {
-                    if (setting2.YAxisId[j] == (base.graph.DataSeriesCollection[i].Tag as SCDataPlotConnected).SeriesData.YAxisId)
+                    if (scsetting.YAxisId[j] == (base.graph.DataSeriesCollection[i].Tag as SCDataPlotConnected).SeriesData.YAxisId)
                     {
                         IDataSeries sampleSeries = base.graph.DataSeriesCollection[i];
-                        bool flag = setting2.ShowCurve[j];
-                        bool flag2 = setting2.ShowLiveValue[j];
+                        bool showCurve = scsetting.ShowCurve[j];
+                        bool showLiveValue = scsetting.ShowLiveValue[j];
                         if (sampleSeries == null)
                         {
                             break;
                         }
-                        if (flag)
+                        if (showCurve)
                         {
                             base.userctl.DisplayCurve(sampleSeries);
                         }
@@ -91,7 +91,7 @@ namespace Odf2Xaml
                             base.userctl.HiddenCurve(sampleSeries);
                             break;
                         }
-                        if (flag2)
+                        if (showLiveValue)
                         {
                             if (base.userctl.RTBarVisual == null)
                             {
@@ -187,14 +187,14 @@ namespace Odf2Xaml
                 return;
             }
             int approxNumOfInterval = 5;
-            SCYAxisSetting setting2 = ysetting as SCYAxisSetting;
-            if (setting2 != null)
+            SCYAxisSetting scsetting = ysetting as SCYAxisSetting;
+            if (scsetting != null)
             {
                 for (int j = 0; j < ysetting.YAxisId.Length; j++)
                 {
-                    if (setting2.IsSelectedSCYAxis[j] && (setting2.NumOfDivision[j] > 0))
+                    if (scsetting.IsSelectedSCYAxis[j] && (scsetting.NumOfDivision[j] > 0))
                     {
-                        approxNumOfInterval = setting2.NumOfDivision[j];
+                        approxNumOfInterval = scsetting.NumOfDivision[j];
                         break;
                     }
                 }

@@ -38,8 +38,8 @@ namespace Odf2Xaml
                     double newLowVal = 0.0;
                     if (((this.GraphZAxisSetting.LowVal != null) && (this.GraphZAxisSetting.HighVal != null)) && ((this.GraphZAxisSetting.HighVal.Length > z) && (this.GraphZAxisSetting.LowVal.Length > z)))
                     {
-                        bool flag = this.CheckLogarithmicAxisScaleRange(axis, z, out newLowVal);
-                        if (flag)
+                        bool bNewLowVal = this.CheckLogarithmicAxisScaleRange(axis, z, out newLowVal);
+                        if (bNewLowVal)
                         {
                             PlotPropPack.SetAxisDataRange(axis, newLowVal, this.GraphZAxisSetting.HighVal[z]);
                         }
@@ -57,7 +57,7 @@ namespace Odf2Xaml
             if ((base.userctl.NeedFormatAxes && (zsetting.FormatType != null)) && ((zsetting.FormatType.Length > z) && ((zsetting.ZDataType != null) && ((zsetting.ZDataType.Length > z) && (zsetting.ZDataType[z] == PlotAxisDataType.Numeric)))))
             {
                 string str;
-                bool flag = false;
+                bool bresetlabel = false;
                 AxisLableCustom axisLabelCallback = null;
                 if (Z.LabelCallback is AxisLableCustom)
                 {
@@ -78,12 +78,12 @@ namespace Odf2Xaml
                         if (axisLabelCallback.numericalformatType != str)
                         {
                             axisLabelCallback.numericalformatType = str;
-                            flag = true;
+                            bresetlabel = true;
                         }
                         if (axisLabelCallback.IsDspZeroSign != zsetting.IsZeroSign[z])
                         {
                             axisLabelCallback.IsDspZeroSign = zsetting.IsZeroSign[z];
-                            flag = true;
+                            bresetlabel = true;
                         }
                     }
                 }
@@ -93,10 +93,10 @@ namespace Odf2Xaml
                     if (axisLabelCallback.numericalformatType != str)
                     {
                         axisLabelCallback.numericalformatType = str;
-                        flag = true;
+                        bresetlabel = true;
                     }
                 }
-                if (flag)
+                if (bresetlabel)
                 {
                     axisLabelCallback.datatype = PlotAxisDataType.Numeric;
                     Z.LabelCallback = axisLabelCallback;

@@ -38,15 +38,15 @@ namespace Odf2Xaml.Matrix2
       var text = ((XElement)xdoc.Root.FirstNode).Value;
 
       bool? parsedValue = null;
-      double flag = -32767.0;
+      double number = -32767.0;
 
-      if (double.TryParse(text, out flag))
+      if (double.TryParse(text, out number))
       {
-        if (flag == 0.0)
+        if (number == 0.0)
         {
           parsedValue = false;
         }
-        else if (flag == 1.0)
+        else if (number == 1.0)
         {
           parsedValue = true;
         }
