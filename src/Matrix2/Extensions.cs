@@ -22,12 +22,12 @@ namespace Odf2Xaml.Matrix2
                 return false;
             }
 
-            if (String.Equals(text, "-32767", StringComparison.InvariantCultureIgnoreCase))
+            if (String.Equals(text, MatrixWidget.DefaultEmptyNumberText, StringComparison.InvariantCultureIgnoreCase))
             {
                 return true;
             }
 
-            if (text.StartsWith("-32767.", StringComparison.InvariantCultureIgnoreCase))
+            if (text.StartsWith(MatrixWidget.DefaultEmptyNumberTextWithDecimal, StringComparison.InvariantCultureIgnoreCase))
             {
                 return true;
             }

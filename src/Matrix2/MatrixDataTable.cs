@@ -108,7 +108,7 @@ namespace Odf2Xaml.Matrix2
                         if (cell.ValueType == DataRow.NullableDoubleType)
                         {
                             double? iDouble = (double?)cell.Value;
-                            if (iDouble == -32767.0)
+                            if (iDouble == MatrixWidget.DefaultEmptyNumber)
                             {
                                 return field.EmptyText;
                             }
@@ -117,7 +117,7 @@ namespace Odf2Xaml.Matrix2
                         if (cell.ValueType == DataRow.NullableIntType)
                         {
                             int? iInt = (int?)cell.Value;
-                            if (iInt == -32767)
+                            if (iInt == MatrixWidget.DefaultEmptyNumber)
                             {
                                 return field.EmptyText;
                             }
@@ -182,7 +182,7 @@ namespace Odf2Xaml.Matrix2
                                 {
                                     double valueDouble;
                                     if (double.TryParse(dataString, out valueDouble)
-                                        && valueDouble == -32767.0)
+                                        && valueDouble == MatrixWidget.DefaultEmptyNumber)
                                     {
                                         return field.EmptyText;
                                     }

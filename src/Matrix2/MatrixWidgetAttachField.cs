@@ -67,7 +67,7 @@ namespace Odf2Xaml.Matrix2
         public override string ConvertDataAsSaveString(IDataCell dc, object data)
         {
             if (data != null) return data.ToString();
-            return "-32767";
+            return MatrixWidget.DefaultEmptyNumberText;
         }
     }
 }

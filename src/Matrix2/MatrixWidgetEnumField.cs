@@ -164,7 +164,7 @@ namespace Odf2Xaml.Matrix2
                     {
                         //Default "Empty" value of "-32767".
                         //Only use value if explicitly specified.
-                        string key = "-32767";
+                        string key = MatrixWidget.DefaultEmptyNumberText;
                         XAttribute valueAttribute = choice.Attribute("value");
                         if (valueAttribute != null)
                         {

@@ -231,7 +231,7 @@ namespace Odf2Xaml.Matrix2
 			}
 			else
 			{
-				return "-32767";
+				return MatrixWidget.DefaultEmptyNumberText;
 			}
 		}
 

@@ -764,7 +764,7 @@ namespace Odf2Xaml.Matrix2
                                                             ref defIndex, ref customValue, ref displayValue))
             {
                 CHysysClipboardMgrHelper.CBAddText(data.ValueAsString, x, y);
-                if (customValue != -32767.0)
+                if (customValue != MatrixWidget.DefaultEmptyNumber)
                 {
                     string units = data.GetCurrentUnits();
                     CHysysClipboardMgrHelper.CBAddNumber(customValue, defIndex.ToString(), units, x, y);
@@ -809,12 +809,12 @@ namespace Odf2Xaml.Matrix2
                 CPCBRetVal retCodeFormula = CHysysClipboardMgrHelper.CBFindFormula(ref lpFormula, x, y);
                 CPCBRetVal retCodeText = CHysysClipboardMgrHelper.CBFindText(ref lpText, x, y);
                 if (retCodeCustom == CPCBRetVal.Success && !Double.IsNaN(lpNumber)
-                    && (retCodeText != CPCBRetVal.Success || lpNumber != -32767.0))
+                    && (retCodeText != CPCBRetVal.Success || lpNumber != MatrixWidget.DefaultEmptyNumber))
                 {
                     ownerWidget.FieldManager.SetData(DataType, targetMoniker, lpNumber.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 else if (retCodeNumert == CPCBRetVal.Success && !Double.IsNaN(lpNumberExpUnits)
-                    && (retCodeText != CPCBRetVal.Success || lpNumberExpUnits != -32767.0))
+                    && (retCodeText != CPCBRetVal.Success || lpNumberExpUnits != MatrixWidget.DefaultEmptyNumber))
                 {
                     if (!string.IsNullOrEmpty(currentUnitsExpUnits))
                         lpNumberExpUnits = _fieldmgr.Hysys.ConvertUnit(customDefIndex, lpNumberExpUnits, null, currentUnitsExpUnits);
