@@ -2243,7 +2243,7 @@ namespace Odf2Xaml
                                         StringToAttr(ref connectlinenode, "Style", RevertMatchLineStyle(linestyle)
                                             .ToString());
                                     }
-                                    StringToAttr(ref connectlinenode, "Thickness", tmpdata.LineThickness.ToString(CultureInfo.InvariantCulture));
+                                    DoubleToAttr(ref connectlinenode, "Thickness", tmpdata.LineThickness);
                                 }
                                 if (tmpdsd != null)
                                 {
@@ -2256,7 +2256,7 @@ namespace Odf2Xaml
                             var symbol = SelectSingleNode(tmpk,"./DataSets/Symbol");
                             if (symbol != null)
                             {
-                                StringToAttr(ref symbol, "Scale", tmpdata.SymbolScale.ToString(CultureInfo.InvariantCulture));
+                                DoubleToAttr(ref symbol, "Scale", tmpdata.SymbolScale);
                                 PlotPointSymbolsEnum symboltmp;
                                 if (SymbolStyleEnumParse(tmpdata.SymbolStyle, out symboltmp))
                                 {
@@ -2494,13 +2494,13 @@ namespace Odf2Xaml
                         xinfo.XAnnotatorType = data.XAnnotatorType;
                     if (!data.IsAutoScaleMax && !double.IsNaN(data.HighVal))
                     {
-                        StringToAttr(ref axisnode, "HighVal", data.HighVal.ToString(CultureInfo.InvariantCulture));
+                        DoubleToAttr(ref axisnode, "HighVal", data.HighVal);
                         if (xinfo != null)
                             xinfo.HighVal = data.HighVal;
                     }
                     if (!data.IsAutoScaleMin && !double.IsNaN(data.LowVal))
                     {
-                        StringToAttr(ref axisnode, "LowVal", data.LowVal.ToString(CultureInfo.InvariantCulture));
+                        DoubleToAttr(ref axisnode, "LowVal", data.LowVal);
                         if (xinfo != null)
                             xinfo.LowVal = data.LowVal;
                     }
@@ -2655,13 +2655,13 @@ namespace Odf2Xaml
                         yinfo.YAnnotatorType[ifound] = data.YAnnotatorType[0];
                     if (!data.IsAutoScaleMax[0] && !double.IsNaN(data.HighVal[0]))
                     {
-                        StringToChildNode(ref datanode, "./Axis", "HighVal", data.HighVal[0].ToString(CultureInfo.InvariantCulture));
+                        DoubleToChildNode(ref datanode, "./Axis", "HighVal", data.HighVal[0]);
                         if (ifound != -1)
                             yinfo.HighVal[ifound] = data.HighVal[0];
                     }
                     if (!data.IsAutoScaleMin[0] && !double.IsNaN(data.LowVal[0]))
                     {
-                        StringToChildNode(ref datanode, "./Axis", "LowVal", data.LowVal[0].ToString(CultureInfo.InvariantCulture));
+                        DoubleToChildNode(ref datanode, "./Axis", "LowVal", data.LowVal[0]);
                         if (ifound != -1)
                             yinfo.LowVal[ifound] = data.LowVal[0];
                     }
@@ -2813,13 +2813,13 @@ namespace Odf2Xaml
                         zinfo.ZAnnotatorType[ifound] = data.ZAnnotatorType[0];
                     if (!data.IsAutoScaleMax[0] && !double.IsNaN(data.HighVal[0]))
                     {
-                        StringToChildNode(ref datanode, "./Axis", "HighVal", data.HighVal[0].ToString(CultureInfo.InvariantCulture));
+                        DoubleToChildNode(ref datanode, "./Axis", "HighVal", data.HighVal[0]);
                         if (ifound != -1)
                             zinfo.HighVal[ifound] = data.HighVal[0];
                     }
                     if (!data.IsAutoScaleMin[0] && !double.IsNaN(data.LowVal[0]))
                     {
-                        StringToChildNode(ref datanode, "./Axis", "LowVal", data.LowVal[0].ToString(CultureInfo.InvariantCulture));
+                        DoubleToChildNode(ref datanode, "./Axis", "LowVal", data.LowVal[0]);
                         if (ifound != -1)
                             zinfo.LowVal[ifound] = data.LowVal[0];
                     }
@@ -3068,7 +3068,7 @@ namespace Odf2Xaml
                 var datanode = SelectSingleNode(doc, xmlpath + "/Legend");
                 if (datanode != null)
                 {
-                    StringToChildNode(ref datanode, "./Title", "Scale", (inffont.Size/11d).ToString(CultureInfo.InvariantCulture));
+                    DoubleToChildNode(ref datanode, "./Title", "Scale", inffont.Size/11d);
                     ColorToChildNode(ref datanode, "./Title", "Color", inffont.Colour);
                     StringToChildNode(ref datanode, "./Title", "Decorations",((short) inffont.Decorations).ToString());
                     StringToChildNode(ref datanode, "./Title", "FontFamilyName", inffont.FontFamilyName);
@@ -3094,7 +3094,7 @@ namespace Odf2Xaml
                     var tmp = "./Axis/LabelAxis";
                     if ("ThreeDimPlot" == plottype)
                         tmp = "./Dim3Axis/Axis/LabelAxis";
-                    StringToChildNode(ref datanode, tmp, "Scale",(inffont.Size/9).ToString(CultureInfo.InvariantCulture));
+                    DoubleToChildNode(ref datanode, tmp, "Scale", inffont.Size/9);
                     ColorToChildNode(ref datanode, tmp, "Color", inffont.Colour);
                     StringToChildNode(ref datanode, tmp, "Decorations", ((short) inffont.Decorations).ToString());
                     StringToChildNode(ref datanode, tmp, "FontFamilyName", inffont.FontFamilyName);
@@ -3120,7 +3120,7 @@ namespace Odf2Xaml
                     var tmp = "./Axis/ScaleAxis";
                     if ("ThreeDimPlot" == plottype)
                         tmp = "./Dim3Axis/Axis/ScaleAxis";
-                    StringToChildNode(ref datanode, tmp, "Scale",(inffont.Size/8).ToString(CultureInfo.InvariantCulture));
+                    DoubleToChildNode(ref datanode, tmp, "Scale", inffont.Size/8);
                     ColorToChildNode(ref datanode, tmp, "Color", inffont.Colour);
                     StringToChildNode(ref datanode, tmp, "Decorations", ((short) inffont.Decorations).ToString());
                     StringToChildNode(ref datanode, tmp, "FontFamilyName", inffont.FontFamilyName);
@@ -3241,7 +3241,7 @@ namespace Odf2Xaml
                     StringToAttr(ref datanode, "RelativeToAxes", tmpsetting.IsRelativeToAxes ? "1" : "0");
                     if (ifound != -1)
                         tmpannolst.AnnotationItems[ifound].IsRelativeToAxes = tmpsetting.IsRelativeToAxes;
-                    StringToAttr(ref datanode, "Rotation", tmpsetting.Rotation.ToString(CultureInfo.InvariantCulture));
+                    DoubleToAttr(ref datanode, "Rotation", tmpsetting.Rotation);
                     if (ifound != -1)
                         tmpannolst.AnnotationItems[ifound].Rotation = tmpsetting.Rotation;
                     DoubleToAttr(ref datanode, "Scale", tmpsetting.fontsetting.Size/11d);
@@ -4058,8 +4058,8 @@ namespace Odf2Xaml
                 return null;
             if (datanode != null)
             {
-                StringToAttr(ref datanode, "HightTime", tmpdata.ToString(CultureInfo.InvariantCulture));
-                StringToChildNode(ref datanode, "./Axis", "HighVal", tmpdata.ToString(CultureInfo.InvariantCulture));
+                DoubleToAttr(ref datanode, "HightTime", tmpdata);
+                DoubleToChildNode(ref datanode, "./Axis", "HighVal", tmpdata);
                 if (CurrentParseFunc.LastParseResult != null)
                 {
                     CurrentParseFunc.LastParseResult = tmpdata;
@@ -4086,8 +4086,8 @@ namespace Odf2Xaml
                 return null;
             if (datanode != null)
             {
-                StringToAttr(ref datanode, "LowTime", tmpdata.ToString(CultureInfo.InvariantCulture));
-                StringToChildNode(ref datanode, "./Axis", "LowVal", tmpdata.ToString(CultureInfo.InvariantCulture));
+                DoubleToAttr(ref datanode, "LowTime", tmpdata);
+                DoubleToChildNode(ref datanode, "./Axis", "LowVal", tmpdata);
                 if (CurrentParseFunc.LastParseResult != null)
                 {
                     CurrentParseFunc.LastParseResult = tmpdata;
@@ -4594,7 +4594,7 @@ namespace Odf2Xaml
                 var datanode = axessnodelist[i];
                 if (i == data.YAxisId[0])
                 {
-                    StringToAttr(ref datanode, "HighVal", data.LimitVal[0].ToString(CultureInfo.InvariantCulture));
+                    DoubleToAttr(ref datanode, "HighVal", data.LimitVal[0]);
                     if (ifound == -1)
                         break;
                     yinfo.LimitVal[ifound] = data.LimitVal[0];
@@ -4640,7 +4640,7 @@ namespace Odf2Xaml
                 var datanode = axessnodelist[i];
                 if (i == data.YAxisId[0])
                 {
-                    StringToAttr(ref datanode, "LowVal", data.LimitVal[0].ToString(CultureInfo.InvariantCulture));
+                    DoubleToAttr(ref datanode, "LowVal", data.LimitVal[0]);
                     if (ifound == -1)
                         break;
                     yinfo.LimitVal[ifound] = data.LimitVal[0];
