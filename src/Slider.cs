@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Infra = AspenTech.AspenHysys.Infrastructure;
 using System.Xml;
-using System.Globalization;
 
 
 
@@ -32,7 +31,7 @@ namespace Odf2Xaml
             set
             {
                 double parsed;
-                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
+                if (LocalizationHelper.DoubleTryParseInvariant(value, out parsed))
                 {
                     _tickFrequency = parsed;
                 }
